@@ -1,0 +1,14 @@
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms.Xaml;
+
+namespace MyCar.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MessagesPage : PopupPage
+    {
+        public MessagesPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
