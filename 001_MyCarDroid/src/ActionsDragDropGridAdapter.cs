@@ -290,7 +290,7 @@ namespace MyCar.Droid {
 					return new FragmentPersonList();
 				case Resource.Id.fragment_settings:
 					return new FragmentSettings();
-				case Resource.Id.title_help:
+				case Resource.Id.fragment_help:
 					return new FragmentHelp();
 				case Resource.Id.fragment_vehicles_list:
 					return new FragmentVehiclesList();

@@ -6,7 +6,7 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using AppsLibrary.Cache;
-using AppsLibrary.Request;
+using AppsLibrary;
 using DataObjects;
 using System.Collections.Generic;
 using TTools.Log;

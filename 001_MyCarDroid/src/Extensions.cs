@@ -12,7 +12,7 @@ using AppsLibrary.Cache;
 using AppsLibrary.Fragments;
 using Autolog.Requests;
 using DataObjects;
-using GraphView2;
+using static MyCar.Droid.GraphView2;
 
 namespace MyCar.Droid
 {
@@ -88,7 +88,7 @@ namespace MyCar.Droid
     {
         /// <summary>
         /// A pending SetStart or SetStop becomes Confirmed whatever the vehicle state. Any other
-        /// state gives -1, which is not a named value.
+        /// state leaves the alarm state as it is.
         /// </summary>
         public static StartStopNotifyState ChangeState(this StartStopNotifyState alarmState, VehicleState state)
         {
@@ -104,7 +104,7 @@ namespace MyCar.Droid
             {
                 return StartStopNotifyState.SetStop;
             }
-            return (StartStopNotifyState)(-1);
+            return alarmState;
         }
         public static string GetAddress(this Area area)
         {
@@ -233,7 +233,7 @@ namespace MyCar.Droid
         /// Picks the icon by the same rules as GetPhoto. person is only read when idPerson is
         /// positive.
         /// </summary>
-        public static void GetPersonPhoto(this ImageView image, Person person, int idPerson, long rfid)
+        public static void GetPersonPhoto(this ImageView image, Person person, int idPerson, long rfid = 0)
         {
             if (idPerson == -1)
                 image.SetImageResource(Resource.Drawable.person);
@@ -322,7 +322,7 @@ namespace MyCar.Droid
             // Types not listed give 0, which is not a valid resource id.
             return 0;
         }
-        public static string GetVehicleName(int vehicleId)
+        public static string GetVehicleName(this int vehicleId)
         {
             // An id of zero or below means all vehicles. An id missing from the cache gives an
             // empty string.

@@ -8,7 +8,7 @@ using Android.Runtime;
 using Android.Views;
 using AppsLibrary;
 using AppsLibrary.Cache;
-using AppsLibrary.Request;
+using static AppsLibrary.Request;
 using Autolog.Requests;
 using DataObjects;
 using MyCar.Shared;
@@ -136,7 +136,7 @@ namespace MyCar.Droid
             (Activity as MainActivity).ShowIndicator();
         }
 
-        void GetDegeocodeComplete(AppsLibrary.Request.Request request)
+        void GetDegeocodeComplete(AppsLibrary.Request request)
         {
             Activity.RunSafeOnUiThread(() =>
             {

@@ -6,7 +6,7 @@ using Android.Views;
 using Android.Widget;
 using AppsLibrary.Cache;
 using Galtavan.Requests;
-using AppsLibrary.Request;
+using AppsLibrary;
 using System.Collections.Generic;
 using System.Linq;
 using DataObjects;
@@ -112,7 +112,7 @@ namespace MyCar.Droid {
                     }
                 }
                 else if ((int)req.ResultCode == ResultTooLongPeriodSelected){
-                    MessageCenter.ShowMessage(Activity, "Wybran zbyt długi okres czasu. Maksymalny okres to 1 miesiąc.", null);
+                    MessageCenter.ShowMessage(Activity, "Wybran zbyt długi okres czasu. Maksymalny okres to 1 miesiąc.");
                 }
                 else 
                     MessageCenter.ShowTryAgainMessage(Activity, request.ResultCode.ToString(), GetRepEco);

@@ -249,7 +249,7 @@ namespace MyCar.Droid
             // other is shared as an empty field.
             if (string.IsNullOrEmpty(Vehicle.Vehicle.BusinessNumber) && string.IsNullOrEmpty(Vehicle.Vehicle.DevicePin))
             {
-                MessageCenter.ShowMessage(Activity, "Brak danych do udostępnienia", null);
+                MessageCenter.ShowMessage(Activity, "Brak danych do udostępnienia");
                 return;
             }
             var request = new ShareTextRequest();

@@ -390,7 +390,7 @@ namespace MyCar.Droid
 					if (request.ResultCode == ResultCodes.Ok)
 					{
 						MainActivity.Log(("Ok"));
-						MessageCenter.ShowMessage(Activity, "Wiadomość wysłana", null);
+						MessageCenter.ShowMessage(Activity, "Wiadomość wysłana");
 					}
 					else
 					{

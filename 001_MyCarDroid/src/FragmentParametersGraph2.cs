@@ -9,7 +9,7 @@ using AppsLibrary;
 using AppsLibrary.Cache;
 using Autolog.Requests;
 using DataObjects;
-using GraphView2;
+using static MyCar.Droid.GraphView2;
 using MyCar.Shared;
 using System;
 using System.Collections.Generic;

@@ -17,7 +17,7 @@ using AppsLibrary.Cache;
 using Java.Net;
 using Android.Content.PM;
 using Autolog.Requests;
-using AppsLibrary.Request;
+using AppsLibrary;
 using DataObjects.Reports;
 using AppsLibrary.Communication.MyCarWebService;
 using static Android.Widget.AdapterView;
@@ -164,7 +164,7 @@ namespace MyCar.Droid
         /// result. When the fragment's view is already gone the result is dropped, because the
         /// widgets it would touch no longer exist.
         /// </summary>
-        void GetRoutesComplete(AppsLibrary.Request.Request request)
+        void GetRoutesComplete(AppsLibrary.Request request)
         {
             AppExtensions.RunSafeOnUiThread(Activity, () =>
             {
@@ -234,7 +234,7 @@ namespace MyCar.Droid
             (Activity as MainActivity).ShowIndicator();
         }
 
-        void SetPersonRFIDComplete(AppsLibrary.Request.Request request)
+        void SetPersonRFIDComplete(AppsLibrary.Request request)
         {
             AppExtensions.RunSafeOnUiThread(Activity, () =>
             {

@@ -5,7 +5,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AppsLibrary.Communication.MyCarWebService;
-using AppsLibrary.Request;
+using AppsLibrary;
 using AutologAPIRequests.Requests;
 using DataObjects;
 
@@ -53,7 +53,7 @@ namespace MyCar.Droid
 		/// Runs on the UI thread because the cache calls back from elsewhere. On timeout or a
 		/// non-Ok code, the user can retry, which restarts the whole chain from GetPersons.
 		/// </summary>
-		void GetPersonsComplete(AppsLibrary.Request.Request request)
+		void GetPersonsComplete(AppsLibrary.Request request)
 		{
 			Activity.RunSafeOnUiThread(() =>
 			{
@@ -194,7 +194,7 @@ namespace MyCar.Droid
 		/// The indicator is hidden before the result is checked, so it also goes away on timeout or
 		/// error. A retry goes through UnknownPersons, which shows it again.
 		/// </summary>
-		void UnknownPersonsComplete(AppsLibrary.Request.Request request)
+		void UnknownPersonsComplete(AppsLibrary.Request request)
 		{
 			Activity.RunSafeOnUiThread(() =>
 			{

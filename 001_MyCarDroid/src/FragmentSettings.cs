@@ -11,6 +11,7 @@ using Autolog.Requests;
 using DataObjects;
 using System;
 using System.IO;
+using System.IO.Compression;
 
 namespace MyCar.Droid
 {
@@ -331,7 +332,7 @@ namespace MyCar.Droid
                 sendLogs.Attachment = System.IO.File.ReadAllBytes(resultPath);
                 sendLogs.Email = "logs@mail.example";
                 sendLogs.Subject = "MyCar Biznes - LOG File Android " + Login + " " + Id;
-                sendLogs.MailBody = "Logi" + Environment.NewLine + Message;
+                sendLogs.MailBody = "Logi" + System.Environment.NewLine + Message;
                 System.IO.File.Delete(resultPath);
                 var Activity = this.Activity as MainActivity;
                 Activity.ShowIndicator();

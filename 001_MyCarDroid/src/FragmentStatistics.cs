@@ -223,7 +223,7 @@ namespace MyCar.Droid
             StatisticsListView.EmptyView = fragmentLayout.FindViewById(Resource.Id.empty_list_view);
             StatisticsListView.EmptyView.Visibility = ViewStates.Gone;
             Desc = fragmentLayout.FindViewById<TextView>(Resource.Id.Desc);
-            if (Type == StatsType.Overspeed)
+            if (Type == StatsType.Exceeding)
             {
                 HeaderV.SetText(Resource.String.MainMenu_Statistic);
                 string fulltext = Activity.GetString(Resource.String.Statistic_Menu_Desc);
@@ -334,7 +334,7 @@ namespace MyCar.Droid
                 // width with unlimited height, so rows that are not on screen still get their real
                 // size.
                 View childView = StatisticsListViewAdapter.GetView(i, null, listview);
-                childView.Measure(MeasureSpec.MakeMeasureSpec(listview.Width, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
+                childView.Measure(View.MeasureSpec.MakeMeasureSpec(listview.Width, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
                 childView.Layout(0, 0, childView.MeasuredWidth, childView.MeasuredHeight);
                 childView.DrawingCacheEnabled = true;
                 childView.BuildDrawingCache();

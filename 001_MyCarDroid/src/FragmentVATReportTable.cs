@@ -13,7 +13,7 @@ using Android.Views;
 using Android.Widget;
 using AppsLibrary;
 using AppsLibrary.Cache;
-using AppsLibrary.Request;
+using static AppsLibrary.Request;
 using Autolog.Requests;
 using DataObjects;
 using MyCar.Classes;

@@ -194,7 +194,7 @@ namespace MyCar.Droid
                 // locale.
                 if (!float.TryParse(label_number.Text, out EditedSync.Value))
                 {
-                    MessageCenter.ShowMessage(Activity, "Nieprawidłowy foramt liczbowy", null);
+                    MessageCenter.ShowMessage(Activity, "Nieprawidłowy foramt liczbowy");
                     return;
                 }
                 CacheMgr.CounterSynchronizeAsync(EditedSync, CounterSynchronizeComplete);

@@ -99,7 +99,7 @@ namespace MyCar.Droid
 		{
 			if (EditRegNum.Text.Equals(""))
 			{
-				MessageCenter.ShowMessage(Activity, "Proszę podać numer rejestracyjny pojazdu", null);
+				MessageCenter.ShowMessage(Activity, "Proszę podać numer rejestracyjny pojazdu");
 				return;
 			}
 
@@ -278,7 +278,7 @@ namespace MyCar.Droid
 				req.IdDevice = devices[SpinnerDevices.SelectedItemPosition].IdDevice;
 				if (req.IdDevice <= 0)
 				{
-					MessageCenter.ShowMessage(Activity, "Wybierz urządzenie", null);
+					MessageCenter.ShowMessage(Activity, "Wybierz urządzenie");
 					return;
 				}
 			}
@@ -287,7 +287,7 @@ namespace MyCar.Droid
 				req.ActivationCode = EditRegCode.Text;
 				if (req.ActivationCode == string.Empty)
 				{
-					MessageCenter.ShowMessage(Activity, "Wpisz numer aktywacyjny urządzenia", null);
+					MessageCenter.ShowMessage(Activity, "Wpisz numer aktywacyjny urządzenia");
 					return;
 				}
 			}
@@ -713,10 +713,10 @@ namespace MyCar.Droid
 					CacheMgr.SetBuzzerStateAsync(Dev.IdDevice, false, (Request request) => { SetBuzzerStateComplete(request); });
 					break;
 				case BuzzerState.Disabling:
-					MessageCenter.ShowMessage(Activity, "Trwa wyłaczenie buzzera. Może to potrwac do 30 min.", null);
+					MessageCenter.ShowMessage(Activity, "Trwa wyłaczenie buzzera. Może to potrwac do 30 min.");
 					return;
 				case BuzzerState.Enabling:
-					MessageCenter.ShowMessage(Activity, "Trwa włączanie buzzera. Może to potrwac do 30 min.", null);
+					MessageCenter.ShowMessage(Activity, "Trwa włączanie buzzera. Może to potrwac do 30 min.");
 					return;
 			}
 

@@ -11,7 +11,7 @@ using Android.Widget;
 using DataObjects;
 using Alfa.DataTypes;
 using AppsLibrary.Cache;
-using AppsLibrary.Request;
+using AppsLibrary;
 using Autolog.Requests;
 using MyCar.Droid.CustomViews;
 using MyCar.ViewModels;

@@ -55,7 +55,7 @@ namespace MyCar.Droid
 
         private void Sort()
         {
-            if (Type == StatsType.Overspeed)
+            if (Type == StatsType.Exceeding)
             {
                 // Ordered by the 20 km/h count only; drivers with no speeding in either band are
                 // dropped.
@@ -99,7 +99,7 @@ namespace MyCar.Droid
 
                 // The caption labels are set only when a row is inflated; recycled rows keep them,
                 // which is correct only because Type never changes for the adapter.
-                if (Type == StatsType.Overspeed)
+                if (Type == StatsType.Exceeding)
                 {
                     holder.GreenStatName.Text = "20 km/h";
                     holder.RedStatName.Text = "50 km/h";
@@ -152,7 +152,7 @@ namespace MyCar.Droid
                 holder.Phone.Text = "-";
             }
 
-            if (Type == StatsType.Overspeed)
+            if (Type == StatsType.Exceeding)
             {
                 holder.GreenStatCountLabel.Text = driver.OverTwentyLimit.ToString() + " razy";
                 // Both bars are scaled to the largest 20 km/h count among the remaining rows, so

@@ -267,7 +267,7 @@ namespace MyCar.Droid
 			}
 			else
 			{
-				MessageCenter.ShowMessage(this, "Brak połączenia z siecią", null);
+				MessageCenter.ShowMessage(this, "Brak połączenia z siecią");
 			}
 		}
 
@@ -371,9 +371,13 @@ namespace MyCar.Droid
 
 			if (requestCode == 4 && resultCode == Result.Ok)
 			{
-				var intent = new Intent();
-				SetResult(Result.Ok, intent);
-				Finish();
+				// Registration stored the new account's Id, Login and Pass; logging in with them
+				// fills the cache before MainActivity gets the Ok.
+				ISharedPreferences preferences = PreferenceManager.GetDefaultSharedPreferences(this);
+				EditId.Text = preferences.GetString("Id", "");
+				EditLogin.Text = preferences.GetString("Login", "");
+				EditPassword.Text = PsswdSupport.Decrypt(preferences.GetString("Pass", ""));
+				Login();
 			}
 		}
 

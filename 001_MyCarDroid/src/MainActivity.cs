@@ -224,7 +224,7 @@ namespace MyCar.Droid
 		{
 			// Collapses the panel if it is expanded or anchored and stops there; only a collapsed
 			// panel lets Back reach the fragments.
-			if ((SlidingPanel != null && SlidingPanel.isPanelExpanded()) || SlidingPanel.isPanelAnchored())
+			if (SlidingPanel != null && (SlidingPanel.isPanelExpanded() || SlidingPanel.isPanelAnchored()))
 			{
 				SlidingPanel.collapsePanel();
 				return;
@@ -328,7 +328,7 @@ namespace MyCar.Droid
 
 			switch (v.Id)
 			{
-				case Resource.Id.AllPositionFragmentTile:
+				case Resource.Id.fragment_current_position:
 					// The positions view is opened only when Google Play Services is available;
 					// otherwise the service's error dialog is shown and no fragment replaces the
 					// current one.
@@ -343,35 +343,34 @@ namespace MyCar.Droid
 						newFragment = new FragmentCurrentPosition();
 					}
 					break;
-				case Resource.Id.RouteReportFragmentTile:
+				case Resource.Id.fragment_route_report:
 					newFragment = new FragmentRouteReport();
 					break;
-				case Resource.Id.VatManagementFragmentTile:
-					TTools.Log.Logs.Log(TTools.Log.Logs.LogLevel.ERROR, new NullReferenceException());
+				case Resource.Id.fragment_vat_report:
 					newFragment = new FragmentVATReport();
 					break;
-				case Resource.Id.GraphDownloadFragmentTile:
+				case Resource.Id.fragment_parameter_graph:
 					newFragment = new FragmentParametersGraph2();
 					break;
-				case Resource.Id.EmailAlertManagementFragmentTile:
+				case Resource.Id.fragment_notifications_settings:
 					newFragment = new FragmentNotificationsSettings();
 					break;
-				case Resource.Id.SingleCarParametersFragmentTile:
+				case Resource.Id.fragment_current_parameters:
 					newFragment = new FragmentCurrentParameters();
 					break;
-				case Resource.Id.ValueDifferenceDisplayFragmentTile:
+				case Resource.Id.fragment_limits_graph:
 					newFragment = new FragmentLimitsGraph();
 					break;
-				case Resource.Id.ExploitationFragmentTile:
+				case Resource.Id.fragment_statistics:
 					newFragment = new FragmentStatistics(StatsType.Exploatation);
 					break;
-				case Resource.Id.ExceedingsFragmentTile:
+				case Resource.Id.fragment_stats_exceeds_cat2_5:
 					newFragment = new FragmentStatistics(StatsType.Exceeding);
 					break;
-				case Resource.Id.AllPositionFragmentTileAreaMgmt:
+				case Resource.Id.fragment_areas_list:
 					newFragment = new FragmentAreasList();
 					break;
-				case Resource.Id.UkomFragmentTile:
+				case Resource.Id.fragment_person_list:
 					newFragment = new FragmentPersonList();
 					break;
 				case Resource.Id.tvLogout:
@@ -383,14 +382,17 @@ namespace MyCar.Droid
 						StartActivity(Intent);
 					});
 					return;
-				case Resource.Id.SettingsFragmentTile:
+				case Resource.Id.fragment_settings:
 					newFragment = new FragmentSettings();
 					break;
-				case Resource.Id.ccAlarmManagementFragmentTileOrange:
+				case Resource.Id.fragment_vehicles_list:
 					newFragment = new FragmentVehiclesList();
 					break;
-				case Resource.Id.EcoDrivingFragmentTile:
+				case Resource.Id.fragment_ecodriving:
 					newFragment = new FragmentEcoDriving();
+					break;
+				case Resource.Id.fragment_help:
+					newFragment = new FragmentHelp();
 					break;
 				case Resource.Id.ibNotifications:
 					Intent i = new Intent(this, typeof(NotificationActivity));
@@ -794,7 +796,7 @@ namespace MyCar.Droid
 			IsLoggedIn = false;
 
 
-		public void ReplaceFragment(Fragment newFragment, bool addToBackstack, bool clearBackstack)
+		public void ReplaceFragment(Fragment newFragment, bool addToBackStack = true, bool clearBackstack = false, bool animate = true)
 		{
 			ClickCounter.ClearTrace(newFragment.GetType().Name);
 			// The listener belongs to the outgoing fragment, so it is dropped; the new fragment
@@ -802,14 +804,15 @@ namespace MyCar.Droid
 			onSliderVisibilityChange = null;
 			FragmentManager fm = FragmentManager;
 			var transaction = fm.BeginTransaction();
-			transaction.SetTransition(FragmentTransit.FragmentFade);
+			if (animate)
+				transaction.SetTransition(FragmentTransit.FragmentFade);
 
 			// Clearing the back stack goes before the optional back stack entry, so a new entry is
 			// not popped along with the old ones.
 			if (clearBackstack)
 				fm.PopBackStack(null, PopBackStackFlags.Inclusive);
 			
-			if (addToBackstack && transaction.IsAddToBackStackAllowed == true)
+			if (addToBackStack && transaction.IsAddToBackStackAllowed == true)
 			{
 				// The back stack entry is named after the fragment being replaced, which must
 				// exist in the content area.

@@ -47,7 +47,7 @@ namespace MyCar.Droid
             BuildAndShowMessage(ctx, null, message, positiveButtonText, confirm, negativeButtonText, null);
         }
 
-        public static void ShowTryAgainMessage(Context ctx, string message, Action again, Action cancel = null)
+        public static void ShowTryAgainMessage(this Context ctx, string message, Action again, Action cancel = null)
         {
             // The retry prompt translates the message, for example a result code name. The
             // positive button runs again and the negative button runs cancel, which may be null.
@@ -358,19 +358,20 @@ namespace MyCar.Droid
 		}
 
 		/// <summary>
-		/// All report dialogs share one address under the "_email" key in default preferences.
+		/// All report dialogs share one address per login, kept under the login followed by "_email"
+		/// in default preferences, the key that registration also writes.
 		/// </summary>
 		static string GetEmail(Activity activity)
 		{
 			ISharedPreferences pref = PreferenceManager.GetDefaultSharedPreferences(activity);
-			return pref.GetString("_email", null);
+			return pref.GetString(pref.GetString("Login", "") + "_email", null);
 		}
 
 		static void SaveEmail(Activity activity, string email)
 		{
 			ISharedPreferences pref = PreferenceManager.GetDefaultSharedPreferences(activity);
 			// Commit writes synchronously, so the address is stored before the request starts.
-			pref.Edit().PutString("_email", email).Commit();
+			pref.Edit().PutString(pref.GetString("Login", "") + "_email", email).Commit();
 		}
 
 		static bool EmailCheck(string email)

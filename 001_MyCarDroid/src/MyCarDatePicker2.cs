@@ -190,12 +190,12 @@ namespace MyCar.Droid
 			View FromPickerButton = FindViewById(Resource.Id.FromPickerButton);
 			FromPickerButton.SetOnClickListener(this);
 			TextRangeFrom = FindViewById<TextView>(Resource.Id.TextRangeFrom);
-			TextRangeFrom.PaintFlags = PaintFlags.Underline;
+			TextRangeFrom.PaintFlags = PaintFlags.UnderlineText;
 
 			View ToPickerButton = FindViewById(Resource.Id.ToPickerButton);
 			ToPickerButton.SetOnClickListener(this);
 			TextRangeTo = FindViewById<TextView>(Resource.Id.TextRangeTo);
-			TextRangeTo.PaintFlags = PaintFlags.Underline;
+			TextRangeTo.PaintFlags = PaintFlags.UnderlineText;
 
 			RadioGroupRanges = FindViewById<RadioGroup>(Resource.Id.RadioGroupRanges);
 			RadioGroupRanges.SetOnCheckedChangeListener(this);

@@ -160,7 +160,7 @@ namespace MyCar.Droid
 		/// <summary>
 		/// fragmentNum must be 0 to 3, or the array lookup throws.
 		/// </summary>
-		public void ReplaceFragment(int fragmentNum, bool addToBackstack, bool clearBackstack)
+		public void ReplaceFragment(int fragmentNum, bool addToBackStack, bool clearBackstack = false)
 		{
 			onStepClick = null;
 			Fragment newFragment = RegistrationFragments[fragmentNum];
@@ -178,7 +178,7 @@ namespace MyCar.Droid
 				// Pops every back-stack entry; the pop runs asynchronously.
 				fragmentManager.PopBackStack(null, PopBackStackFlags.Inclusive);
 			}
-			if (addToBackstack)
+			if (addToBackStack)
 			{
 				if (transaction.IsAddToBackStackAllowed)
 				{

@@ -183,11 +183,11 @@ namespace MyCar.Droid
             RegisterInformation.ActivationCode = EditRegCode.Text;
 
             // Proposes a login only when none is set yet, so a login chosen in step two is not
-            // overwritten. Example: "Jan" and "Kowalski" give "jkowalski". An empty first name
-            // makes Substring throw.
+            // overwritten. Example: "Jan" and "Kowalski" give "jkowalski", and an empty first
+            // name gives "kowalski".
             if (RegisterInformation.Login == "")
             {
-                RegisterInformation.Login = (RegisterInformation.FirstName.Substring(0, 1) + RegisterInformation.LastName).ToLower();
+                RegisterInformation.Login = (RegisterInformation.FirstName.Substring(0, Math.Min(1, RegisterInformation.FirstName.Length)) + RegisterInformation.LastName).ToLower();
             }
         }
 

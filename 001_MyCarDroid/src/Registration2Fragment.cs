@@ -1,4 +1,5 @@
 using Android.App;
+using Android.Content;
 using Android.Net;
 using Android.Net.Wifi;
 using Android.OS;
