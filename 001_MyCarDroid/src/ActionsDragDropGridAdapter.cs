@@ -101,6 +101,9 @@ namespace MyCar.Droid {
                 items.Add(new Item(Resource.Id.fragment_ecodriving, 15, Resource.String.title_ecodriving, Resource.Drawable.enum_parameters_eco, true));
 
             items.Add(new Item(Resource.Id.fragment_settings, 12,Resource.String.title_settings, Resource.Drawable.enum_settings, true));
+            // The statistics tiles that MainActivity.OnClick and GetFirstFragment open.
+            items.Add(new Item(Resource.Id.fragment_statistics, 16, Resource.String.Statistic_Drivers_Title, Resource.Drawable.enum_stats, true));
+            items.Add(new Item(Resource.Id.fragment_stats_exceeds_cat2_5, 17, Resource.String.MainMenu_Statistic, Resource.Drawable.enum_chart, true));
 
             var prefs = PreferenceManager.GetDefaultSharedPreferences(context);
             var itemsInOrder = prefs.GetString(IconOrderKey, "").Split(' ');

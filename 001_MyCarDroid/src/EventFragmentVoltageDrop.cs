@@ -71,9 +71,9 @@ namespace MyCar.Droid
 				BtnCancel.SetText(Resource.String.btnCancel); //Anuluj
 			}
 
-			// Both handlers pass the shared static Event, not a copy.
+			// Cancel passes the shared static Event, not a copy; save checks the voltage first.
 			BtnCancel.Click += (sender, e) => { BtnCancelClick(Event); };
-			lblSave.Click += (sender, e) => { BtnSaveClick(Event); };
+			lblSave.Click += (sender, e) => { BtnSaveClick(); };
 
 			ComboBox = (VehicleComboBox)fragmentLayout.FindViewById(Resource.Id.comboBoxVehicle);
 			// The "all vehicles" entry added in GetVehiclesComplete stores -1 here.

@@ -319,8 +319,8 @@ namespace MyCar.Droid
                 case TriggerType.AnalogParamHit:
                     return Resource.String.Trigger_Analog;
             }
-            // Types not listed give 0, which is not a valid resource id.
-            return 0;
+            // Other types take the name of their notification rule (a visit to a monitored area is an entry), or a generic one.
+            return trigger.Type == TriggerType.PersonAreaEntryEvent ? Resource.String.Trigger_Entry : EventFactory.CreateEventFromTrigger(trigger)?.GetEventName() ?? Resource.String.title_notif;
         }
         public static string GetVehicleName(this int vehicleId)
         {

@@ -241,6 +241,9 @@ namespace MyCar.Droid
 			header.RightBtnClick += (sender, e) =>
 			{
 				var m = (MainActivity)Activity;
+				// The map saves the area itself, so it takes the name and address typed here.
+				Area.Name = EditName.Text;
+				Area.Info = $"{EditStreet.Text}|{EditPostal.Text}|{EditCity.Text}";
 
 				int queryResult = GoogleApiAvailability.Instance.IsGooglePlayServicesAvailable(Activity);
 

@@ -147,8 +147,8 @@ namespace MyCar.Droid
 
             // Speed is forced to 0 unless the state is Drive, and the limit is replaced by -2 for
             // Idle and NotCon.
-            dashboard.SetSpeed(status.State == VehicleState.Drive ? status.Speed : 0);
             dashboard.SetLimit(status.State == VehicleState.Idle || status.State == VehicleState.NotCon ? -2 : status.SpeedLimit);
+            dashboard.SetSpeed(status.State == VehicleState.Drive ? status.Speed : 0);
             SetUpdateTime(status.Time);
             GPSGSMSignal.SetGSMSignalLevel(status.GSMLevel);
             GPSGSMSignal.SetGPSSignalLevel(status.Satellites);

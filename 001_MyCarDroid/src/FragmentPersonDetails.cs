@@ -98,7 +98,7 @@ namespace MyCar.Droid
             personListView.Adapter = PersonListViewAdapter;
             personListView.ItemClick += (sender, e) =>
             {
-                Person person = Persons[e.Position];
+                Person person = PersonListViewAdapter[e.Position];
                 
                 // Stored in a field because SetPersonRFID reads it, including when it is called
                 // again from the confirmation or retry dialogs.

@@ -240,11 +240,11 @@ namespace MyCar.Droid
                     {
                         var col = columns[i];
 
-                        if (col == Autolog.Requests.VatReportConfig.Columns.ColCounterEndRoute && !Config.ShowCounterEndRoute)
+                        if (col == Autolog.Requests.VatReportConfig.Columns.CounterEndRoute && !Config.ShowCounterEndRoute)
                             continue;
-                        if (col == Autolog.Requests.VatReportConfig.Columns.ColDriverName && !Config.ShowDriverName)
+                        if (col == Autolog.Requests.VatReportConfig.Columns.DriverName && !Config.ShowDriverName)
                             continue;
-                        if (col == Autolog.Requests.VatReportConfig.Columns.ColDriverSignature && !Config.EmptyColSignature)
+                        if (col == Autolog.Requests.VatReportConfig.Columns.Signature && !Config.EmptyColSignature)
                             continue;
 
                         Columns.Add(new Column(i, col.ToString().Translate(Activity), col, DisplayDimens.dpToPx(150)) { Visible = true });

@@ -180,6 +180,7 @@ namespace MyCar.Droid
 				{
 					MessageCenter.ShowMessage(Activity, "Konfiguracja zapisana");
 					this.SaveConfig();
+					(Activity as MainActivity).HideIndicator(); // after going back the fragment has no Activity
 					this.Activity.OnBackPressed();
 				}
 				else

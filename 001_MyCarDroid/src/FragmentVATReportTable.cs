@@ -379,8 +379,10 @@ namespace MyCar.Droid
 
                             if (!Config.ShowDriverName)
                             {
-                                enumValues.Remove(VatReportConfig.Columns.Signature);
+                                enumValues.Remove(VatReportConfig.Columns.DriverName);
                             }
+                            if (!Config.EmptyColSignature)
+                                enumValues.Remove(VatReportConfig.Columns.Signature);
 
                             // The last argument marks the row as edited when the server returned a
                             // description id greater than 0.

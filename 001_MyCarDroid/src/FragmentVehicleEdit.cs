@@ -870,7 +870,7 @@ namespace MyCar.Droid
 		}
 
 		/// <summary>
-		/// The left header button deletes a saved vehicle (after confirmation) unless the Pro flag
+		/// The cancel button deletes a saved vehicle (after confirmation) unless the Pro flag
 		/// is set; otherwise it just goes back. Save edits a vehicle with a positive id and adds
 		/// one otherwise.
 		/// </summary>
@@ -878,7 +878,7 @@ namespace MyCar.Droid
 		{
 			switch (v.Id)
 			{
-				case Resource.Id.top_button_left:
+				case Resource.Id.vehicle_edit_cancel:
 					if (Vehicle.IdMeasureObject > 0 && !CacheMgr.IsProVersion)
 					{
 						MessageCenter.ShowConfirmationMessage(

@@ -151,6 +151,9 @@ namespace MyCar.Droid
 			AlarmsCounter = (TextView)FindViewById(Resource.Id.tvTopFunctionAlarmsNotifier);
 			NewPlacesCounter = (TextView)FindViewById(Resource.Id.tvFunctionNewPlacesNotifier);
 			NoticeCounter = (TextView)FindViewById(Resource.Id.tvTopFunctionNoticeNotifier);
+			// The alarm and visit badges open the lists they count; ibMessage opens the notifications.
+			AlarmsCounter.Click += (s, e) => ReplaceFragment(new FragmentAlarmsList(DataObjects.AlarmUserType.Alarms));
+			NewPlacesCounter.Click += (s, e) => ReplaceFragment(new FragmentAlarmsList(DataObjects.AlarmUserType.Visits));
 
 			// Polls every 5 s; it is enabled only in OnResume while logged in and disabled in
 			// OnPause, so no polling happens in the background.

@@ -31,7 +31,7 @@ namespace MyCar.Droid
 			layout.AddView(new TextView(Activity) { Text = "Rejestracja zakończona", TextSize = 22 });
 			layout.AddView(new TextView(Activity)
 			{
-				Text = $"Identyfikator klienta: {RegisterInformation.ClientId}\nLogin: {RegisterInformation.Login}\nPojazd: {RegisterInformation.VehicleName} {RegisterInformation.VehicleRegNum}\n\nNaciśnij \"Dalej\", aby się zalogować.",
+				Text = $"Identyfikator klienta: {RegisterInformation.ClientId}\nLogin: {RegisterInformation.Login}\nPojazd: {RegisterInformation.CarDesc} {RegisterInformation.VehicleRegNum}\n\nNaciśnij \"Dalej\", aby się zalogować.",
 				TextSize = 16
 			});
 			return layout;

@@ -8,6 +8,7 @@ namespace MyCar
     {
         public static string BASE_URL = "http://newservice.example";
         public static string LOGO_URL = "http://newservice.example/logo/";
+        public static string GOOGLE_USERINFO_URL = "https://www.googleapis.com/oauth2/v1/userinfo";
 
         public static  bool IsNumeric(object Expression)
         {

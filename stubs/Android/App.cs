@@ -301,7 +301,9 @@ namespace Android.App
 		internal View view;
 		internal readonly SortedDictionary<int, Button> buttons = new SortedDictionary<int, Button>();
 		protected AlertDialog(Context context) : base(context) { }
-		public Button GetButton(int whichButton) => created && buttons.TryGetValue(whichButton, out var b) ? b : null;
+		// as on Android, a button the dialog was not given is there but hidden
+		public Button GetButton(int whichButton) => !created ? null : buttons.TryGetValue(whichButton, out var b) ? b
+			: whichButton >= -3 && whichButton <= -1 ? buttons[whichButton] = new Button(Context) { Visibility = ViewStates.Gone } : null;
 		public void SetMessage(string message) => this.message = message;
 		internal void Item(int which)
 		{
@@ -375,6 +377,7 @@ namespace Android.App
 	public class Notification : Java.Lang.Object
 	{
 		internal string title, text;
+		internal Intent open;
 	}
 	public class NotificationChannel : Java.Lang.Object
 	{

@@ -250,7 +250,7 @@ namespace Android.Util
 	{
 		public static readonly Java.Util.Regex.Pattern EmailAddress = new Java.Util.Regex.Pattern
 		{
-			re = new System.Text.RegularExpressions.Regex(@"[a-zA-Z0-9\+\.\_\%\-\+]{1,256}\@[a-zA-Z0-9][a-zA-Z0-9\-]{0,64}(\.[a-zA-Z0-9][a-zA-Z0-9\-]{0,25})+")
+			re = new System.Text.RegularExpressions.Regex(@"[a-zA-Z0-9+._%\-]{1,256}\@[a-zA-Z0-9][a-zA-Z0-9\-]{0,64}(\.[a-zA-Z0-9][a-zA-Z0-9\-]{0,25})+")
 		};
 	}
 	public class SparseBooleanArray : Java.Lang.Object

@@ -29,6 +29,7 @@ namespace Android.Phone
 		internal static readonly List<string> Notes = new List<string>();
 		internal static readonly SortedDictionary<int, string> Notifications = new SortedDictionary<int, string>();
 		internal static ZXing.Mobile.MobileBarcodeScanner Scanner;
+		internal static Intent Picture; // what the next outside intent answers, set by the phone's "picture" command
 		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
 		internal static void Reset(Assembly app, string dataDir)
@@ -49,7 +50,8 @@ namespace Android.Phone
 		internal static void Post(Action a) => queue.Enqueue(a);
 		internal static void RunOnUi(Action a) { if (Thread.CurrentThread == Ui) a(); else queue.Enqueue(a); }
 		internal static void Note(string s) { lock (Notes) Notes.Add(s); }
-		internal static void Notify(int id, string s) { lock (Notes) Notifications[id] = s; }
+		internal static readonly Dictionary<int, Intent> NotificationIntents = new Dictionary<int, Intent>();
+		internal static void Notify(int id, string s, Intent open = null) { lock (Notes) { Notifications[id] = s; NotificationIntents[id] = open; } }
 
 		// runs posted work and lays out the windows until nothing is left, no awaited work of the UI thread is
 		// pending and no worker has called back for a while
@@ -192,8 +194,12 @@ namespace Android.Phone
 				return;
 			}
 			Note("Intent: " + intent);
+			var data = Picture; Picture = null;
+			if (data != null && intent.extras.TryGetValue(Android.Provider.MediaStore.ExtraOutput, out var file)) // the camera writes its picture there
+				using (var f = System.IO.File.Create(file.ToString().Substring(7))) Android.Graphics.Bitmap.CreateBitmap(640, 480, Android.Graphics.Bitmap.Config.Argb8888).Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, f);
+			var result = data != null ? Result.Ok : Result.Canceled;
 			if (requestCode >= 0 && caller != null)
-				Post(() => { if (fragment != null) fragment.OnActivityResult(requestCode, Result.Canceled, null); else caller.Deliver(requestCode, Result.Canceled, null); });
+				Post(() => { if (fragment != null) fragment.OnActivityResult(requestCode, result, data); else caller.Deliver(requestCode, result, data); });
 		}
 		static void Launch(Intent intent, Activity caller, int requestCode, Fragment fragment)
 		{

@@ -108,23 +108,24 @@ namespace Android.Graphics
 	{
 		readonly Bitmap bitmap;
 		public Canvas(Bitmap bitmap) { this.bitmap = bitmap; }
+		internal List<string> drawn; // what the phone reads off a view it draws: texts, lines and arcs
 		public int Width => bitmap?.Width ?? 0;
 		public int Height => bitmap?.Height ?? 0;
 		public bool IsHardwareAccelerated => false;
 		public bool ClipPath(Path path) => true;
-		public void DrawArc(RectF oval, float startAngle, float sweepAngle, bool useCenter, Paint paint) { }
+		public void DrawArc(RectF oval, float startAngle, float sweepAngle, bool useCenter, Paint paint) => drawn?.Add("arc " + sweepAngle.ToString("0"));
 		public void DrawARGB(int a, int r, int g, int b) { }
 		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { }
 		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
 		public void DrawCircle(float cx, float cy, float radius, Paint paint) { }
 		public void DrawColor(Color color) { }
 		public void DrawColor(Color color, PorterDuff.Mode mode) { }
-		public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) { }
-		public void DrawLines(float[] pts, Paint paint) { }
+		public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) => drawn?.Add("line");
+		public void DrawLines(float[] pts, Paint paint) { for (int i = 0; i < pts.Length / 4; i++) drawn?.Add("line"); }
 		public void DrawPath(Path path, Paint paint) { }
 		public void DrawRect(RectF rect, Paint paint) { }
 		public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint) { }
-		public void DrawText(string text, float x, float y, Paint paint) { }
+		public void DrawText(string text, float x, float y, Paint paint) => drawn?.Add(text);
 		public void DrawText(ICharSequence text, int start, int end, float x, float y, Paint paint) { }
 	}
 	[Flags] public enum PaintFlags { AntiAlias = 1, UnderlineText = 8 }
@@ -215,7 +216,7 @@ namespace Android.Graphics.Drawables
 		public bool SetLevel(int level) { this.level = level; return true; }
 		public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
 		public void SetColorFilter(ColorFilter colorFilter) { }
-		public override string ToString() => name ?? GetType().Name;
+		public override string ToString() => (name ?? GetType().Name) + (level != 0 ? " level " + level : "");
 	}
 	public class ColorDrawable : Drawable
 	{

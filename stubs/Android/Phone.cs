@@ -1,4 +1,4 @@
-// Stands in for the phone itself: reads commands (tap, hold, type, done, item, back, wait, scan, push, quit) and prints the screen as text.
+// Stands in for the phone itself: reads commands (tap, hold, type (also a date), done, item, back, wait, scan, push, drag, picture, quit) and prints the screen as text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -59,8 +59,10 @@ namespace Android.Phone
 					case "wait": break;
 					case "scan": Scan(arg); break;
 					case "push": Push(arg); break;
+					case "drag": Drag(arg); break;
+					case "picture": Droid.Picture = new Android.Content.Intent { Data = Android.Net.Uri.Parse("content://media/external/images/media/1") }; break;
 					case "screen": break;
-					default: Droid.Note("Commands: tap X | hold X | type X text | done X | item X n | back | wait s | scan text | push title|text | quit"); break;
+					default: Droid.Note("Commands: tap X | hold X | type X text | done X | item X n | back | wait s | scan text | push title|text | drag n lat,lon | picture | quit"); break;
 				}
 			}, quiet, System.Math.Max(quiet, 2000));
 			return Screen();
@@ -90,7 +92,8 @@ namespace Android.Phone
 				views.AddRange(ad.buttons.Values.Reverse());
 			return views.FirstOrDefault(v => Droid.Res.IdName(v.Id) == x)
 				?? views.FirstOrDefault(v => v is TextView t && t.Text.Trim() == x)
-				?? views.FirstOrDefault(v => v is TextView t && (t.Hint == x || t.Text.Trim().Equals(x, StringComparison.OrdinalIgnoreCase)));
+				?? views.FirstOrDefault(v => v is TextView t && (t.Hint == x || t.Text.Trim().Equals(x, StringComparison.OrdinalIgnoreCase)))
+				?? views.FirstOrDefault(v => v is ImageView i && i.Clickable && i.Drawable?.ToString() == x);
 		}
 
 		static void Tap(string x)
@@ -99,8 +102,11 @@ namespace Android.Phone
 			if (v == null)
 			{
 				if (Droid.Dialogs.LastOrDefault() is AlertDialog ad && ad.items != null && Array.IndexOf(ad.items, x) is int i && i >= 0) { ad.Item(i); return; }
-				var m = Touchable().SelectMany(All).OfType<MapSurface>().SelectMany(s => s.map.markers.Select(k => (s.map, k))).FirstOrDefault(p => p.k.Title == x);
+				var m = Touchable().SelectMany(All).OfType<MapSurface>().SelectMany(s => s.map.markers.Select(k => (s.map, k))).FirstOrDefault(p => p.k.Title == x || string.IsNullOrEmpty(p.k.Title) && p.k.icon == x);
 				if (m.k != null) { m.map.Click(m.k); return; }
+				// a notification by its title opens what it was given to open, and goes away
+				var n = Droid.Notifications.FirstOrDefault(p => p.Value.StartsWith(x + ": "));
+				if (n.Value != null && Droid.NotificationIntents.GetValueOrDefault(n.Key) is Android.Content.Intent open) { Droid.Notifications.Remove(n.Key); Droid.StartActivity(Droid.Application, open, -1, null); return; }
 				Droid.Note("Not on screen: " + x);
 				return;
 			}
@@ -121,7 +127,10 @@ namespace Android.Phone
 		{
 			var sp = arg.IndexOf(' ');
 			string x = sp < 0 ? arg : arg.Substring(0, sp), text = sp < 0 ? "" : arg.Substring(sp + 1);
-			if (Find(x) is TextView t && t.Enabled) t.Type(text); else Droid.Note("No text field: " + x);
+			var v = Find(x);
+			if (v is TextView t && t.Enabled) t.Type(text);
+			else if (v is DatePicker d) d.DateTime = DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture); // picks yyyy-MM-dd
+			else Droid.Note("No text field: " + x);
 		}
 		static void Item(string arg)
 		{
@@ -147,6 +156,16 @@ namespace Android.Phone
 			if (Droid.Popups.Count > 0) Droid.Popups.Last().Dismiss();
 			else if (d != null) { if (d.cancelable) d.Dismiss(); }
 			else Droid.Top?.Back();
+		}
+		// drags the n-th marker shown on the map to lat,lon
+		static void Drag(string arg)
+		{
+			var p = arg.Split(' ', ',');
+			var map = Touchable().SelectMany(All).OfType<MapSurface>().FirstOrDefault()?.map;
+			var k = map?.markers.Where(m => m.Visible).ElementAtOrDefault(int.Parse(p[0]));
+			if (k == null || !k.draggable) { Droid.Note("No marker to drag: " + p[0]); return; }
+			var c = System.Globalization.CultureInfo.InvariantCulture;
+			map.Drag(k, new Android.Gms.Maps.Model.LatLng(double.Parse(p[1], c), double.Parse(p[2], c)));
 		}
 		static void Scan(string text)
 		{
@@ -219,18 +238,19 @@ namespace Android.Phone
 					return;
 				case MapSurface m:
 					var map = m.map;
-					foreach (var k in map.markers.Where(k => k.Visible)) sb.Append(' ', depth * 2).AppendLine("marker \"" + k.Title + "\" " + k.Position + (k.Snippet != null ? " " + k.Snippet : ""));
+					foreach (var k in map.markers.Where(k => k.Visible)) sb.Append(' ', depth * 2).AppendLine("marker \"" + k.Title + "\" " + k.Position + (k.Snippet != null ? " " + k.Snippet : "") + (string.IsNullOrEmpty(k.Title) ? " icon: " + k.icon : ""));
 					foreach (var l in map.lines.Where(l => l.Visible)) sb.Append(' ', depth * 2).AppendLine("line of " + l.Points.Count + " points" + (l.Points.Count > 0 ? " " + l.Points[0] + " .. " + l.Points[l.Points.Count - 1] : ""));
 					foreach (var g in map.polygons) sb.Append(' ', depth * 2).AppendLine("polygon of " + g.points.Count + " points");
 					foreach (var c in map.circles) sb.Append(' ', depth * 2).AppendLine("circle " + c.Center + " r=" + c.Radius + "m");
 					return;
 				case ViewGroup g:
-					foreach (var c in g.children.ToList()) Tree(sb, c, depth);
+					// a table's collapsed columns are not shown
+					foreach (var c in g.children.ToList()) if (!(g is TableRow && g.parent is TableLayout t && t.IsColumnCollapsed(g.children.IndexOf(c)))) Tree(sb, c, depth);
 					return;
 			}
 		}
 		// all the text a view shows, for list and spinner items
-		static string Text(View v) => string.Join(" ", All(v).OfType<TextView>().Select(t => t.Text).Where(t => t != ""));
+		static string Text(View v) => string.Join(" ", All(v).OfType<TextView>().Where(t => t.Text != "").Select(t => t.Text + (t.CurrentTextColor == Android.Graphics.Color.LightGray ? " (grey)" : "")));
 		static string Line(View v)
 		{
 			var id = Droid.Res.IdName(v.Id);
@@ -245,7 +265,7 @@ namespace Android.Phone
 				case CheckedTextView c: text = c.Text; state.Add(c.Checked ? "[x]" : "[ ]"); break;
 				case EditText e: text = e.Text; if (e.Hint != null && text == "") state.Add("hint: " + e.Hint); show = true; break;
 				case TextView t: text = t.Text; break;
-				case ImageView i: if (id != null && i.Drawable != null) state.Add("image: " + i.Drawable); break;
+				case ImageView i: if ((id != null || i.Clickable) && i.Drawable != null) { state.Add("image: " + i.Drawable); show = true; } if (id != null && i.Background?.level > 0) state.Add("background: " + i.Background); break;
 				case ProgressBar p: if (id != null) state.Add(p.Progress + "/" + p.Max); break;
 				case DatePicker d: text = d.DateTime.ToString("yyyy-MM-dd"); break;
 				case TimePicker t: text = t.CurrentHour.IntValue().ToString("00") + ":" + t.CurrentMinute.IntValue().ToString("00"); break;
@@ -255,6 +275,14 @@ namespace Android.Phone
 				case AndroidX.ViewPager.Widget.ViewPager p: state.Add("page " + (p.CurrentItem + 1) + "/" + p.pages.Count); show = true; break;
 				case MapSurface m: text = m.map.MapType == GoogleMap.MapTypeSatellite ? "satellite map" : "map"; if (m.map.CameraPosition.target != null) state.Add("camera " + m.map.CameraPosition.target + " zoom " + m.map.CameraPosition.Zoom); show = true; break;
 				case PanoramaSurface s: text = "street view " + s.pano.pos; show = true; break;
+			}
+			// a view the app draws itself: what it draws
+			var ti = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+			if (v.GetType().GetMethod("Draw", new[] { typeof(Android.Graphics.Canvas) }).DeclaringType.Assembly != typeof(View).Assembly || v.GetType().GetMethod("OnDraw", ti).DeclaringType.Assembly != typeof(View).Assembly)
+			{
+				var c = new Android.Graphics.Canvas(Android.Graphics.Bitmap.CreateBitmap(Math.Max(1, v.Width), Math.Max(1, v.Height), Android.Graphics.Bitmap.Config.Argb8888)) { drawn = new List<string>() };
+				try { v.Draw(c); } catch (Exception) { }
+				if (c.drawn.Count > 0) { show = true; state.Add("drawn: " + string.Join(" | ", c.drawn.GroupBy(x => x).Select(g => g.Key + (g.Count() > 1 ? " ×" + g.Count() : "")))); }
 			}
 			if (!v.Enabled) state.Add("(disabled)");
 			if (!show && string.IsNullOrEmpty(text)) return null;

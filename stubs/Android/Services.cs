@@ -66,13 +66,13 @@ namespace Android.Gms.Maps.Model
 	}
 	public sealed class MarkerOptions : Java.Lang.Object
 	{
-		internal LatLng pos; internal string title, snippet; internal bool visible = true;
+		internal LatLng pos; internal string title, snippet, icon; internal bool visible = true, draggable;
 		public MarkerOptions SetPosition(LatLng latlng) { pos = latlng; return this; }
 		public MarkerOptions SetTitle(string title) { this.title = title; return this; }
 		public MarkerOptions SetSnippet(string snippet) { this.snippet = snippet; return this; }
-		public MarkerOptions SetIcon(BitmapDescriptor iconDescriptor) => this;
+		public MarkerOptions SetIcon(BitmapDescriptor iconDescriptor) { icon = iconDescriptor?.name; return this; }
 		public MarkerOptions Anchor(float u, float v) => this;
-		public MarkerOptions Draggable(bool draggable) => this;
+		public MarkerOptions Draggable(bool draggable) { this.draggable = draggable; return this; }
 		public MarkerOptions Visible(bool visible) { this.visible = visible; return this; }
 	}
 	public sealed class Marker : Java.Lang.Object
@@ -82,7 +82,8 @@ namespace Android.Gms.Maps.Model
 		public string Title { get; set; }
 		public string Snippet { get; set; }
 		public bool Visible { get; set; }
-		public void SetIcon(BitmapDescriptor iconDescriptor) { }
+		internal bool draggable; internal string icon;
+		public void SetIcon(BitmapDescriptor iconDescriptor) => icon = iconDescriptor?.name;
 	}
 	public sealed class PolylineOptions : Java.Lang.Object
 	{
@@ -186,7 +187,7 @@ namespace Android.Gms.Maps
 		public UiSettings UiSettings { get; } = new UiSettings();
 		public Marker AddMarker(MarkerOptions options)
 		{
-			var m = new Marker { Id = "m" + ids++, Position = options.pos, Title = options.title, Snippet = options.snippet, Visible = options.visible };
+			var m = new Marker { Id = "m" + ids++, Position = options.pos, Title = options.title, Snippet = options.snippet, Visible = options.visible, draggable = options.draggable, icon = options.icon };
 			markers.Add(m);
 			return m;
 		}
@@ -212,6 +213,13 @@ namespace Android.Gms.Maps
 		public void AnimateCamera(CameraUpdate update) => update.apply(CameraPosition);
 		public void AnimateCamera(CameraUpdate update, int durationMs, ICancelableCallback callback) { update.apply(CameraPosition); callback?.OnFinish(); }
 		public void SetOnMapLoadedCallback(IOnMapLoadedCallback callback) { if (callback != null) Droid.Post(callback.OnMapLoaded); }
+		internal void Drag(Marker m, LatLng to)
+		{
+			MarkerDragStart?.Invoke(this, new MarkerDragStartEventArgs(m));
+			m.Position = to;
+			MarkerDrag?.Invoke(this, new MarkerDragEventArgs(m));
+			MarkerDragEnd?.Invoke(this, new MarkerDragEndEventArgs(m));
+		}
 		internal bool Click(Marker m)
 		{
 			var a = new MarkerClickEventArgs(true, m);
@@ -311,7 +319,7 @@ namespace AndroidX.Core.App
 			readonly Notification n = new Notification();
 			public Builder(Context context, string channelId) { }
 			public Builder SetAutoCancel(bool autoCancel) => this;
-			public Builder SetContentIntent(PendingIntent intent) => this;
+			public Builder SetContentIntent(PendingIntent intent) { n.open = intent?.intent; return this; }
 			public Builder SetContentText(string text) { n.text = text; return this; }
 			public Builder SetContentTitle(string title) { n.title = title; return this; }
 			public Builder SetSmallIcon(int icon) => this;
@@ -321,7 +329,7 @@ namespace AndroidX.Core.App
 	public class NotificationManagerCompat : Java.Lang.Object
 	{
 		public static NotificationManagerCompat From(Context context) => new NotificationManagerCompat();
-		public void Notify(int id, Notification notification) => Droid.Notify(id, notification.title + ": " + notification.text);
+		public void Notify(int id, Notification notification) => Droid.Notify(id, notification.title + ": " + notification.text, notification.open);
 	}
 	public class TaskStackBuilder : Java.Lang.Object
 	{

@@ -178,7 +178,8 @@ namespace Android.Widget
 		public ProgressBar(Context context) : base(context) { }
 		public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public int Max { get; set; } = 100;
-		public int Progress { get; set; }
+		int progress;
+		public int Progress { get => progress; set => progress = System.Math.Clamp(value, 0, Max); }
 		public Drawable IndeterminateDrawable { get; set; } = new Drawable();
 	}
 

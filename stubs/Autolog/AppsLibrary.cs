@@ -13,8 +13,8 @@ namespace AppsLibrary
 		RuntimeError, CommunicationException, TryAgain
 	}
 
-	// The last call of an operation carries End (also spelled Completed or Finished).
-	public enum ReqProgress { Start, Receiving, InProgress, Progress = InProgress, End, Completed = End, Finished = End }
+	// The last call of an operation carries End (also spelled Completed or Finished); the calls before it, one value under four names.
+	public enum ReqProgress { Start, Receiving = Start, InProgress = Start, Progress = Start, End, Completed = End, Finished = End }
 
 	public class CObjVehicles { public List<Vehicle> Vehicles = new List<Vehicle>(); }
 	public class CObjPersons { public List<Person> Persons = new List<Person>(); }

@@ -253,7 +253,9 @@ namespace AppsLibrary.Cache
 				bool toll = !string.IsNullOrEmpty(v.BusinessNumber);
 				return new VehicleStatusInfo
 				{
-					IdVehicle = s.IdVehicle, Latitude = s.Latitude, Longitude = s.Longitude, Speed = s.Speed < 0 ? -1 : s.Speed * 10, State = s.State, RFID = s.RFID, Address = s.Address,
+					IdVehicle = s.IdVehicle, Latitude = s.Latitude, Longitude = s.Longitude, Speed = s.Speed < 0 ? -1 : s.Speed * 10, RFID = s.RFID, Address = s.Address,
+					// A vehicle without a device has sent no data at all.
+					State = v.IdDevice == 0 ? VehicleState.NoData : s.State,
 					// e-TOLL and SENT-GEO report for vehicles with a business number: sending, stopped, or failing without a device.
 					EtollState = !toll ? ETollStatus.None : !v.SendToEtoll ? ETollStatus.Stopped : v.IdDevice == 0 ? ETollStatus.Inactive : ETollStatus.Active,
 					SentGeoState = !toll ? (SentgeoState?)null : !v.SentgeoActive ? SentgeoState.Stopped : v.IdDevice == 0 ? SentgeoState.Inactive : SentgeoState.Active,
@@ -283,7 +285,7 @@ namespace AppsLibrary.Cache
 			};
 			if (v.IdDevice == 0)
 			{
-				s.State = VehicleState.NotCon; s.Speed = -1; s.Satellites = 0; s.GSMLevel = 0;
+				s.State = VehicleState.NotCon; s.Speed = -1; s.Satellites = 0; s.GSMLevel = 0; s.Time = 0;
 				s.Latitude = s.Longitude = 361000000; s.Address = "";
 				return s;
 			}
@@ -392,7 +394,7 @@ namespace AppsLibrary.Cache
 			var s = Vat(org, v);
 			// A value of -1 drops the earlier corrections.
 			int t = req.Now ? Now : req.SynchTime;
-			s.OdoShift = req.Value < 0 ? 0 : s.OdoShift + req.Value - Odometer(org, v, t);
+			if (req.Value < 0) s.Sync.Clear(); else s.Sync.Add((t, req.Value - Odometer(org, v, t)));
 			return null;
 		});
 
@@ -548,7 +550,8 @@ namespace AppsLibrary.Cache
 
 		public static void PasswordChangeAsync(PasswordChangeRequest req, Request.DResultFn cb) => Call(cb, req, r =>
 		{
-			var u = org.A.Users.FirstOrDefault(x => x.Login == req.Login);
+			// Without a login the session's own user changes the password (the settings screen sends none).
+			var u = req.Login == null ? user : org.A.Users.FirstOrDefault(x => x.Login == req.Login);
 			if (u == null || u.Password != req.OldPsswd) { r.ResultCode = ResultCodes.Error_WrongLoginOrPassword; return null; }
 			u.Password = req.NewPsswd;
 			return null;
@@ -695,7 +698,7 @@ namespace AppsLibrary.Cache
 			bool persons = req.ReqType == RepEcoRequest.EcoRequestType.Persons || req.ReqType == RepEcoRequest.EcoRequestType.RepPersonEco;
 			var ids = persons ? req.PersonsIDs : req.VehiclesIDs;
 			if (ids == null || ids.Count == 0 || req.From >= req.To) { r.ResultCode = ResultCodes.ParameterError; return null; }
-			Progress(50);
+			// No progress calls: both callers read the reply of every call.
 			var routes = AllRoutes(org, req.From, req.To).ToList();
 			var reply = new RepEcoReply();
 			foreach (var id in ids)
@@ -766,8 +769,7 @@ namespace AppsLibrary.Cache
 			var v = Veh(req.VehicleId);
 			if (v == null) { r.ResultCode = ResultCodes.Unit_Not_Found; return null; }
 			var s = Vat(org, v);
-			int from = s.StartEv.Time > 0 ? Math.Max(req.From, s.StartEv.Time) : req.From;
-			int to = s.EndEv.Time > 0 ? Math.Min(req.To, s.EndEv.Time) : Math.Min(req.To, Now);
+			int from = req.From, to = Math.Min(req.To, Now);
 			return new RepVatHeaderReply
 			{
 				StartEvidence = new RepVatMark { Time = s.StartEv.Time, Value = s.StartEv.Time > 0 ? s.StartEv.Value : -1 },
@@ -795,7 +797,9 @@ namespace AppsLibrary.Cache
 			if (v == null) { r.ResultCode = ResultCodes.Unit_Not_Found; return null; }
 			var s = Vat(org, v);
 			if (s.StartEv.Time <= 0) { r.ResultCode = ResultCodes.RepVat_IncompleteEvidence; return new RepVatReply(); }
-			var reply = VatRecords(v, s, Math.Max(req.From, s.StartEv.Time), s.EndEv.Time > 0 ? Math.Min(req.To, s.EndEv.Time) : req.To);
+			int from = Math.Max(req.From, s.StartEv.Time), to = s.EndEv.Time > 0 ? Math.Min(req.To, s.EndEv.Time) : req.To;
+			var reply = VatRecords(v, s, from, to);
+			double km = VatReportConfig.Summary(reply.Records);
 			// The account's report settings: short routes hidden, addresses with or without the street.
 			var cfg = new RepVatCfg();
 			cfg.FromXml(org.A.VatConfig);
@@ -806,7 +810,10 @@ namespace AppsLibrary.Cache
 					x.RouteFrom = x.RouteFrom.Substring(x.RouteFrom.LastIndexOf(',') + 1).Trim();
 					x.RouteTo = x.RouteTo.Substring(x.RouteTo.LastIndexOf(',') + 1).Trim();
 				}
+			// Part of the period outside the evidence, or counters that disagree with the distances by more than a kilometre.
 			if (reply.Records.Count == 0) r.ResultCode = ResultCodes.RepVat_Empty;
+			else if (from > req.From || to < req.To) r.ResultCode = ResultCodes.RepVat_IncompleteEvidence;
+			else if (Math.Abs(Odometer(org, v, Math.Min(to, Now)) - Odometer(org, v, from) - km) > 1) r.ResultCode = ResultCodes.RepVat_MileageMismatch;
 			return reply;
 		});
 
@@ -1035,6 +1042,14 @@ namespace AppsLibrary.Cache
 				DaysOver9h = mine.Where(x => x.S.StartTime >= monday).GroupBy(x => x.S.StartTime.FromMyCarTime().ToLocalTime().Date).Count(g => g.Sum(x => x.S.StopTime - x.S.StartTime) > 9 * 3600),
 				RestWeek = LongestGap(monday, now), RestPrevWeek = LongestGap(monday - 7 * 86400, monday)
 			};
+			// The co-driver's card in the second slot: ready while the crew drives, no driving of its own.
+			var co = Per(v.CoDriver);
+			if (co != null)
+			{
+				var c = info.Slot2 = Copy(info.Slot1);
+				c.DriverName = $"{co.Name} {co.LastName}"; c.IDCard = "PL" + co.RFID.ToString("D16"); c.State = cur != null ? "Ready" : info.State;
+				c.ReadyToday = driveToday; c.DriveToday = c.DriveWeek = c.Drive2Weeks = c.DriveSinceBreak = c.DaysOver9h = 0;
+			}
 			return info;
 		}
 

@@ -7,7 +7,7 @@ namespace DataObjects
 	public class Vehicle
 	{
 		public int IdMeasureObject;
-		public string UniqName, RegistrationNr, Mark, Model, BusinessNumber, DevicePin;
+		public string UniqName, RegistrationNr = "", Mark = "", Model = "", BusinessNumber, DevicePin;
 		public short ProdYear;
 		public bool Archived, SendToEtoll, SentgeoActive, HasTacho;
 	}
@@ -132,12 +132,13 @@ namespace DataObjects
 		public double MeasureValue;
 	}
 
-	public enum AlarmUserType { INFO, Alarms, Visits, Notifications, KeepAlarm, MainAlarm, SmallAlarm }
+	// The top bar opens the messages (INFO) that its badge counts as notifications: one list under two names.
+	public enum AlarmUserType { INFO, Notifications = INFO, Alarms, Visits, KeepAlarm, MainAlarm, SmallAlarm }
 
 	public enum TriggerType
 	{
 		AccCut, AccOn, AnalogParamHit, Area, CounterTriggerEvent, DeviceDisconnect, DigitalInt, DigitalParamHit, EmptyPosition, EntryArea,
-		GPSLost, Ignition, LowPower, LowVoltage, ParameterRead, PersonAreaEntryEvent, Region, RegionChange, RegionChanged, SpeedExceed,
+		GPSLost, Ignition, LowPower, LowVoltage, ParameterRead, PersonAreaEntryEvent, Region, RegionChange, RegionChanged = RegionChange, SpeedExceed,
 		SpeedLimit, SpeedLimitExceed, SpeedLimitExceedSpeedLimit, StartCar, StateChange, Timer, TowageCar, Towing, UnplugIgnition
 	}
 
@@ -310,7 +311,8 @@ namespace DataObjects
 		public DriversStatsPeriod Yestarday, Week, Month, ThreeMonth;
 	}
 
-	public enum EcoStatType { Person, Vehicle, StatsPersons, StatsVehicles }
+	// The ranking (Stats*) and its details (Person/Vehicle) name one value twice; the persons tab is the default (0).
+	public enum EcoStatType { Person, Vehicle, StatsPersons = Person, StatsVehicles = Vehicle }
 
 	// Usage click counters: they record nothing here.
 	public class MobileMeasurement : Alfa.Zaldero.MobileMeasurement { }

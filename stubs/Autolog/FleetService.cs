@@ -35,7 +35,7 @@ namespace AppsLibrary.Cache
 
 	internal class VehicleRec : Vehicle
 	{
-		public int IdDevice, Home, Tank, VatStartDays;
+		public int IdDevice, Home, Tank, VatStartDays, CoDriver;
 		public double Odometer;
 		public List<int> Params = new List<int>();
 		public List<Trip> Trips = new List<Trip>();
@@ -130,7 +130,8 @@ namespace AppsLibrary.Cache
 	internal class VatState
 	{
 		public RepVatMark StartEv = new RepVatMark(), EndEv = new RepVatMark();
-		public double OdoShift;
+		// Odometer corrections: from each time on, the readings move by the amount.
+		public List<(int Time, double Shift)> Sync = new List<(int, double)>();
 		public List<VatRecDesc> Descs = new List<VatRecDesc>();
 	}
 
@@ -182,11 +183,11 @@ namespace AppsLibrary.Cache
 		internal static T Copy<T>(T o) where T : class =>
 			o == null ? null : (T)JsonSerializer.Deserialize(JsonSerializer.Serialize(o, o.GetType(), Json), o.GetType(), Json);
 
-		// Copies the fields that T declares (or inherits) from a richer record.
+		// Copies the fields that T declares (or inherits) and src has too.
 		internal static T As<T>(object src) where T : new()
 		{
 			var t = new T();
-			foreach (var f in typeof(T).GetFields()) f.SetValue(t, f.GetValue(src));
+			foreach (var f in typeof(T).GetFields()) if (f.DeclaringType.IsInstanceOfType(src)) f.SetValue(t, f.GetValue(src));
 			return t;
 		}
 
@@ -320,7 +321,7 @@ namespace AppsLibrary.Cache
 
 		internal static double Odometer(Org o, VehicleRec v, int t)
 		{
-			double shift = o.Vat.TryGetValue(v.IdMeasureObject, out var s) ? s.OdoShift : 0;
+			double shift = o.Vat.TryGetValue(v.IdMeasureObject, out var s) ? s.Sync.Where(x => x.Time <= t).Sum(x => x.Shift) : 0;
 			return v.Odometer + shift - Routes(o, v.IdMeasureObject, t, int.MaxValue).Where(r => r.S.StartTime >= t).Sum(r => r.S.Length);
 		}
 

@@ -119,6 +119,8 @@ namespace Autolog.Requests
 			if (r1 == null || r2 == null || r1 == r2) return false;
 			var a = r1.RouteStart <= r2.RouteStart ? r1 : r2;
 			var b = a == r1 ? r2 : r1;
+			// A stop of more than eight hours between them is not joined.
+			if (b.RouteStart - a.RouteStop > 8 * 3600) return false;
 			RecDesc = new VatRecDesc
 			{
 				IdDescription = a.IdEventDesc > 0 ? a.IdEventDesc : b.IdEventDesc, IdWorker = a.IdWorker, StartTime = a.RouteStart,
@@ -255,8 +257,7 @@ namespace Autolog.Requests
 		public enum Columns
 		{
 			LocationNumber, RouteTime, RouteTarget, RouteFrom, RouteTo, Distance, CounterEndRoute, DriverName, Signature,
-			PickerArrTime, PickerStopTime, GivingArrTime, GivingStopTime, GivingPositionInRoute, GivingSNumber, GivingTypeCode, GivingLocationCode,
-			ColCounterEndRoute, ColDriverName, ColDriverSignature
+			PickerArrTime, PickerStopTime, GivingArrTime, GivingStopTime, GivingPositionInRoute, GivingSNumber, GivingTypeCode, GivingLocationCode
 		}
 
 		public static List<string> GetColumnsVaues(List<Columns> cols, RepVatRecord r, Person person, int rowNo) =>
@@ -270,8 +271,8 @@ namespace Autolog.Requests
 					case Columns.RouteTo: return r.RouteTo;
 					case Columns.RouteTarget: return r.RouteTarget;
 					case Columns.Distance: return r.Distance.ToString("F1");
-					case Columns.CounterEndRoute: case Columns.ColCounterEndRoute: return r.CounterEnd.ToString("F1");
-					case Columns.DriverName: case Columns.ColDriverName: return RouteReportConfig.Name(person);
+					case Columns.CounterEndRoute: return r.CounterEnd.ToString("F1");
+					case Columns.DriverName: return RouteReportConfig.Name(person);
 					default: return "";
 				}
 			}).ToList();

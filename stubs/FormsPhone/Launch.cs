@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using MyCar;
 using MyCar.Helpers;
+using Plugin.Connectivity;
 using Prism;
 using Prism.Ioc;
 
@@ -15,11 +16,14 @@ namespace FormsPhone
 		{
 			Globals.BASE_URL = address.TrimEnd('/');
 			Globals.LOGO_URL = address + "logo/";
+			Globals.GOOGLE_USERINFO_URL = address + "oauth2/v1/userinfo";
 			// A start is a new process on a phone: what the app keeps in statics is read anew from the phone's data folder.
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataDir);
 			Settings.FilePath = Path.Combine(dataDir, "MyCar.settings.json");
 			typeof(Settings).GetField("values", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(App).GetField("database", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(ApplicationData).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(ConnectivityImplementation).GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(CrossConnectivity.Current, null);
 			OnUi(() => new App(new Initializer(this)));
 		}
 

@@ -24,22 +24,22 @@ namespace FormsPhone
 {
 	public partial class Phone : IDisposable
 	{
-		static Task<string> api;
 		readonly UiQueue ui = new UiQueue();
 		List<Page> shown = new List<Page>();
 		bool closed;
 		// The phone's own screens over the app (a sign-in sheet, a context menu).
 		public readonly List<Page> Overlays = new List<Page>();
 
-		// Starts the API stand-in (once a process) and the app, with the phone's data (settings, database) in dataDir.
+		// Starts the API stand-in and the app, with the phone's data (settings, database, the API's data) in dataDir.
 		public static Phone Start(string dataDir)
 		{
 			Directory.CreateDirectory(dataDir);
 			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
 			HttpWatch.Start();
-			api ??= MyCarApi.ApiServer.StartAsync();
+			MyCarApi.ApiServer.StopAsync().GetAwaiter().GetResult();
+			var address = MyCarApi.ApiServer.StartAsync(0, Path.Combine(dataDir, "api.json")).GetAwaiter().GetResult();
 			var phone = new Phone();
-			phone.Launch(Path.GetFullPath(dataDir), api.GetAwaiter().GetResult());
+			phone.Launch(Path.GetFullPath(dataDir), address);
 			return phone;
 		}
 
@@ -175,7 +175,7 @@ namespace FormsPhone
 			{
 				case Action action: action(); return null;
 				case MenuItem menu: ((IMenuItemController)menu).Activate(); return null;
-				case DataFormItem item: return Type(line, (!(bool)Property(line, out var form).GetValue(form.DataObject)).ToString());
+				case DataFormItem _: return FormsPhone.Screen.Edit(line, null);
 			}
 			for (var e = line.Target as Element; e != null && e != line.List && !(e is Page); e = e.Parent)
 			{
@@ -224,12 +224,7 @@ namespace FormsPhone
 				case InputView iv: iv.Text = text; return null;
 				case DatePicker dp: dp.Date = DateTime.Parse(text); return null;
 				case TimePicker tp: tp.Time = TimeSpan.Parse(text); return null;
-				case DataFormItem _:
-					var p = Property(line, out var form);
-					var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-					p.SetValue(form.DataObject, type == typeof(string) ? text : type == typeof(DateTime) ? DateTime.Parse(text)
-						: type == typeof(TimeSpan) ? TimeSpan.Parse(text) : Convert.ChangeType(text, type));
-					return null;
+				case DataFormItem _: return FormsPhone.Screen.Edit(line, text);
 			}
 			var property = line.Target?.GetType().GetProperty("Text");
 			if (property?.PropertyType != typeof(string) || !property.CanWrite) return "cannot type into " + line.Type;
@@ -246,26 +241,17 @@ namespace FormsPhone
 				case SfListView sf: return Row(sf, n, "ItemTapped");
 				case DataFormItem item:
 					var source = (item as DataFormPickerItem)?.ItemsSource ?? (item as DataFormDropDownItem)?.ItemsSource;
-					return source == null ? "not a list" : Type(line, source.Cast<object>().ElementAt(n).ToString());
+					return source == null ? "not a list" : FormsPhone.Screen.Edit(line, source.Cast<object>().ElementAt(n).ToString());
 			}
 			return "not a list";
-		}
-
-		static PropertyInfo Property(Line line, out SfDataForm form)
-		{
-			form = (SfDataForm)line.List;
-			return form.DataObject.GetType().GetProperty(((DataFormItem)line.Target).Name);
 		}
 
 		// A touch on a row of a list: the list raises its event with the row's item, as its renderer does.
 		static string Row(View list, int n, string evt)
 		{
 			if (list is ListView lv) { lv.NotifyRowTapped(n, lv.TemplatedItems[n]); return null; }
-			var item = FormsPhone.Screen.Items((SfListView)list)[n];
-			var handler = typeof(SfListView).GetField(evt, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(list) as Delegate;
-			if (handler == null) return "nothing happens";
-			handler.DynamicInvoke(list, Activator.CreateInstance(handler.GetType().GetMethod("Invoke").GetParameters()[1].ParameterType, item));
-			return null;
+			var sf = (SfListView)list;
+			return evt == "ItemTapped" && sf.RaiseItemTapped(sf.DataSource.DisplayItems[n]) ? null : "nothing happens";
 		}
 	}
 }

@@ -9,6 +9,7 @@ using System.Text;
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.ListView.XForms;
+using Syncfusion.SfChart.XForms;
 using Syncfusion.XForms.DataForm;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -132,7 +133,7 @@ namespace FormsPhone
 					return;
 				case SfListView sf:
 					int n = 0;
-					foreach (var item in Items(sf))
+					foreach (var item in sf.DataSource.DisplayItems)
 					{
 						Add(depth, null, "Item", null, null, item).List = sf;
 						Lines[^1].Index = n;
@@ -140,29 +141,47 @@ namespace FormsPhone
 					}
 					return;
 				case SfDataForm form:
+					// Each editor with its label, its value (or its hint while empty) and the validation message under it.
 					foreach (var item in form.ItemManager.DataFormItems.OfType<DataFormItem>())
 					{
-						var value = form.DataObject?.GetType().GetProperty(item.Name)?.GetValue(form.DataObject);
-						Add(depth, item.Name, item.Editor, value is DateTime d ? d.ToString(item.Editor == "Time" ? "t" : "d") : value?.ToString(), item.LabelText + (form.IsReadOnly ? ", read-only" : ""), item).List = form;
+						var value = form.ItemManager.GetValue(item);
+						var shown = value is DateTime d ? d.ToString(item.Editor == "Time" ? "t" : (item as DataFormDateItem)?.Format ?? "d") : value?.ToString();
+						var hint = string.IsNullOrEmpty(shown) && item.PlaceHolderText != null ? ", hint: " + item.PlaceHolderText : "";
+						Add(depth, item.Name, item.Editor, shown, item.LabelText + hint + (form.IsReadOnly ? ", read-only" : ""), item).List = form;
+						if (item.ErrorMessage != null) Add(depth + 1, null, "Error", item.ErrorMessage, null, null);
 					}
+					return;
+				case SfChart chart:
+					foreach (var series in chart.Series)
+						Add(depth, null, series.GetType().Name, series.Label, string.Join(", ", series.Points.Select(p => p.XValue + ": " + p.YValue.ToString("0.##"))), null);
+					Add(depth, null, "Legend", string.Join(", ", chart.Series.Select(series => series.Label)), chart.Legend?.DockPosition.ToString(), null);
+					if (chart.SecondaryAxis is NumericalAxis axis) Add(depth, null, "NumericalAxis", null, "maximum " + axis.Maximum + ", interval " + axis.Interval, null);
 					return;
 			}
 			if (e is ILayoutController || e is ContentView || e is ScrollView)
 				foreach (var child in ((IElementController)e).LogicalChildren) Element(child, depth, list, index);
 		}
 
-		// A list's rows in its data source's order, each built once through the item template.
-		public static List<object> Items(SfListView sf)
+		// A data form's editor changed by the user (text typed, a list entry picked; null: a check box or switch touched).
+		public static string Edit(Line line, string text)
 		{
-			var items = (sf.ItemsSource ?? new object[0]).Cast<object>();
-			foreach (var sort in sf.DataSource?.SortDescriptors.Reverse() ?? Enumerable.Empty<Syncfusion.DataSource.SortDescriptor>())
+			var form = (SfDataForm)line.List;
+			var item = (DataFormItem)line.Target;
+			if (form.IsReadOnly) return "read-only";
+			var value = form.ItemManager.GetValue(item);
+			if (text == null)
 			{
-				Func<object, object> key = o => o.GetType().GetProperty(sort.PropertyName)?.GetValue(o);
-				items = sort.Direction == ListSortDirection.Descending ? items.OrderByDescending(key) : items.OrderBy(key);
+				if (!(value is bool on)) return "nothing happens";
+				form.OnEditorValueChanged(item, !on);
+				return null;
 			}
-			return items.ToList();
+			var type = form.DataObject.GetType().GetProperty(item.Name).PropertyType;
+			try { form.OnEditorValueChanged(item, type == typeof(string) ? text : Convert.ChangeType(text, type)); }
+			catch (FormatException) { return "not a " + type.Name; }
+			return null;
 		}
 
+		// A list's row, built once through the item template.
 		static View Row(SfListView sf, object item)
 		{
 			var made = rows.GetOrCreateValue(sf);

@@ -1,4 +1,4 @@
-// Stands in for Microsoft.AppCenter 1.x (with Analytics, Crashes, Push): nothing is sent anywhere.
+// Stands in for Microsoft.AppCenter 1.x (with Analytics, Crashes, Push): nothing is sent; a tracked error goes to the log.
 using System;
 using System.Collections.Generic;
 
@@ -25,6 +25,7 @@ namespace Microsoft.AppCenter.Crashes
     {
         public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
         {
+            Console.Error.WriteLine("[AppCenter] " + exception.GetType().Name + ": " + exception.Message);
         }
     }
 }

@@ -2,8 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -20,24 +22,37 @@ namespace MyCarApi
     {
         internal static WebApplication App;
 
-        // Starts a fresh, empty server on 127.0.0.1 (port 0 = a free one) and returns "http://127.0.0.1:PORT/".
-        public static async Task<string> StartAsync(int port = 0)
+        // Starts a server on 127.0.0.1 (port 0 = a free one) and returns "http://127.0.0.1:PORT/"; it is empty, or holds
+        // what dataFile (JSON) holds and writes every change back to it.
+        public static async Task<string> StartAsync(int port = 0, string dataFile = null)
         {
             var builder = WebApplication.CreateEmptyBuilder(new WebApplicationOptions());
             builder.WebHost.UseKestrelCore().ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
             builder.Services.AddRoutingCore();
             builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
             App = builder.Build();
-            new Api().Map(App);
+            new Api(dataFile).Map(App);
             await App.StartAsync();
             return App.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First().TrimEnd('/') + "/";
         }
 
+        // Stops the running server, if one runs.
         public static async Task StopAsync()
         {
+            if (App == null)
+                return;
             await App.StopAsync();
             await App.DisposeAsync();
+            App = null;
         }
+    }
+
+    // What the server keeps: the accounts with their records, the Google ids it gave and the last record id.
+    class Data
+    {
+        public Dictionary<string, User> Users = new Dictionary<string, User>();
+        public Dictionary<string, string> GoogleIds = new Dictionary<string, string>();
+        public int NextId;
     }
 
     class User
@@ -81,18 +96,36 @@ namespace MyCarApi
         };
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
 
-        readonly Dictionary<string, User> users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
+        static readonly JsonSerializerOptions Fields = new JsonSerializerOptions { IncludeFields = true };
+        readonly string file;
+        readonly Data data = new Data();
         readonly Dictionary<string, User> tokens = new Dictionary<string, User>();
-        readonly Dictionary<string, string> googleIds = new Dictionary<string, string>();
         readonly SemaphoreSlim gate = new SemaphoreSlim(1, 1);
-        int nextId;
+
+        public Api(string dataFile)
+        {
+            file = dataFile;
+            if (File.Exists(file))
+                data = JsonSerializer.Deserialize<Data>(File.ReadAllText(file), Fields);
+            data.Users = new Dictionary<string, User>(data.Users, StringComparer.OrdinalIgnoreCase);
+        }
+
+        Dictionary<string, User> users => data.Users;
+        Dictionary<string, string> googleIds => data.GoogleIds;
 
         public void Map(WebApplication app)
         {
             var all = app.MapGroup("").AddEndpointFilter(async (c, next) =>
             {
                 await gate.WaitAsync();
-                try { return await next(c); } finally { gate.Release(); }
+                try
+                {
+                    var result = await next(c);
+                    if (file != null && c.HttpContext.Request.Method == "POST")
+                        File.WriteAllText(file, JsonSerializer.Serialize(data, Fields));
+                    return result;
+                }
+                finally { gate.Release(); }
             });
 
             // OAuth password grant, answered as the ASP.NET Web API token endpoint does.
@@ -153,11 +186,11 @@ namespace MyCarApi
             {
                 api.MapPost($"/{kind}/Add{kind}", (HttpContext c, JsonObject b) =>
                 {
-                    b["ID"] = (++nextId).ToString();
+                    b["ID"] = (++data.NextId).ToString();
                     if (kind == "Car")
                         b["UserID"] = Me(c).Id;
                     List(c, kind).Add(b);
-                    return nextId;
+                    return data.NextId;
                 });
                 api.MapPost($"/{kind}/Update{kind}", (HttpContext c, JsonObject b) =>
                 {

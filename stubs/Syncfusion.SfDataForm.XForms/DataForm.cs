@@ -1,4 +1,4 @@
-// Stands in for Syncfusion.SfDataForm.XForms: SfDataForm makes one item per property of its data object and validates them.
+// Stands in for Syncfusion.SfDataForm.XForms: SfDataForm makes one editor item per property of its data object, commits the editors' values and validates them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,8 +21,9 @@ namespace Syncfusion.XForms.DataForm
         public ImageSource ImageSource { get; set; }
         public string PlaceHolderText { get; set; }
         public string LabelText { get; set; }
+        // The validation message the form shows under the editor, null while the value is valid.
+        public string ErrorMessage { get; internal set; }
     }
-
     public class DataFormTextItem : DataFormItem
     {
         public Keyboard KeyBoard { get; set; } = Keyboard.Default;
@@ -57,7 +58,18 @@ namespace Syncfusion.XForms.DataForm
 
     public class DataFormItemManager
     {
-        public DataFormItems DataFormItems { get; } = new DataFormItems();
+        readonly SfDataForm form;
+        DataFormItems items;
+        internal DataFormItemManager(SfDataForm form) => this.form = form;
+
+        // The items are made when the form is first laid out after its data object (or layout) changes.
+        public DataFormItems DataFormItems => items ??= form.GenerateItems(null);
+
+        internal void Refresh(DataFormItems made) => items = made;
+
+        public object GetValue(DataFormItem item) => form.DataObject.GetType().GetProperty(item.Name).GetValue(form.DataObject);
+
+        public void SetValue(DataFormItem item, object value) => form.DataObject.GetType().GetProperty(item.Name).SetValue(form.DataObject, value);
     }
 
     public class DataFormLayoutManager
@@ -98,54 +110,84 @@ namespace Syncfusion.XForms.DataForm
     public class SfDataForm : View
     {
         public static readonly BindableProperty DataObjectProperty = BindableProperty.Create(nameof(DataObject), typeof(object), typeof(SfDataForm),
-            propertyChanged: (bindable, oldValue, newValue) => ((SfDataForm)bindable).GenerateItems());
+            propertyChanged: (bindable, oldValue, newValue) => ((SfDataForm)bindable).RefreshLayout(false));
         public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(nameof(IsReadOnly), typeof(bool), typeof(SfDataForm), false);
 
-        readonly Dictionary<string, string> _editors = new Dictionary<string, string>();
+        readonly Dictionary<string, string> editors = new Dictionary<string, string>();
+        readonly Dictionary<DataFormItem, object> edits = new Dictionary<DataFormItem, object>();
 
-        public SfDataForm() => SyncfusionLicenseProvider.ValidateLicense();
+        public SfDataForm()
+        {
+            SyncfusionLicenseProvider.ValidateLicense();
+            ItemManager = new DataFormItemManager(this);
+        }
 
         public object DataObject { get => GetValue(DataObjectProperty); set => SetValue(DataObjectProperty, value); }
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public DataFormLayoutManager LayoutManager { get; set; }
         public SourceProvider SourceProvider { get; set; }
-        public DataFormItemManager ItemManager { get; } = new DataFormItemManager();
+        public DataFormItemManager ItemManager { get; }
 
         public event EventHandler<AutoGeneratingDataFormItemEventArgs> AutoGeneratingDataFormItem;
         public event EventHandler<ValidatingEventArgs> Validating;
 
-        public void RegisterEditor(string propertyName, string editor) => _editors[propertyName] = editor;
+        public void RegisterEditor(string propertyName, string editor) => editors[propertyName] = editor;
 
-        public void UpdateEditor(string propertyName) => GenerateItems();
+        // Makes the one property's item anew (raising AutoGeneratingDataFormItem), where the property stands.
+        public void UpdateEditor(string propertyName) => ItemManager.Refresh(GenerateItems(propertyName));
 
-        public void RefreshLayout(bool refresh) => GenerateItems();
+        public void RefreshLayout(bool refresh)
+        {
+            edits.Clear();
+            ItemManager.Refresh(null);
+        }
 
-        // Editors write to the data object as they change, so nothing is held back to commit.
+        // What an editor does when its value is changed and it loses focus (the default LostFocus commit and
+        // validation modes): it holds the value, commits it and validates the property.
+        public void OnEditorValueChanged(DataFormItem item, object value)
+        {
+            edits[item] = value;
+            Commit();
+            Validate(item.Name);
+        }
+
+        // Writes the values the editors hold to the data object.
         public void Commit()
         {
+            foreach (var edit in edits)
+                ItemManager.SetValue(edit.Key, edit.Value);
+            edits.Clear();
         }
 
-        public bool Validate()
+        public bool Validate() => ItemManager.DataFormItems.OfType<DataFormItem>().Select(item => Validate(item.Name)).ToList().All(valid => valid);
+
+        // The property's first failing rule gives the message (from the resources where the rule names them); Validating may overrule it.
+        public bool Validate(string propertyName)
         {
-            var valid = true;
-            foreach (var item in ItemManager.DataFormItems.OfType<DataFormItem>())
-            {
-                var property = DataObject.GetType().GetProperty(item.Name);
-                var value = property.GetValue(DataObject);
-                var failed = property.GetCustomAttributes<ValidationAttribute>().FirstOrDefault(rule => !rule.IsValid(value));
-                var args = new ValidatingEventArgs(item.Name, value, failed == null, failed?.FormatErrorMessage(item.Name));
-                Validating?.Invoke(this, args);
-                valid &= args.IsValid;
-            }
-            return valid;
+            var item = ItemManager.DataFormItems[propertyName];
+            if (item == null) return true;
+            var value = ItemManager.GetValue(item);
+            var failed = DataObject.GetType().GetProperty(propertyName).GetCustomAttributes<ValidationAttribute>().FirstOrDefault(rule => !rule.IsValid(value));
+            var args = new ValidatingEventArgs(propertyName, value, failed == null, failed?.FormatErrorMessage(propertyName));
+            Validating?.Invoke(this, args);
+            item.ErrorMessage = args.IsValid ? null : args.ErrorMessage;
+            return args.IsValid;
         }
 
-        void GenerateItems()
+        // One item per public property of the data object, in their order, unless its Display attribute or the
+        // AutoGeneratingDataFormItem handler leaves it out; with only, just that property's item is made again.
+        internal DataFormItems GenerateItems(string only)
         {
-            ItemManager.DataFormItems.Clear();
-            if (DataObject == null) return;
+            var items = new DataFormItems();
+            if (DataObject == null) return items;
+            var old = only == null ? null : ItemManager.DataFormItems;
             foreach (var property in DataObject.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
+                if (only != null && property.Name != only)
+                {
+                    if (old[property.Name] != null) items.Add(old[property.Name]);
+                    continue;
+                }
                 var display = property.GetCustomAttribute<DisplayAttribute>();
                 if (display != null && !display.AutoGenerateField) continue;
                 var item = CreateItem(property);
@@ -155,14 +197,16 @@ namespace Syncfusion.XForms.DataForm
                 var args = new AutoGeneratingDataFormItemEventArgs(item);
                 AutoGeneratingDataFormItem?.Invoke(this, args);
                 if (!args.Cancel)
-                    ItemManager.DataFormItems.Add(item);
+                    items.Add(item);
             }
+            return items;
         }
 
-        // A registered editor wins; otherwise the property's type and DataType pick it.
+        // A registered editor wins (Picker and DropDown take their lists from the SourceProvider); otherwise the
+        // property's type and DataType pick it.
         DataFormItem CreateItem(PropertyInfo property)
         {
-            _editors.TryGetValue(property.Name, out var editor);
+            editors.TryGetValue(property.Name, out var editor);
             var dataType = property.GetCustomAttribute<DataTypeAttribute>()?.DataType;
             var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
             if (editor == "Picker")
@@ -175,7 +219,8 @@ namespace Syncfusion.XForms.DataForm
                 return new DataFormItem { Editor = "Bool" };
             if (type == typeof(DateTime))
                 return dataType == DataType.Time ? new DataFormItem { Editor = "Time" } : new DataFormDateItem { Editor = "Date" };
-            return new DataFormTextItem { Editor = dataType == DataType.MultilineText ? "MultilineText" : "Text" };
+            return new DataFormTextItem { Editor = dataType == DataType.MultilineText ? "MultilineText" : "Text",
+                KeyBoard = dataType == DataType.PhoneNumber ? Keyboard.Telephone : Keyboard.Default };
         }
     }
 }

@@ -1,6 +1,7 @@
-// Stands in for Syncfusion.SfChart.XForms: SfChart with its legend, axes and line series bound to data.
+// Stands in for Syncfusion.SfChart.XForms: SfChart with its legend, axes and line series, each with the points of its data.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Syncfusion.Licensing;
 using Xamarin.Forms;
 
@@ -44,6 +45,18 @@ namespace Syncfusion.SfChart.XForms
         public double Interval { get => (double)GetValue(IntervalProperty); set => SetValue(IntervalProperty, value); }
     }
 
+    public class ChartDataPoint
+    {
+        public ChartDataPoint(object xValue, double yValue)
+        {
+            XValue = xValue;
+            YValue = yValue;
+        }
+
+        public object XValue { get; set; }
+        public double YValue { get; set; }
+    }
+
     public class ChartSeries : BindableObject
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ChartSeries));
@@ -52,6 +65,10 @@ namespace Syncfusion.SfChart.XForms
         public string XBindingPath { get; set; }
         public string YBindingPath { get; set; }
         public string Label { get; set; }
+
+        // The points the series plots now: x and y read from each item through the binding paths.
+        public List<ChartDataPoint> Points => (ItemsSource ?? new object[0]).Cast<object>().Select(item => new ChartDataPoint(
+            item.GetType().GetProperty(XBindingPath).GetValue(item), System.Convert.ToDouble(item.GetType().GetProperty(YBindingPath).GetValue(item)))).ToList();
     }
 
     public class LineSeries : ChartSeries

@@ -23,6 +23,8 @@ namespace MyCar.Droid.Tests
 			var dir = AppContext.BaseDirectory;
 			var context = new AssemblyLoadContext(null);
 			context.Resolving += (c, name) => File.Exists(Path.Combine(dir, name.Name + ".dll")) ? c.LoadFromAssemblyPath(Path.Combine(dir, name.Name + ".dll")) : null;
+			// loaded by path, or the default context shares the fleet service (it is on the test's own path) among phones
+			context.LoadFromAssemblyPath(Path.Combine(dir, "Autolog.dll"));
 			var app = context.LoadFromAssemblyPath(Path.Combine(dir, "MyCar.Droid.dll"));
 			var type = context.LoadFromAssemblyPath(Path.Combine(dir, "Mono.Android.dll")).GetType("Android.Phone.Phone");
 			phone = type.GetMethod("Start").Invoke(null, new object[] { app, DataDir });

@@ -31,10 +31,10 @@ namespace MyCar.Models
             get => _barnd;
             set
             {
-                // Clearing the cached image makes CarImage fall back to the logo URL derived from
-                // the new brand.
-                CarImage = null;
                 SetProperty(ref _barnd, value);
+                // Bound images re-read CarImage, which falls back to the logo URL derived from
+                // the new brand.
+                RaisePropertyChanged(nameof(CarImage));
             }
         }
 
@@ -58,7 +58,7 @@ namespace MyCar.Models
         private string _image;
         [JsonIgnore]
         [Display(AutoGenerateField = false)]
-        public string CarImage { get => _image ?? ImageURL(Brand); set => SetProperty(ref _image, value); }
+        public string CarImage { get => _image ?? (Brand == null ? null : ImageURL(Brand)); set => SetProperty(ref _image, value); }
         /// <summary>
         /// Spaces become hyphens. For example, "Land Rover" gives LOGO_URL + "Land-Rover-logo.png".
         /// </summary>

@@ -125,7 +125,7 @@ namespace MyCar.Models
                 {
                     // The odometer is truncated to a whole number, for example "1234.9" becomes
                     // "1234".
-                    SetProperty(ref _odometer, Convert.ToInt64(Convert.ToDouble(value)).ToString());
+                    SetProperty(ref _odometer, Convert.ToInt64(Math.Truncate(Convert.ToDouble(value))).ToString());
                 }
                 else
                 {
@@ -172,8 +172,8 @@ namespace MyCar.Models
             get 
             { 
                 // This is recomputed on every read, with two decimals, for example "Amount: 5.50".
-                // A non-numeric Amount throws here; a null Amount gives 0.00.
-                _price = AppResources.Amount + ": " + string.Format("{0:0.00}", Convert.ToDouble(Amount)); 
+                // A non-numeric or null Amount gives 0.00.
+                _price = AppResources.Amount + ": " + string.Format("{0:0.00}", Globals.IsNumeric(Amount) ? Convert.ToDouble(Amount) : 0); 
                 return _price; 
             }
             set => SetProperty(ref _price, value);

@@ -46,11 +46,11 @@ namespace MyCar.Models
             get { return _item; }
             set
             {
+                  SetProperty(ref _item, value); 
+
                  // Setting StrItem raises a change notification, so bound labels re-read the
                  // getter, which rebuilds the text from the new Item.
                  StrItem="";
-
-                  SetProperty(ref _item, value); 
             }
         }
 
@@ -93,7 +93,7 @@ namespace MyCar.Models
                 if (Globals.IsNumeric(value) && value.Length <= 10)
                 {
                     // Odometer is truncated to a whole number: "1234.9" becomes "1234".
-                    SetProperty(ref _odometer, Convert.ToInt64((Convert.ToDouble(value))).ToString());
+                    SetProperty(ref _odometer, Convert.ToInt64(Math.Truncate(Convert.ToDouble(value))).ToString());
                 }
                 else
                 {
@@ -169,9 +169,9 @@ namespace MyCar.Models
         {
             get { 
 
-                // Converts Odometer again, so it throws if Odometer is null or not numeric; the
-                // setter value is ignored.
-                _strOdometer=AppResources.Odometer+": "+Convert.ToInt64((Convert.ToDouble(Odometer))).ToString();
+                // Converts Odometer again (0 when it is null or not numeric); the setter value is
+                // ignored.
+                _strOdometer=AppResources.Odometer+": "+Convert.ToInt64(Globals.IsNumeric(Odometer) ? Convert.ToDouble(Odometer) : 0).ToString();
                 return _strOdometer;
             }
             set { SetProperty(ref _strOdometer, value); }
@@ -185,7 +185,7 @@ namespace MyCar.Models
         {
             get {
                 // Formats cost with two decimals, e.g. "12.5" shows as "<Amount>: 12.50".
-                _price = AppResources.Amount + ": " + Convert.ToDouble(Cost).ToString("0.00");
+                _price = AppResources.Amount + ": " + (Globals.IsNumeric(Cost) ? Convert.ToDouble(Cost) : 0).ToString("0.00");
                 return _price; }
             set
                 

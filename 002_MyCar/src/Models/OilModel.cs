@@ -85,7 +85,7 @@ namespace MyCar.Models
                 {
 
                     // Truncates to a whole number, e.g. "98765.7" becomes "98765".
-                    SetProperty(ref _odometer, Convert.ToInt64(Convert.ToDouble(value)).ToString());
+                    SetProperty(ref _odometer, Convert.ToInt64(Math.Truncate(Convert.ToDouble(value))).ToString());
                 }
                 else
                 {
@@ -185,8 +185,8 @@ namespace MyCar.Models
             get
             {
 
-                // Throws if Odometer is null or non-numeric when the label is read.
-                _strOdometer = AppResources.Odometer + ": " + Convert.ToInt64((Convert.ToDouble(Odometer))).ToString();
+                // A null or non-numeric Odometer shows as 0.
+                _strOdometer = AppResources.Odometer + ": " + Convert.ToInt64(Globals.IsNumeric(Odometer) ? Convert.ToDouble(Odometer) : 0).ToString();
                 return _strOdometer;
             }
             set { SetProperty(ref _strOdometer, value); }
@@ -200,7 +200,7 @@ namespace MyCar.Models
             get { 
             
                 // Shows the amount with two decimals, e.g. "4" becomes "4.00".
-                _price = AppResources.Amount + ": " + Convert.ToDouble(Amount).ToString("0.00");
+                _price = AppResources.Amount + ": " + (Globals.IsNumeric(Amount) ? Convert.ToDouble(Amount) : 0).ToString("0.00");
                 return _price; }
             set
             { SetProperty(ref _price, value); }

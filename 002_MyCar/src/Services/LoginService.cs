@@ -71,7 +71,7 @@ namespace MyCar.Services
             {
                 HttpClient client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
-                var response = JsonConvert.DeserializeObject<GoogleModel>(await client.GetStringAsync("https://www.googleapis.com/oauth2/v1/userinfo?alt=json"));
+                var response = JsonConvert.DeserializeObject<GoogleModel>(await client.GetStringAsync(Globals.GOOGLE_USERINFO_URL + "?alt=json"));
                 return new FacebookModel() { ID = response.id, Email = response.email, Token = accessToken };
             }
             catch (Exception ex)

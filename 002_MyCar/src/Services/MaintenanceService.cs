@@ -146,7 +146,7 @@ namespace MyCar.Services
             catch (Exception ex)
             {
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
-                return new OdometerModel();
+                return new OdometerModel { Actual = new List<MaintenanceModel>(), Expected = new List<MaintenanceModel>() };
             }
         }
     }

@@ -44,7 +44,7 @@ namespace MyCar.ViewModels
             MenuItems = new ObservableCollection<MasterPageItem>();
             IsActive = true;
 
-            MenuItems.Add(new MasterPageItem() { Icon = "ic_home", PageName = "Main" ,Title=AppResources.Home });
+            MenuItems.Add(new MasterPageItem() { Icon = "ic_home", PageName = "" ,Title=AppResources.Home });
             MenuItems.Add(new MasterPageItem() { Icon = "ic_car", PageName = "CarPage" , Title = AppResources.Cars});
             MenuItems.Add(new MasterPageItem() { Icon = "ic_gas", PageName = "GasPage", Title = AppResources.Gas });
             MenuItems.Add(new MasterPageItem() { Icon = "ic_oil", PageName = "OilPage", Title = AppResources.Oil });
@@ -118,6 +118,7 @@ namespace MyCar.ViewModels
                     Settings.Email = "";
                     Settings.Password = "";
                     await NavigationService.NavigateAsync(new Uri("/StartPage", UriKind.Absolute));
+                    return;
                 }
                 else
                 {

@@ -180,8 +180,8 @@ namespace MyCar.ViewModels
             UserDialogs.Instance.HideLoading();
             Total = TotalGas + TotalOil + TotalMaintenance;
             // Integer division gives eight steps, for example a MaxAmount of 100 gives an Interval
-            // of 12; any MaxAmount below 8 gives an Interval of 0.
-            Interval = MaxAmount / 8;
+            // of 12; a MaxAmount below 8 gives an Interval of 1.
+            Interval = Math.Max(1, MaxAmount / 8);
         }
         /// <summary>
         /// Adds each record's amount to the point whose label matches its month or day; records
@@ -196,32 +196,29 @@ namespace MyCar.ViewModels
                 foreach (var item in GasList)
                 {
                     DateTime dt = Convert.ToDateTime(item.Date);
-                    // Matching on the month number alone merges the same month from different
-                    // years, for example March of two years both land on "3".
-                    var result = LineData1.Where(x => x.Name == dt.Month.ToString()).FirstOrDefault();
+                    // Months are labelled month/year, so the same month of different years stays apart.
+                    var result = LineData1.Where(x => x.Name == dt.Month + "/" + dt.Year).FirstOrDefault();
                     if (result != null)
                         result.Value += Convert.ToDouble(item.Amount);
                 }
                 foreach (var item in OilList)
                 {
                     DateTime dt = Convert.ToDateTime(item.Date);
-                    var result = LineData2.Where(x => x.Name == dt.Month.ToString()).FirstOrDefault();
+                    var result = LineData2.Where(x => x.Name == dt.Month + "/" + dt.Year).FirstOrDefault();
                     if (result != null)
                         result.Value += Convert.ToDouble(item.Amount);
                 }
                 foreach (var item in MaintenanceList)
                 {
                     DateTime dt = Convert.ToDateTime(item.Date);
-                    var result = LineData3.Where(x => x.Name == dt.Month.ToString()).FirstOrDefault();
+                    var result = LineData3.Where(x => x.Name == dt.Month + "/" + dt.Year).FirstOrDefault();
                     if (result != null)
                         result.Value += Convert.ToDouble(item.Cost);
                 }
             }
             else
             {
-                // The day branch reads the lists on ApplicationData.Instance rather than the lists
-                // passed in, so the passed lists are unused in this branch.
-                foreach (var item in ApplicationData.Instance.GasList)
+                foreach (var item in GasList)
                 {
                     DateTime dt = Convert.ToDateTime(item.Date);
                     // Day labels are the day-of-month only, so the match depends on the range
@@ -230,14 +227,14 @@ namespace MyCar.ViewModels
                     if (result != null)
                         result.Value += Convert.ToDouble(item.Amount);
                 }
-                foreach (var item in ApplicationData.Instance.OilList)
+                foreach (var item in OilList)
                 {
                     DateTime dt = Convert.ToDateTime(item.Date);
                     var result = LineData2.Where(x => x.Name == dt.Day.ToString()).FirstOrDefault();
                     if (result != null)
                         result.Value += Convert.ToDouble(item.Amount);
                 }
-                foreach (var item in ApplicationData.Instance.MaintenanceList)
+                foreach (var item in MaintenanceList)
                 {
                     DateTime dt = Convert.ToDateTime(item.Date);
                     var result = LineData3.Where(x => x.Name == dt.Day.ToString()).FirstOrDefault();
@@ -287,13 +284,12 @@ namespace MyCar.ViewModels
                 }
                 else
                 {
-                    // Loops over month numbers only, so a range crossing a year end, such as Nov
-                    // to Feb, adds no points at all.
-                    for (var i = sDate.Month; i <= eDate.Month; i++)
+                    // One point per calendar month of the range, across year ends too.
+                    for (var i = new DateTime(sDate.Year, sDate.Month, 1); i <= eDate; i = i.AddMonths(1))
                     {
-                        LineData1.Add(new ChartDataModel(i.ToString(), 0));
-                        LineData2.Add(new ChartDataModel(i.ToString(), 0));
-                        LineData3.Add(new ChartDataModel(i.ToString(), 0));
+                        LineData1.Add(new ChartDataModel(i.Month + "/" + i.Year, 0));
+                        LineData2.Add(new ChartDataModel(i.Month + "/" + i.Year, 0));
+                        LineData3.Add(new ChartDataModel(i.Month + "/" + i.Year, 0));
                     }
                     FillData(true, GasList, OilList, MaintenanceList);
                 }
