@@ -60,13 +60,14 @@ namespace Android.Phone
 			var prev = SynchronizationContext.Current;
 			Ui = Thread.CurrentThread;
 			SynchronizationContext.SetSynchronizationContext(UiContext.Instance);
+			while (Run()) { }
 			Safe(command);
 			var all = Stopwatch.StartNew();
 			var quiet = Stopwatch.StartNew();
 			while (true)
 			{
 				if (Run()) { quiet.Restart(); continue; }
-				if ((quiet.ElapsedMilliseconds >= quietMs && UiContext.ops == 0) || all.ElapsedMilliseconds >= maxMs) break;
+				if ((quiet.ElapsedMilliseconds >= quietMs && UiContext.ops == 0 && ThreadPool.PendingWorkItemCount == 0) || all.ElapsedMilliseconds >= maxMs) break;
 				Thread.Sleep(10);
 			}
 			SynchronizationContext.SetSynchronizationContext(prev);

@@ -64,7 +64,7 @@ namespace Android.Phone
 					case "screen": break;
 					default: Droid.Note("Commands: tap X | hold X | type X text | done X | item X n | back | wait s | scan text | push title|text | drag n lat,lon | picture | quit"); break;
 				}
-			}, quiet, System.Math.Max(quiet, 2000));
+			}, quiet, System.Math.Max(quiet, 5000));
 			return Screen();
 		}
 

@@ -99,8 +99,8 @@ namespace FormsPhone
 			var quiet = Stopwatch.StartNew();
 			while (all.ElapsedMilliseconds < 5000)
 			{
-				if (!ui.Idle || HttpWatch.InFlight > 0) quiet.Restart();
-				else if (quiet.ElapsedMilliseconds >= 50) return;
+				if (!ui.Idle || HttpWatch.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0) quiet.Restart();
+				else if (quiet.ElapsedMilliseconds >= 100) return;
 				Thread.Sleep(5);
 			}
 		}
