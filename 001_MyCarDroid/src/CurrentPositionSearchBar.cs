@@ -27,17 +27,7 @@ namespace MyCar.Droid
 
         public Vehicle SelectedVehicle { get; private set; }
 
-        public CurrentPositionSearchBar(Context context) : base(context)
-        {
-            init();
-        }
-
         public CurrentPositionSearchBar(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-            init();
-        }
-
-        public CurrentPositionSearchBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
             init();
         }

@@ -18,17 +18,7 @@ namespace MyCar.Droid
 
         public int SelectedIndex { get; private set; }
 
-        public CustomTabBar(Context context) : base(context)
-        {
-            Orientation = Orientation.Horizontal;
-        }
-
         public CustomTabBar(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-            Orientation = Orientation.Horizontal;
-        }
-
-        public CustomTabBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
             Orientation = Orientation.Horizontal;
         }

@@ -65,11 +65,6 @@ namespace MyCar.Droid
             init();
         }
 
-        public EcoBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-            init();
-        }
-
         private void init()
         {
             Orientation = Orientation.Horizontal;

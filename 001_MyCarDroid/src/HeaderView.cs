@@ -47,11 +47,6 @@ namespace MyCar.Droid
             init();
         }
 
-        public HeaderView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-            init();
-        }
-
         private void init()
         {
             Orientation = Orientation.Horizontal;

@@ -40,17 +40,7 @@ namespace MyCar.Droid
             set { BtnAdd.Visibility = value ? ViewStates.Visible : ViewStates.Gone; }
         }
 
-        public SearchBar(Context context) : base(context)
-        {
-            init();
-        }
-
         public SearchBar(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-            init();
-        }
-
-        public SearchBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
             init();
         }
