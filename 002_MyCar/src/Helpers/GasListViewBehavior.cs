@@ -1,44 +1,22 @@
 using MyCar.Languages;
 using MyCar.ViewModels;
 using MyCar.Views;
-using Syncfusion.ListView.XForms;
-using Xamarin.Forms;
 
 namespace MyCar.Helpers
 {
 	/// <summary>
 	/// Opens the tapped record for editing in GasDataForm.
 	/// </summary>
-	public class GasListViewBehavior : Behavior<SfListView>
+	public class GasListViewBehavior : RecordListViewBehavior
 	{
-		SfListView listView;
-
-		protected override void OnAttachedTo(SfListView bindable)
-		{
-			listView = bindable;
-			listView.ItemTapped += OnItemTapped;
-			base.OnAttachedTo(bindable);
-		}
-
-		/// <summary>
-		/// The form shares the list's GasViewModel, so the record and the delete button set here are what
-		/// the form shows.
-		/// </summary>
-		void OnItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
+		protected override void Open(object item)
 		{
 			var viewModel = listView.BindingContext as GasViewModel;
-			viewModel.SelectedItem = e.ItemData as Models.GasModel;
+			viewModel.SelectedItem = item as Models.GasModel;
 			viewModel.IsVisible = viewModel.SelectedItem.GasType == "9";
 			viewModel.IsVisibleDelete = true;
 			viewModel.IsEditOrAdd = true;
 			listView.Navigation.PushAsync(new GasDataForm() { BindingContext = viewModel, Title = AppResources.Gas + " - " + ApplicationData.Instance.SelectedCar.Name });
-		}
-
-		protected override void OnDetachingFrom(BindableObject bindable)
-		{
-			listView.ItemTapped -= OnItemTapped;
-			(listView.BindingContext as GasViewModel).IsEditOrAdd = false;
-			base.OnDetachingFrom(bindable);
 		}
 	}
 }

@@ -1,43 +1,21 @@
 using MyCar.Languages;
 using MyCar.ViewModels;
 using MyCar.Views;
-using Syncfusion.ListView.XForms;
-using Xamarin.Forms;
 
 namespace MyCar.Helpers
 {
 	/// <summary>
 	/// Opens the tapped record for editing in MaintenanceDataForm.
 	/// </summary>
-	public class MaintenanceListViewBehavior : Behavior<SfListView>
+	public class MaintenanceListViewBehavior : RecordListViewBehavior
 	{
-		SfListView listView;
-
-		protected override void OnAttachedTo(SfListView bindable)
-		{
-			listView = bindable;
-			listView.ItemTapped += OnItemTapped;
-			base.OnAttachedTo(bindable);
-		}
-
-		/// <summary>
-		/// The form shares the list's MaintenancePageViewModel, so the record and the delete button set here are what
-		/// the form shows.
-		/// </summary>
-		void OnItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
+		protected override void Open(object item)
 		{
 			var viewModel = listView.BindingContext as MaintenancePageViewModel;
-			viewModel.SelectedItem = e.ItemData as Models.MaintenanceModel;
+			viewModel.SelectedItem = item as Models.MaintenanceModel;
 			viewModel.IsVisibleDelete = true;
 			viewModel.IsEditOrAdd = true;
 			listView.Navigation.PushAsync(new MaintenanceDataForm() { BindingContext = viewModel, Title = AppResources.Maintenance + " - " + ApplicationData.Instance.SelectedCar.Name });
-		}
-
-		protected override void OnDetachingFrom(BindableObject bindable)
-		{
-			listView.ItemTapped -= OnItemTapped;
-			(listView.BindingContext as MaintenancePageViewModel).IsEditOrAdd = false;
-			base.OnDetachingFrom(bindable);
 		}
 	}
 }
