@@ -73,6 +73,7 @@ namespace MyCar.Tests
 
         [Theory]
         [InlineData("Gas", "item GasTypeStr 1;type PricePerLiter 2;type Amount abc", "Please enter a valid number.")]
+        [InlineData("Gas", "item GasTypeStr 1;type PricePerLiter 2", "Please enter a valid number.")] // Amount left empty
         [InlineData("Gas", "item GasTypeStr 1;type PricePerLiter 2;type Amount 1234567890", "Password Must be 6 Character")]
         [InlineData("Maintenance", "type Item Brakes;type Odometer 100;type Cost -5", "Are you sure you want to move to the next step?")]
         [InlineData("Maintenance", "type Odometer 100;type Cost 5;type Item", "Required")]

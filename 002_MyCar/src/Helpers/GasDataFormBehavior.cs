@@ -65,7 +65,7 @@ namespace MyCar.Helpers
                 // Amount and PricePerLiter are rejected unless Globals.IsNumeric accepts their
                 // text. The numeric keyboard does not stop every non-numeric entry, so this check
                 // is still needed.
-                bool isadjust = Globals.IsNumeric(e.Value.ToString());
+                bool isadjust = Globals.IsNumeric(e.Value?.ToString());
 
                 if (isadjust==false)
                 {
@@ -75,7 +75,7 @@ namespace MyCar.Helpers
             }
             else if (e.PropertyName == "PricePerLiter")
             {
-                bool isadjust = Globals.IsNumeric(e.Value.ToString());
+                bool isadjust = Globals.IsNumeric(e.Value?.ToString());
                 if (isadjust == false)
                 {
                     e.IsValid = false;

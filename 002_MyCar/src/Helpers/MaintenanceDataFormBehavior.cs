@@ -46,7 +46,7 @@ namespace MyCar.Helpers
 		{
 			if (e.PropertyName.Equals("Cost"))
 			{
-				if (!Globals.IsNumeric(e.Value.ToString()))
+				if (!Globals.IsNumeric(e.Value?.ToString()))
 				{
 					e.IsValid = false;
 					e.ErrorMessage = AppResources.AlertMsg;
@@ -54,7 +54,7 @@ namespace MyCar.Helpers
 			}
 			else if (e.PropertyName.Equals("Odometer"))
 			{
-				if (!Globals.IsNumeric(e.Value.ToString()))
+				if (!Globals.IsNumeric(e.Value?.ToString()))
 				{
 					e.IsValid = false;
 					e.ErrorMessage = AppResources.AlertMsg;

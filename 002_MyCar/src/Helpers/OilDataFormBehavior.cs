@@ -48,7 +48,7 @@ namespace MyCar.Helpers
 		{
 			if (e.PropertyName.Equals("Amount"))
 			{
-				if (!Globals.IsNumeric(e.Value.ToString()))
+				if (!Globals.IsNumeric(e.Value?.ToString()))
 				{
 					e.IsValid = false;
 					e.ErrorMessage = AppResources.AlertMsg;
@@ -56,7 +56,7 @@ namespace MyCar.Helpers
 			}
 			else if (e.PropertyName.Equals("Distance"))
 			{
-				if (!Globals.IsNumeric(e.Value.ToString()))
+				if (!Globals.IsNumeric(e.Value?.ToString()))
 				{
 					e.IsValid = false;
 					e.ErrorMessage = AppResources.AlertMsg;
@@ -64,7 +64,7 @@ namespace MyCar.Helpers
 			}
 			else if (e.PropertyName.Equals("Odometer"))
 			{
-				if (!Globals.IsNumeric(e.Value.ToString()))
+				if (!Globals.IsNumeric(e.Value?.ToString()))
 				{
 					e.IsValid = false;
 					e.ErrorMessage = AppResources.AlertMsg;
