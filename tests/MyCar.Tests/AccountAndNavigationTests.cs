@@ -125,14 +125,15 @@ namespace MyCar.Tests
         }
 
         [Fact]
-        public void ChangeLanguageAsksThenTurnsTheFlowDirection()
+        public void ChangeLanguageAsksThenTurnsTheFlowDirectionAndTheTexts()
         {
             Register();
             Assert.DoesNotContain("rtl", Do("tap Menu", "tap Change Language", "tap No"));
 
-            Assert.Contains("Main \"My Car\" [rtl]", Do("tap Change Language", "tap Yes"));
-            Assert.Contains("Main \"My Car\" [rtl]", Restart());
-            Assert.DoesNotContain("rtl", Do("tap Menu", "tap Change Language", "tap Yes"));
+            Assert.Contains("Main \"سيارتي\" [rtl]", Do("tap Change Language", "tap Yes"));
+            Assert.Contains("Main \"سيارتي\" [rtl]", Restart());
+            Assert.DoesNotContain("rtl", Do("tap القائمة", "tap تغيير اللغة", "tap نعم"));
+            Assert.Contains("Main \"My Car\"", phone.Screen());
         }
 
         [Fact]
