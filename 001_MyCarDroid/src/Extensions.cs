@@ -88,7 +88,7 @@ namespace MyCar.Droid
     {
         /// <summary>
         /// A pending SetStart or SetStop becomes Confirmed whatever the vehicle state. Any other
-        /// state leaves the alarm state as it is.
+        /// state gives -1, which is not a named value.
         /// </summary>
         public static StartStopNotifyState ChangeState(this StartStopNotifyState alarmState, VehicleState state)
         {
@@ -104,7 +104,7 @@ namespace MyCar.Droid
             {
                 return StartStopNotifyState.SetStop;
             }
-            return alarmState;
+            return (StartStopNotifyState)(-1);
         }
         public static string GetAddress(this Area area)
         {

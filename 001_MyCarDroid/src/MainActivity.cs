@@ -350,6 +350,7 @@ namespace MyCar.Droid
 					newFragment = new FragmentRouteReport();
 					break;
 				case Resource.Id.fragment_vat_report:
+					TTools.Log.Logs.Log(TTools.Log.Logs.LogLevel.ERROR, new NullReferenceException());
 					newFragment = new FragmentVATReport();
 					break;
 				case Resource.Id.fragment_parameter_graph:
