@@ -36,7 +36,7 @@ namespace MyCar.Shared
         public StartStopNotifyState AlarmState { get; private set; } = StartStopNotifyState.unchecked_;
 
         /// <summary>
-        /// Setting another vehicle drops the old status and alarm and starts polling the new one.
+        /// Setting another vehicle drops the old status, alarm and timer and starts polling the new one.
         /// </summary>
         public int VehicleID
         {
@@ -51,6 +51,7 @@ namespace MyCar.Shared
                 ArmedState = null;
                 AlarmState = StartStopNotifyState.unchecked_;
                 Owner.AlarmStateChanged(AlarmState);
+                Owner.VehicleStateTimerChanged("");
                 Start();
             }
         }

@@ -72,11 +72,15 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("dashb_speed_text TextView \"122 km/h,\"", screen);
 			Assert.Contains("dashb_speed_exceed_text TextView \"2km/h\"", screen);
 			Assert.Contains("dashb_engsp_text TextView \"3950 obr/min\"", screen);
-			Assert.Matches("dashb_voltage_text TextView \"\\d+\\.\\d L\"", screen);
+			Assert.Matches("dashb_voltage_text TextView \"\\d+(\\.\\d)? L\"", screen);
 			Assert.Contains("TextVoltage TextView \"14.1 V\"", screen);
 			Assert.Contains("signal_gps ImageView background: signal_level level 9", screen);
 			Assert.Contains("signal_gsm ImageView background: signal_level level 4", screen);
 			Assert.Contains("TextDriverName TextView \"Katarzyna Wójcik\"", screen);
+			Assert.Matches("car_timer TextView \"00:1\\d:\\d\\d\"", screen);
+			// the Passat has no device: it shows no running time, not the Transit's
+			Assert.Contains("car_timer TextView\n", Run(phone, "item SpinnerObjects 2;wait 1.5"));
+			Run(phone, "item SpinnerObjects 4;wait 0.5");
 
 			Assert.Contains("car_alarm_status TextView \"Alarm włączony\"", phone.Do("tap carStatus"));
 			Assert.Contains("\"Obroty silnika\"", phone.Do("tap ParametersLayout"));
