@@ -25,7 +25,8 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("\"110 km/h\"", list);
 			Assert.Contains("\"110 km/h\"\n        vehicle TextView \"Sprinter 1\"\n        type ImageView image: notificationButton", list);
 
-			list = Run(phone, "tap 11.5 V", "tap btnCancel");
+			Assert.Contains("btnCancel TextView \"Usuń\"", phone.Do("tap 11.5 V"));
+			list = phone.Do("tap btnCancel");
 			Assert.DoesNotContain("11.5 V", list);
 			Assert.Contains("triggerList ListView 6 items", list);
 		}
