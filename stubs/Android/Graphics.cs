@@ -270,7 +270,12 @@ namespace Android.Text
 	{
 		readonly string s;
 		public SpannableString(string source) { s = source ?? ""; }
-		public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) { }
+		// as on Android, a span must lie within the text
+		public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
+		{
+			if (start < 0 || end > s.Length || end < start)
+				throw new IndexOutOfBoundsException();
+		}
 		public override string ToString() => s;
 		public IEnumerator<char> GetEnumerator() => s.GetEnumerator();
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => s.GetEnumerator();

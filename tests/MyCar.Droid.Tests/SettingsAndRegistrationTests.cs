@@ -127,8 +127,9 @@ namespace MyCar.Droid.Tests
 			var phone = new TestPhone();
 			var screen = RegistrationStep1(phone, "Zielbud", "REG-301-555");
 			Assert.Contains("editLogin EditText \"ezielinska\"", screen);
-			screen = Run(phone, "type editPhone 600700800", "type editPassword Ewa#2025", "type editEmail ewa@zielbud.pl", "done editEmail", "tap buttonNext",
-				"item spinnerBrand 1", "item spinnerModel 1", "item spinnerYear 3", "type editTextRegistarationNumber WX 5555E", "tap buttonNext");
+			screen = Run(phone, "type editPhone 600700800", "type editPassword Ewa#2025", "type editEmail ewa@zielbud.pl", "done editEmail", "tap buttonNext");
+			Assert.Contains("nie możesz znaleźć modelu, dotknij tutaj.\"", screen);
+			screen = Run(phone, "item spinnerBrand 1", "item spinnerModel 1", "item spinnerYear 3", "type editTextRegistarationNumber WX 5555E", "tap buttonNext");
 			Assert.Contains("Rejestracja zakończona", screen);
 			Assert.Contains("Pojazd: Ford Transit VIII 2016 WX 5555E", screen);
 
