@@ -103,6 +103,7 @@ namespace MyCar.Droid
 			FindViewById(Resource.Id.ibNotifications).SetOnClickListener(this);
 			FindViewById(Resource.Id.ibSendFeedback).SetOnClickListener(this);
 			FindViewById(Resource.Id.ibMessage).SetOnClickListener(this); 
+			FindViewById(Resource.Id.tvLogout).SetOnClickListener(this);
 
 			FindViewById(Resource.Id.tvCEO).Click += (sender, e) => {
 
@@ -382,6 +383,7 @@ namespace MyCar.Droid
 						CacheMgr.Logout();
 						CacheMgr.PauseBackgroundThread();
 						IsLoggedIn = false;
+						LoginActivity.AfterRelogin = true;
 						Finish();
 						StartActivity(Intent);
 					});

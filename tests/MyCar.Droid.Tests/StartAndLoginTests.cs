@@ -134,10 +134,13 @@ namespace MyCar.Droid.Tests
 		public void LogoutOpensTheLoginScreenAndBackTwiceCloses()
 		{
 			var phone = TestPhone.LoggedIn();
-			var screen = phone.Do("hold tvLogout");
+			Assert.Contains("Czy na pewno wylogować?", phone.Do("tap tvLogout"));
+			var screen = phone.Do("tap Tak");
 			Assert.Contains("== LoginActivity ==", screen);
 			Assert.Contains("editLogin EditText \"jan.kowalski\"", screen);
 
+			phone.Do("tap btnLogin");
+			Assert.Contains("== LoginActivity ==", phone.Do("hold tvLogout"));
 			phone.Do("tap btnLogin");
 			Assert.Contains("Toast: Naciśnij ponownie", phone.Do("back"));
 			Assert.Contains("== (closed) ==", phone.Do("back"));
