@@ -668,6 +668,10 @@ namespace MyCar.Droid
                     return "Czwartek";
                 case TriggerStartCar.EDaysOptions.Friday:
                     return "Piątek";
+                case TriggerStartCar.EDaysOptions.Saturday:
+                    return "Sobota";
+                case TriggerStartCar.EDaysOptions.Sunday:
+                    return "Niedziela";
                 case TriggerStartCar.EDaysOptions.Weekend:
                     return "Weekend";
                 case TriggerStartCar.EDaysOptions.AllDays:

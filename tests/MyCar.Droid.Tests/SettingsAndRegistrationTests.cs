@@ -38,7 +38,7 @@ namespace MyCar.Droid.Tests
 			Rules(phone);
 			string[][] editors =
 			{
-				new[] { "tap notownerride_notification_edit_dayOfWeek_value", "tap Piątek", "tap notownerride_notification_edit_saveLabel" },
+				new[] { "tap notownerride_notification_edit_dayOfWeek_value", "tap Sobota", "tap notownerride_notification_edit_saveLabel" },
 				new[] { "tap leave_area_notification_edit_area_button", "type input_label_popup_edit Radom", "tap OK", "tap leave_area_notification_edit_saveLabel" },
 				new[] { "tap leave_area_notification_edit_area_button", "type input_label_popup_edit Kutno", "tap OK", "tap leave_area_notification_edit_saveLabel" },
 				new[] { "tap button_person", "item list 2", "tap button_save" },
@@ -55,7 +55,7 @@ namespace MyCar.Droid.Tests
 				list = Run(phone, new[] { "tap search_bar_add_btn", "item x " + i }.Concat(editors[i]).ToArray());
 
 			Assert.Contains("triggerList ListView 18 items", list);
-			foreach (var text in new[] { "Piątek g.8:00 - 15:59", "Wjazd do miejscowości\"\n        not_desc TextView \"Radom", "Wyjazd z miejscowości\"\n        not_desc TextView \"Kutno",
+			foreach (var text in new[] { "Sobota g.8:00 - 15:59", "Wjazd do miejscowości\"\n        not_desc TextView \"Radom", "Wyjazd z miejscowości\"\n        not_desc TextView \"Kutno",
 				"Przekroczenie prędkości o 20 km/h\"\n        not_desc TextView \"Anna Nowak", "Przekroczenie prędkości o 50 km/h", "\"90 km/h\"", "Wszystkie osoby: Magazyn Łódź",
 				"\"12.5 V\"", "Brak sygnału GPS", "Holowanie" })
 				Assert.Contains(text, list);
