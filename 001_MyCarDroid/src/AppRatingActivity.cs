@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Preferences;
-using Android.Widget;
 
 namespace MyCar.Droid
 {
@@ -42,11 +41,9 @@ namespace MyCar.Droid
         {
             base.OnCreate(savedInstanceState);
 
-            var layout = new LinearLayout(this) { Orientation = Orientation.Vertical };
-            layout.AddView(new TextView(this) { Text = "Czy podoba Ci się aplikacja MyCar? Oceń ją lub napisz nam, co możemy poprawić.", TextSize = 18 });
+            SetContentView(Resource.Layout.app_rating);
 
-            var btnRate = new Button(this) { Text = "Oceń w sklepie" };
-            btnRate.Click += (sender, e) =>
+            FindViewById(Resource.Id.btnAppRatingRate).Click += (sender, e) =>
             {
                 Answered();
                 try
@@ -58,10 +55,8 @@ namespace MyCar.Droid
                     StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://play.google.com/store/apps/details?id=" + PackageName)));
                 }
             };
-            layout.AddView(btnRate);
 
-            var btnFeedback = new Button(this) { Text = "Napisz opinię" };
-            btnFeedback.Click += (sender, e) =>
+            FindViewById(Resource.Id.btnAppRatingFeedback).Click += (sender, e) =>
             {
                 Answered();
                 Intent emailIntent = new Intent(Intent.ActionSend);
@@ -70,13 +65,8 @@ namespace MyCar.Droid
                 emailIntent.SetType("message/rfc822");
                 StartActivity(emailIntent);
             };
-            layout.AddView(btnFeedback);
 
-            var btnLater = new Button(this) { Text = "Nie teraz" };
-            btnLater.Click += (sender, e) => { Answered(); };
-            layout.AddView(btnLater);
-
-            SetContentView(layout);
+            FindViewById(Resource.Id.btnAppRatingLater).Click += (sender, e) => { Answered(); };
         }
 
         void Answered()

@@ -32,13 +32,9 @@ namespace MyCar.Droid
             IdVehicle = PreferenceManager.GetDefaultSharedPreferences(Activity).GetInt("vehicle", 0);
             var vehicle = CacheMgr.GetVehicle(IdVehicle);
 
-            var scroll = new ScrollView(Activity);
-            ParamsLayout = new LinearLayout(Activity) { Orientation = Orientation.Vertical };
-            scroll.AddView(ParamsLayout);
-
-            var header = new HeaderView(Activity);
-            header.Title = vehicle != null ? $"{vehicle.UniqName} {vehicle.RegistrationNr}" : Name;
-            ParamsLayout.AddView(header);
+            var fragment = inflater.Inflate(Resource.Layout.fragment_extended_parameters, container, false);
+            ParamsLayout = fragment.FindViewById<LinearLayout>(Resource.Id.ParamsLayout);
+            fragment.FindViewById<HeaderView>(Resource.Id.Header).Title = vehicle != null ? $"{vehicle.UniqName} {vehicle.RegistrationNr}" : Name;
 
             Params = CacheMgr.GetParams(IdVehicle)?.Params ?? new List<Parameter>();
             Rows.Clear();
@@ -49,10 +45,10 @@ namespace MyCar.Droid
                 ParamsLayout.AddView(row);
             }
             if (Params.Count == 0)
-                ParamsLayout.AddView(new TextView(Activity) { Text = "Brak parametrów" });
+                fragment.FindViewById(Resource.Id.lblNoParams).Visibility = ViewStates.Visible;
             else
                 GetValues();
-            return scroll;
+            return fragment;
         }
 
         void GetValues()

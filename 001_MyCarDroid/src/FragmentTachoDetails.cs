@@ -24,27 +24,21 @@ namespace MyCar.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var scroll = new ScrollView(Activity);
-            var layout = new LinearLayout(Activity) { Orientation = Orientation.Vertical };
-            scroll.AddView(layout);
-
-            var header = new HeaderView(Activity);
-            header.Title = ViewModel.VehicleName;
-            layout.AddView(header);
-
-            layout.AddView(new TextView(Activity) { Text = $"{ViewModel.Address}\n{ViewModel.CurrentStateTime}" });
-
-            AddSlot(layout, "Karta kierowcy 1", ViewModel.Slot1Model);
-            AddSlot(layout, "Karta kierowcy 2", ViewModel.Slot2Model);
-            return scroll;
+            var fragment = inflater.Inflate(Resource.Layout.fragment_tacho_details, container, false);
+            fragment.FindViewById<HeaderView>(Resource.Id.Header).Title = ViewModel.VehicleName;
+            fragment.FindViewById<TextView>(Resource.Id.lblTachoState).Text = $"{ViewModel.Address}\n{ViewModel.CurrentStateTime}";
+            AddSlot(fragment.FindViewById<LinearLayout>(Resource.Id.layoutSlot1), ViewModel.Slot1Model);
+            AddSlot(fragment.FindViewById<LinearLayout>(Resource.Id.layoutSlot2), ViewModel.Slot2Model);
+            return fragment;
         }
 
-        void AddSlot(LinearLayout layout, string title, TachoSlotViewModel slot)
+        // An empty slot hides its part of the layout; an occupied one gets the slot's statistics under its title.
+        void AddSlot(LinearLayout layout, TachoSlotViewModel slot)
         {
             if (slot.IsEmpty)
-                return;
-            layout.AddView(new TextView(Activity) { Text = title, TextSize = 18 });
-            layout.AddView(new TachoStatsView(Activity, slot, ViewModel.IdVehicle));
+                layout.Visibility = ViewStates.Gone;
+            else
+                layout.AddView(new TachoStatsView(Activity, slot, ViewModel.IdVehicle));
         }
     }
 }

@@ -27,14 +27,10 @@ namespace MyCar.Droid
 			((RegistarationActivity)Activity).SetNextBtnEnabled(true);
 			((RegistarationActivity)Activity).SetNextBtnFocus(true);
 
-			var layout = new LinearLayout(Activity) { Orientation = Orientation.Vertical };
-			layout.AddView(new TextView(Activity) { Text = "Rejestracja zakończona", TextSize = 22 });
-			layout.AddView(new TextView(Activity)
-			{
-				Text = $"Identyfikator klienta: {RegisterInformation.ClientId}\nLogin: {RegisterInformation.Login}\nPojazd: {RegisterInformation.CarDesc} {RegisterInformation.VehicleRegNum}\n\nNaciśnij \"Dalej\", aby się zalogować.",
-				TextSize = 16
-			});
-			return layout;
+			var fragment = inflater.Inflate(Resource.Layout.reg_step4, container, false);
+			fragment.FindViewById<TextView>(Resource.Id.lblRegistrationSummary).Text = string.Format(GetString(Resource.String.registration_summary),
+				RegisterInformation.ClientId, RegisterInformation.Login, RegisterInformation.CarDesc, RegisterInformation.VehicleRegNum);
+			return fragment;
 		}
 
 		public void OnNextStepClick()
