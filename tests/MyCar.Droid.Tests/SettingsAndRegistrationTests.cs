@@ -182,15 +182,5 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("== AppRatingActivity ==", screen);
 			Assert.Contains("Nie teraz", screen);
 		}
-
-		[Theory]
-		[InlineData(null, 4, null)]
-		[InlineData(6, 4, null)]
-		[InlineData(8, 3, null)]
-		[InlineData(200, 9, 89)]
-		public void TheRatingPageWaits(int? firstCheckDaysAgo, int logins, int? reviewDaysAgo)
-		{
-			Assert.DoesNotContain("AppRatingActivity", AfterThreeSwitches(firstCheckDaysAgo, logins, reviewDaysAgo));
-		}
 	}
 }

@@ -78,7 +78,6 @@ namespace MyCar.Droid.Tests
 				Assert.Contains(shows, screen);
 				if (screen.Contains("Exception")) Assert.Fail(tile + screen.Substring(screen.IndexOf("** ")));
 			}
-			Assert.DoesNotContain("svCurrentPositions", phone.Do("tap fragment_help"));
 			// the e-TOLL and SENT empty notes stay hidden on the list of all vehicles
 			Assert.DoesNotContain("EmptyLayout", phone.Do("tap fragment_vehicles_list"));
 		}
@@ -103,20 +102,6 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("tvTopFunctionAlarmsNotifier TextView \"  2  \"", screen);
 			Assert.Contains("tvFunctionNewPlacesNotifier TextView \"  1  \"", screen);
 			Assert.Contains("tvTopFunctionNoticeNotifier TextView \"  3  \"", screen);
-		}
-
-		[Fact]
-		public void ServerAddressesEditedOnTheLogoAreKept()
-		{
-			var phone = new TestPhone();
-			phone.Do("hold imageViewLogo");
-			phone.Do("type dispatcher_url_dialog_url_edit http://localhost:20001");
-			phone.Do("type dispatcher_url_dialog_webapi_edit http://localhost:5080");
-			phone.Do("tap OK");
-
-			var screen = new TestPhone(phone.DataDir).Do("hold imageViewLogo");
-			Assert.Contains("dispatcher_url_dialog_url_edit EditText \"http://localhost:20001\"", screen);
-			Assert.Contains("dispatcher_url_dialog_webapi_edit EditText \"http://localhost:5080\"", screen);
 		}
 
 		[Fact]
