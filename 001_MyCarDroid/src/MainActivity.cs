@@ -103,6 +103,7 @@ namespace MyCar.Droid
 			FindViewById(Resource.Id.ibNotifications).SetOnClickListener(this);
 			FindViewById(Resource.Id.ibSendFeedback).SetOnClickListener(this);
 			FindViewById(Resource.Id.ibMessage).SetOnClickListener(this); 
+			FindViewById(Resource.Id.tvLogout).SetOnClickListener(this);
 
 			FindViewById(Resource.Id.tvCEO).Click += (sender, e) => {
 
@@ -350,6 +351,7 @@ namespace MyCar.Droid
 					newFragment = new FragmentRouteReport();
 					break;
 				case Resource.Id.fragment_vat_report:
+					TTools.Log.Logs.Log(TTools.Log.Logs.LogLevel.ERROR, new NullReferenceException());
 					newFragment = new FragmentVATReport();
 					break;
 				case Resource.Id.fragment_parameter_graph:
@@ -381,6 +383,7 @@ namespace MyCar.Droid
 						CacheMgr.Logout();
 						CacheMgr.PauseBackgroundThread();
 						IsLoggedIn = false;
+						LoginActivity.AfterRelogin = true;
 						Finish();
 						StartActivity(Intent);
 					});

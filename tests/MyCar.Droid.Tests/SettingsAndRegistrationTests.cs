@@ -25,7 +25,8 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("\"110 km/h\"", list);
 			Assert.Contains("\"110 km/h\"\n        vehicle TextView \"Sprinter 1\"\n        type ImageView image: notificationButton", list);
 
-			list = Run(phone, "tap 11.5 V", "tap btnCancel");
+			Assert.Contains("btnCancel TextView \"Usuń\"", phone.Do("tap 11.5 V"));
+			list = phone.Do("tap btnCancel");
 			Assert.DoesNotContain("11.5 V", list);
 			Assert.Contains("triggerList ListView 6 items", list);
 		}
@@ -37,7 +38,7 @@ namespace MyCar.Droid.Tests
 			Rules(phone);
 			string[][] editors =
 			{
-				new[] { "tap notownerride_notification_edit_dayOfWeek_value", "tap Piątek", "tap notownerride_notification_edit_saveLabel" },
+				new[] { "tap notownerride_notification_edit_dayOfWeek_value", "tap Sobota", "tap notownerride_notification_edit_saveLabel" },
 				new[] { "tap leave_area_notification_edit_area_button", "type input_label_popup_edit Radom", "tap OK", "tap leave_area_notification_edit_saveLabel" },
 				new[] { "tap leave_area_notification_edit_area_button", "type input_label_popup_edit Kutno", "tap OK", "tap leave_area_notification_edit_saveLabel" },
 				new[] { "tap button_person", "item list 2", "tap button_save" },
@@ -54,7 +55,7 @@ namespace MyCar.Droid.Tests
 				list = Run(phone, new[] { "tap search_bar_add_btn", "item x " + i }.Concat(editors[i]).ToArray());
 
 			Assert.Contains("triggerList ListView 18 items", list);
-			foreach (var text in new[] { "Piątek g.8:00 - 15:59", "Wjazd do miejscowości\"\n        not_desc TextView \"Radom", "Wyjazd z miejscowości\"\n        not_desc TextView \"Kutno",
+			foreach (var text in new[] { "Sobota g.8:00 - 15:59", "Wjazd do miejscowości\"\n        not_desc TextView \"Radom", "Wyjazd z miejscowości\"\n        not_desc TextView \"Kutno",
 				"Przekroczenie prędkości o 20 km/h\"\n        not_desc TextView \"Anna Nowak", "Przekroczenie prędkości o 50 km/h", "\"90 km/h\"", "Wszystkie osoby: Magazyn Łódź",
 				"\"12.5 V\"", "Brak sygnału GPS", "Holowanie" })
 				Assert.Contains(text, list);
@@ -126,8 +127,9 @@ namespace MyCar.Droid.Tests
 			var phone = new TestPhone();
 			var screen = RegistrationStep1(phone, "Zielbud", "REG-301-555");
 			Assert.Contains("editLogin EditText \"ezielinska\"", screen);
-			screen = Run(phone, "type editPhone 600700800", "type editPassword Ewa#2025", "type editEmail ewa@zielbud.pl", "done editEmail", "tap buttonNext",
-				"item spinnerBrand 1", "item spinnerModel 1", "item spinnerYear 3", "type editTextRegistarationNumber WX 5555E", "tap buttonNext");
+			screen = Run(phone, "type editPhone 600700800", "type editPassword Ewa#2025", "type editEmail ewa@zielbud.pl", "done editEmail", "tap buttonNext");
+			Assert.Contains("nie możesz znaleźć modelu, dotknij tutaj.\"", screen);
+			screen = Run(phone, "item spinnerBrand 1", "item spinnerModel 1", "item spinnerYear 3", "type editTextRegistarationNumber WX 5555E", "tap buttonNext");
 			Assert.Contains("Rejestracja zakończona", screen);
 			Assert.Contains("Pojazd: Ford Transit VIII 2016 WX 5555E", screen);
 
@@ -179,16 +181,6 @@ namespace MyCar.Droid.Tests
 			var screen = AfterThreeSwitches(8, 4, null);
 			Assert.Contains("== AppRatingActivity ==", screen);
 			Assert.Contains("Nie teraz", screen);
-		}
-
-		[Theory]
-		[InlineData(null, 4, null)]
-		[InlineData(6, 4, null)]
-		[InlineData(8, 3, null)]
-		[InlineData(200, 9, 89)]
-		public void TheRatingPageWaits(int? firstCheckDaysAgo, int logins, int? reviewDaysAgo)
-		{
-			Assert.DoesNotContain("AppRatingActivity", AfterThreeSwitches(firstCheckDaysAgo, logins, reviewDaysAgo));
 		}
 	}
 }

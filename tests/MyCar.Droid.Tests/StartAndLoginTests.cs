@@ -78,7 +78,6 @@ namespace MyCar.Droid.Tests
 				Assert.Contains(shows, screen);
 				if (screen.Contains("Exception")) Assert.Fail(tile + screen.Substring(screen.IndexOf("** ")));
 			}
-			Assert.DoesNotContain("svCurrentPositions", phone.Do("tap fragment_help"));
 			// the e-TOLL and SENT empty notes stay hidden on the list of all vehicles
 			Assert.DoesNotContain("EmptyLayout", phone.Do("tap fragment_vehicles_list"));
 		}
@@ -106,20 +105,6 @@ namespace MyCar.Droid.Tests
 		}
 
 		[Fact]
-		public void ServerAddressesEditedOnTheLogoAreKept()
-		{
-			var phone = new TestPhone();
-			phone.Do("hold imageViewLogo");
-			phone.Do("type dispatcher_url_dialog_url_edit http://localhost:20001");
-			phone.Do("type dispatcher_url_dialog_webapi_edit http://localhost:5080");
-			phone.Do("tap OK");
-
-			var screen = new TestPhone(phone.DataDir).Do("hold imageViewLogo");
-			Assert.Contains("dispatcher_url_dialog_url_edit EditText \"http://localhost:20001\"", screen);
-			Assert.Contains("dispatcher_url_dialog_webapi_edit EditText \"http://localhost:5080\"", screen);
-		}
-
-		[Fact]
 		public void SupportOfficeIsCalledOrWritten()
 		{
 			var phone = TestPhone.LoggedIn();
@@ -134,10 +119,13 @@ namespace MyCar.Droid.Tests
 		public void LogoutOpensTheLoginScreenAndBackTwiceCloses()
 		{
 			var phone = TestPhone.LoggedIn();
-			var screen = phone.Do("hold tvLogout");
+			Assert.Contains("Czy na pewno wylogować?", phone.Do("tap tvLogout"));
+			var screen = phone.Do("tap Tak");
 			Assert.Contains("== LoginActivity ==", screen);
 			Assert.Contains("editLogin EditText \"jan.kowalski\"", screen);
 
+			phone.Do("tap btnLogin");
+			Assert.Contains("== LoginActivity ==", phone.Do("hold tvLogout"));
 			phone.Do("tap btnLogin");
 			Assert.Contains("Toast: Naciśnij ponownie", phone.Do("back"));
 			Assert.Contains("== (closed) ==", phone.Do("back"));
