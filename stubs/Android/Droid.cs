@@ -227,7 +227,7 @@ namespace Android.Phone
 					if (a.callerFragment != null) a.callerFragment.OnActivityResult(a.requestCode, a.resultCode, a.resultData);
 					else next.Deliver(a.requestCode, a.resultCode, a.resultData);
 				}
-				next.Resume();
+				if (!next.finishing) next.Resume(); // one that finished on the result is not resumed
 			}
 			a.Destroy();
 		}

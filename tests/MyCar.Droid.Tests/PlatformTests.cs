@@ -1,0 +1,21 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace MyCar.Droid.Tests
+{
+	// Jobs that rest on the platform and the phone behaving as Android and a user's hands do.
+	public class PlatformTests
+	{
+		static string Run(TestPhone phone, params string[] commands) => commands.Aggregate("", (screen, c) => phone.Do(c));
+
+		[Fact]
+		public void ExitOnTheLoginScreenClosesTheApp()
+		{
+			Assert.Contains("== (closed) ==", new TestPhone().Do("tap Wyjdź"));
+		}
+	}
+}
