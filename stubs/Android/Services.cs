@@ -236,9 +236,12 @@ namespace Android.Gms.Maps
 	public class MapFragment : Fragment
 	{
 		MapSurface surface;
+		FrameLayout root;
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			var root = new FrameLayout(Activity);
+			// a retained map fragment gives back its view as it was, with what was added to it
+			if (RetainInstance && root != null) return root;
+			root = new FrameLayout(Activity);
 			var rl = new RelativeLayout(Activity);
 			surface ??= new MapSurface(Activity);
 			(surface.Parent as ViewGroup)?.RemoveView(surface);

@@ -17,5 +17,17 @@ namespace MyCar.Droid.Tests
 		{
 			Assert.Contains("== (closed) ==", new TestPhone().Do("tap Wyjdź"));
 		}
+
+		[Fact]
+		public void BackFromStreetViewGivesTheMapAsItWas()
+		{
+			var phone = TestPhone.LoggedIn();
+			var screen = Run(phone, "tap mapTypeButtonSatelite", "tap WX 12345 Sprinter 1", "tap streetViewButton", "back", "wait 3");
+
+			Assert.Contains("MapSurface \"satellite map\"", screen);
+			Assert.Contains("mapTypeButtonSatelite RadioButton \"Satelita\" [x]", screen);
+			Assert.Contains("lblVehicle TextView \"WX 12345 Sprinter 1\"", screen);
+			Assert.Contains("options: Wszystkie pojazdy | Daily", screen);
+		}
 	}
 }
