@@ -1,4 +1,4 @@
-// Stands in for the phone itself: reads commands (tap, hold, type (also a date), done, item, back, wait, scan, push, drag, picture, quit) and prints the screen as text.
+// Stands in for the phone itself: reads commands (tap, hold, type (also a date or a time), done, item, back, wait, scan, push, drag, picture, quit) and prints the screen as text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -130,6 +130,11 @@ namespace Android.Phone
 			var v = Find(x);
 			if (v is TextView t && t.Enabled) t.Type(text);
 			else if (v is DatePicker d) d.DateTime = DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture); // picks yyyy-MM-dd
+			else if (v is TimePicker tp && TimeSpan.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, out var time)) // picks HH:mm
+			{
+				tp.CurrentHour = new Java.Lang.Integer(time.Hours);
+				tp.CurrentMinute = new Java.Lang.Integer(time.Minutes);
+			}
 			else Droid.Note("No text field: " + x);
 		}
 		static void Item(string arg)

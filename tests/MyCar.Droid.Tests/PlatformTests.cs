@@ -29,5 +29,19 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("lblVehicle TextView \"WX 12345 Sprinter 1\"", screen);
 			Assert.Contains("options: Wszystkie pojazdy | Daily", screen);
 		}
+
+		[Fact]
+		public void RuleHoursArePickedAndEdited()
+		{
+			var phone = TestPhone.LoggedIn();
+			var list = Run(phone, "tap fragment_notifications_settings", "tap search_bar_add_btn", "item x 0", "item comboBox 1",
+				"tap notownerride_notification_edit_timeFrom_label", "type time_picker 08:00", "tap OK",
+				"tap notownerride_notification_edit_timeTo_label", "type time_picker 16:30", "tap OK", "tap notownerride_notification_edit_saveLabel");
+			Assert.Contains("\"Poniedziałek g.8:00 - 16:30\"\n        vehicle TextView \"Octavia\"", list);
+
+			list = Run(phone, "tap Poniedziałek g.8:00 - 16:30", "tap notownerride_notification_edit_timeFrom_label", "type time_picker 09:15", "tap OK",
+				"tap notownerride_notification_edit_saveLabel");
+			Assert.Contains("\"Poniedziałek g.9:15 - 16:30\"", list);
+		}
 	}
 }
