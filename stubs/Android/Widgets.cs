@@ -334,7 +334,15 @@ namespace Android.Widget
 		public interface IOnDateChangedListener { void OnDateChanged(DatePicker view, int year, int monthOfYear, int dayOfMonth); }
 		IOnDateChangedListener listener;
 		DateTime date = DateTime.Today;
-		public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs)
+		{
+			// as in spinner mode: a layout holding a layout of three number pickers (day, month, year)
+			var spinners = new LinearLayout(context);
+			for (int i = 0; i < 3; i++) spinners.AddView(new NumberPicker(context));
+			var layout = new LinearLayout(context);
+			layout.AddView(spinners);
+			AddView(layout);
+		}
 		public void Init(int year, int monthOfYear, int dayOfMonth, IOnDateChangedListener onDateChangedListener)
 		{
 			date = new DateTime(year, monthOfYear + 1, dayOfMonth);
@@ -347,6 +355,10 @@ namespace Android.Widget
 		}
 		public long MaxDate { get; set; }
 		public long MinDate { get; set; }
+	}
+	public class NumberPicker : LinearLayout
+	{
+		public NumberPicker(Context context) : base(context) { }
 	}
 	public class TimePicker : FrameLayout
 	{

@@ -31,6 +31,20 @@ namespace MyCar.Droid.Tests
 		}
 
 		[Fact]
+		public void RouteReportCoversAPickedPeriod()
+		{
+			var month = DateTime.Today.AddDays(1 - DateTime.Today.Day).AddMonths(-1);
+			var phone = TestPhone.LoggedIn();
+			var screen = Run(phone, "tap fragment_route_report",
+				"tap btnFrom", "type date_picker " + month.ToString("yyyy-MM-dd"), "type time_picker 00:00", "tap OK",
+				"tap btnTo", "type date_picker " + month.AddDays(9).ToString("yyyy-MM-dd"), "type time_picker 23:59", "tap OK");
+
+			var days = Regex.Matches(screen.Substring(screen.IndexOf("listViewRoutes")), "TextView \"(\\d{4}-\\d\\d-\\d\\d) ").Select(m => DateTime.ParseExact(m.Groups[1].Value, "yyyy-MM-dd", CultureInfo.InvariantCulture)).ToList();
+			Assert.NotEmpty(days);
+			Assert.All(days, d => Assert.InRange(d, month, month.AddDays(9)));
+		}
+
+		[Fact]
 		public void RuleHoursArePickedAndEdited()
 		{
 			var phone = TestPhone.LoggedIn();
