@@ -188,7 +188,7 @@ namespace Android.Net
 	}
 	public class ConnectivityManager : Java.Lang.Object
 	{
-		public NetworkInfo ActiveNetworkInfo => new NetworkInfo();
+		public NetworkInfo ActiveNetworkInfo => Android.Phone.Droid.Offline ? null : new NetworkInfo(); // none without a network, as on Android
 	}
 	public class NetworkInfo : Java.Lang.Object
 	{

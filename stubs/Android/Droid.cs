@@ -30,6 +30,7 @@ namespace Android.Phone
 		internal static readonly SortedDictionary<int, string> Notifications = new SortedDictionary<int, string>();
 		internal static ZXing.Mobile.MobileBarcodeScanner Scanner;
 		internal static Intent Picture; // what the next outside intent answers, set by the phone's "picture" command
+		internal static bool Offline; // the network is taken away by the phone's "net off"
 		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
 		internal static void Reset(Assembly app, string dataDir)
@@ -41,7 +42,7 @@ namespace Android.Phone
 			Ui = Thread.CurrentThread;
 			queue = new ConcurrentQueue<Action>();
 			Stack.Clear(); Dialogs.Clear(); Popups.Clear(); Notes.Clear(); Notifications.Clear(); types.Clear();
-			Scanner = null;
+			Scanner = null; Offline = false;
 			UiContext.ops = 0;
 			Prefs.all.Clear();
 		}

@@ -1,4 +1,4 @@
-// Stands in for the phone itself: reads commands (tap, hold, type (also a date or a time), done, item, back, wait, scan, push, drag, picture, quit) and prints the screen as text.
+// Stands in for the phone itself: reads commands (tap, hold, type (also a date or a time), done, item, back, wait, scan, push, drag, picture, net, quit) and prints the screen as text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,9 +60,10 @@ namespace Android.Phone
 					case "scan": Scan(arg); break;
 					case "push": Push(arg); break;
 					case "drag": Drag(arg); break;
+					case "net": Droid.Offline = arg == "off"; break;
 					case "picture": Droid.Picture = new Android.Content.Intent { Data = Android.Net.Uri.Parse("content://media/external/images/media/1") }; break;
 					case "screen": break;
-					default: Droid.Note("Commands: tap X | hold X | type X text | done X | item X n | back | wait s | scan text | push title|text | drag n lat,lon | picture | quit"); break;
+					default: Droid.Note("Commands: tap X | hold X | type X text | done X | item X n | back | wait s | scan text | push title|text | drag n lat,lon | picture | net off|on | quit"); break;
 				}
 			}, quiet, System.Math.Max(quiet, 5000));
 			return Screen();

@@ -19,6 +19,17 @@ namespace MyCar.Droid.Tests
 		}
 
 		[Fact]
+		public void WithoutTheNetworkTheLoginAndTheConnectionTestSaySo()
+		{
+			var phone = new TestPhone();
+			var screen = Run(phone, "net off", "type editId transbud", "type editLogin jan.kowalski", "type editPassword Trans#2024", "tap btnLogin");
+			Assert.Contains("Brak połączenia z siecią", screen);
+
+			Assert.Contains("== MainActivity ==", Run(phone, "tap Ok", "net on", "tap btnLogin"));
+			Assert.Contains("Brak połączenia z internetem", Run(phone, "tap fragment_settings", "net off", "tap btn_test_connection_settings"));
+		}
+
+		[Fact]
 		public void BackFromStreetViewGivesTheMapAsItWas()
 		{
 			var phone = TestPhone.LoggedIn();
