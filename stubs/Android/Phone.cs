@@ -126,7 +126,10 @@ namespace Android.Phone
 		}
 		static void Type(string arg)
 		{
-			var sp = arg.IndexOf(' ');
+			// the field by id, text or hint, which may hold spaces: the shortest start of the line that names one
+			int first = arg.IndexOf(' '), sp = first;
+			while (sp >= 0 && Find(arg.Substring(0, sp)) == null) sp = arg.IndexOf(' ', sp + 1);
+			if (sp < 0) sp = first;
 			string x = sp < 0 ? arg : arg.Substring(0, sp), text = sp < 0 ? "" : arg.Substring(sp + 1);
 			var v = Find(x);
 			if (v is TextView t && t.Enabled) t.Type(text);

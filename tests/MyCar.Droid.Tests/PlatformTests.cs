@@ -68,5 +68,15 @@ namespace MyCar.Droid.Tests
 				"tap notownerride_notification_edit_saveLabel");
 			Assert.Contains("\"Poniedziałek g.9:15 - 16:30\"", list);
 		}
+
+		[Fact]
+		public void ProblemReportMailsTheTypedDescription()
+		{
+			var phone = TestPhone.LoggedIn();
+			Assert.Contains("Wiadomość wysłana", Run(phone, "tap fragment_settings", "tap report_problem", "type Opisz problem Mapa nie odświeża pozycji", "tap Wyslij"));
+
+			var mail = Directory.GetFiles(Path.Combine(phone.DataDir, "files", "outbox")).Single();
+			Assert.Contains("Mapa nie odświeża pozycji", File.ReadAllText(mail));
+		}
 	}
 }
