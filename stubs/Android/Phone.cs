@@ -1,4 +1,4 @@
-// Stands in for the phone itself: reads commands (tap, hold, type (also a date), done, item, back, wait, scan, push, drag, picture, quit) and prints the screen as text.
+// Stands in for the phone itself: reads commands (tap, hold, type (also a date or a time), done, item, back, wait, scan, push, drag, picture, net, quit) and prints the screen as text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,9 +60,10 @@ namespace Android.Phone
 					case "scan": Scan(arg); break;
 					case "push": Push(arg); break;
 					case "drag": Drag(arg); break;
+					case "net": Droid.Offline = arg == "off"; break;
 					case "picture": Droid.Picture = new Android.Content.Intent { Data = Android.Net.Uri.Parse("content://media/external/images/media/1") }; break;
 					case "screen": break;
-					default: Droid.Note("Commands: tap X | hold X | type X text | done X | item X n | back | wait s | scan text | push title|text | drag n lat,lon | picture | quit"); break;
+					default: Droid.Note("Commands: tap X | hold X | type X text | done X | item X n | back | wait s | scan text | push title|text | drag n lat,lon | picture | net off|on | quit"); break;
 				}
 			}, quiet, System.Math.Max(quiet, 5000));
 			return Screen();
@@ -125,11 +126,19 @@ namespace Android.Phone
 		}
 		static void Type(string arg)
 		{
-			var sp = arg.IndexOf(' ');
+			// the field by id, text or hint, which may hold spaces: the shortest start of the line that names one
+			int first = arg.IndexOf(' '), sp = first;
+			while (sp >= 0 && Find(arg.Substring(0, sp)) == null) sp = arg.IndexOf(' ', sp + 1);
+			if (sp < 0) sp = first;
 			string x = sp < 0 ? arg : arg.Substring(0, sp), text = sp < 0 ? "" : arg.Substring(sp + 1);
 			var v = Find(x);
 			if (v is TextView t && t.Enabled) t.Type(text);
 			else if (v is DatePicker d) d.DateTime = DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture); // picks yyyy-MM-dd
+			else if (v is TimePicker tp && TimeSpan.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, out var time)) // picks HH:mm
+			{
+				tp.CurrentHour = new Java.Lang.Integer(time.Hours);
+				tp.CurrentMinute = new Java.Lang.Integer(time.Minutes);
+			}
 			else Droid.Note("No text field: " + x);
 		}
 		static void Item(string arg)
