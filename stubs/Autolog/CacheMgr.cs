@@ -631,7 +631,10 @@ namespace AppsLibrary.Cache
 			var t = Copy(trigger);
 			t.IdTrigger = Id();
 			org.Triggers.Add(t);
-			FillTriggers();
+			// A monitoring trigger marks its area as monitored (DelTriggerAsync clears the mark).
+			if (t is TriggerEntryArea e && e.Params.IsAreaMonitoring)
+				foreach (var a in org.Areas.Where(a => a.IdArea == e.Params.AreaID)) a.IdTrigger = t.IdTrigger;
+			FillTriggers(); FillAreas();
 			return t.IdTrigger;
 		});
 

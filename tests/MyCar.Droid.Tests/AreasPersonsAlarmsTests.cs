@@ -53,6 +53,16 @@ namespace MyCar.Droid.Tests
 		}
 
 		[Fact]
+		public void AnAreaMadeMonitoredIsInTheMonitoredFilter()
+		{
+			var phone = TestPhone.LoggedIn();
+			Assert.Contains("monitored CheckBox [x]", Run(phone, "tap fragment_areas_list", "tap Magazyn Łódź", "tap monitored"));
+			var screen = Run(phone, "back", "tap rb_monitored");
+			Assert.Contains("ListOfAreas ListView 2 items", screen);
+			Assert.Contains("\"Magazyn Łódź\"", screen);
+		}
+
+		[Fact]
 		public void AreaAddedByAddressIsEditedAndDeleted()
 		{
 			var phone = TestPhone.LoggedIn();
