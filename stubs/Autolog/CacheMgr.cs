@@ -280,7 +280,7 @@ namespace AppsLibrary.Cache
 			var near = Nearest(pos.lat, pos.lon);
 			var s = new ShortStatus
 			{
-				IdVehicle = v.IdMeasureObject, Time = now, Latitude = (int)(pos.lat * 1e6), Longitude = (int)(pos.lon * 1e6), Satellites = 9, GSMLevel = 4,
+				IdVehicle = v.IdMeasureObject, Time = now, Latitude = (int)(pos.lat * 1e6), Longitude = (int)(pos.lon * 1e6), Satellites = v.Satellites, GSMLevel = v.GsmLevel,
 				Fuel = Math.Round(Fuel(org, v, now), 1), Address = near.Address
 			};
 			if (v.IdDevice == 0)
@@ -292,11 +292,11 @@ namespace AppsLibrary.Cache
 			if (cur != null)
 			{
 				s.State = VehicleState.Run; s.Speed = (int)cur.SpeedAt(now); s.SpeedLimit = (int)cur.Limit((now - cur.S.StartTime) / (double)(cur.S.StopTime - cur.S.StartTime));
-				s.Rotation = 900 + s.Speed * 25; s.Voltage = 14.1; s.IgnChTime = cur.S.StartTime; s.IdDriver = cur.S.IdDriver; s.RFID = cur.S.RFID;
+				s.Rotation = 900 + s.Speed * 25; s.Voltage = v.VoltageDrive; s.IgnChTime = cur.S.StartTime; s.IdDriver = cur.S.IdDriver; s.RFID = cur.S.RFID;
 			}
 			else
 			{
-				s.State = VehicleState.Stop; s.Voltage = 12.5; s.IgnChTime = last?.S.StopTime ?? Loaded;
+				s.State = VehicleState.Stop; s.Voltage = v.VoltageStop; s.IgnChTime = last?.S.StopTime ?? Loaded;
 				if (last != null) { s.IdDriver = last.S.IdDriver; s.RFID = last.S.RFID; s.Address = last.B.Address; }
 			}
 			return s;
@@ -351,7 +351,7 @@ namespace AppsLibrary.Cache
 					{
 						var c = Current(org, v.IdMeasureObject, t);
 						double speed = c?.SpeedAt(t) ?? 0;
-						iv.Values.Add(type == 2 ? (int)speed : type == 5 ? (c == null ? 0 : 900 + (int)speed * 25) : type == 7 ? (c == null ? 1250 : 1410) : type == 1 ? (int)(Fuel(org, v, t) * 10) : 0);
+						iv.Values.Add(type == 2 ? (int)speed : type == 5 ? (c == null ? 0 : 900 + (int)speed * 25) : type == 7 ? (int)Math.Round((c == null ? v.VoltageStop : v.VoltageDrive) * 100) : type == 1 ? (int)(Fuel(org, v, t) * 10) : 0);
 					}
 					vals = iv;
 				}

@@ -37,6 +37,9 @@ namespace AppsLibrary.Cache
 	{
 		public int IdDevice, Home, Tank, VatStartDays, CoDriver;
 		public double Odometer;
+		// What the vehicle's device reports: satellites in view, GSM level, battery voltage driving and standing.
+		public int Satellites = 9, GsmLevel = 4;
+		public double VoltageDrive = 14.1, VoltageStop = 12.5;
 		public List<int> Params = new List<int>();
 		public List<Trip> Trips = new List<Trip>();
 		public LiveTrip Live;

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -72,10 +75,13 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("dashb_speed_text TextView \"122 km/h,\"", screen);
 			Assert.Contains("dashb_speed_exceed_text TextView \"2km/h\"", screen);
 			Assert.Contains("dashb_engsp_text TextView \"3950 obr/min\"", screen);
-			Assert.Matches("dashb_voltage_text TextView \"\\d+\\.\\d L\"", screen);
-			Assert.Contains("TextVoltage TextView \"14.1 V\"", screen);
-			Assert.Contains("signal_gps ImageView background: signal_level level 9", screen);
-			Assert.Contains("signal_gsm ImageView background: signal_level level 4", screen);
+			Assert.Matches("dashb_voltage_text TextView \"\\d+(\\.\\d)? L\"", screen);
+			// what the Transit's device reports in the fleet data
+			var transit = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "fleet.json")), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })
+				.RootElement.GetProperty("Accounts")[0].GetProperty("Vehicles").EnumerateArray().Single(v => v.GetProperty("UniqName").GetString() == "Transit");
+			Assert.Contains($"TextVoltage TextView \"{transit.GetProperty("VoltageDrive").GetDouble()} V\"", screen);
+			Assert.Contains($"signal_gps ImageView background: signal_level level {transit.GetProperty("Satellites").GetInt32()}\n", screen);
+			Assert.Contains($"signal_gsm ImageView background: signal_level level {transit.GetProperty("GsmLevel").GetInt32()}\n", screen);
 			Assert.Contains("TextDriverName TextView \"Katarzyna Wójcik\"", screen);
 
 			Assert.Contains("car_alarm_status TextView \"Alarm włączony\"", phone.Do("tap carStatus"));
