@@ -462,7 +462,20 @@ namespace AppsLibrary.Cache
 
 		// ---- persons and users ----
 
-		public static void GetPersonsAsync(Request.DResultFn cb) => Call(cb, null, r => { FillPersons(); return persons; });
+		public static void GetPersonsAsync(Request.DResultFn cb)
+		{
+			if (!Cached(cb, () => new CObjPersons { Persons = persons.Persons.ToList() })) Call(cb, null, r => { FillPersons(); return persons; });
+		}
+
+		// A list the session's cache holds (it is filled at login and after each change) is answered at once, on the
+		// caller's thread, as the part's code expects of a cache; a copy, since callers sort and extend what they get.
+		static bool Cached(Request.DResultFn cb, Func<object> list)
+		{
+			object reply;
+			lock (Lock) { if (org == null) return false; reply = list(); }
+			cb?.Invoke(new CacheRequest { RequestReply = reply });
+			return true;
+		}
 
 		public static void AddPersonsAsync(Person person, Request.DResultFn cb) => Call(cb, person, r =>
 		{
@@ -559,7 +572,10 @@ namespace AppsLibrary.Cache
 
 		// ---- areas and places ----
 
-		public static void GetAreasAsync(Request.DResultFn cb) => Call(cb, null, r => { FillAreas(); return areas; });
+		public static void GetAreasAsync(Request.DResultFn cb)
+		{
+			if (!Cached(cb, () => new CObjAreas { Areas = areas.Areas.ToList() })) Call(cb, null, r => { FillAreas(); return areas; });
+		}
 
 		public static void AddAreasAsync(Area area, Request.DResultFn cb) => Call(cb, area, r =>
 		{

@@ -62,6 +62,16 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("\"Magazyn Łódź\"", screen);
 		}
 
+		// The tile clears the back stack, which shows the areas list for a moment: its cached list is answered at once.
+		[Fact]
+		public void ATileTappedOnAnAreaOpensItsScreenWithoutTheBusyIndicator()
+		{
+			var phone = TestPhone.LoggedIn();
+			var screen = Run(phone, "tap fragment_areas_list", "tap Magazyn Łódź", "tap fragment_help");
+			Assert.DoesNotContain("progressText", screen);
+			Assert.Contains("settings_edit_name", Run(phone, "tap fragment_settings"));
+		}
+
 		[Fact]
 		public void AreaAddedByAddressIsEditedAndDeleted()
 		{
