@@ -371,13 +371,9 @@ namespace MyCar.Droid
 
 			if (requestCode == 4 && resultCode == Result.Ok)
 			{
-				// Registration stored the new account's Id, Login and Pass; logging in with them
-				// fills the cache before MainActivity gets the Ok.
-				ISharedPreferences preferences = PreferenceManager.GetDefaultSharedPreferences(this);
-				EditId.Text = preferences.GetString("Id", "");
-				EditLogin.Text = preferences.GetString("Login", "");
-				EditPassword.Text = PsswdSupport.Decrypt(preferences.GetString("Pass", ""));
-				Login();
+				var intent = new Intent();
+				SetResult(Result.Ok, intent);
+				Finish();
 			}
 		}
 

@@ -191,21 +191,27 @@ namespace AppsLibrary.Cache
 				var u = o?.A.Users.FirstOrDefault(x => x.Login == login?.Trim() && x.Password == password);
 				if (u == null) { r.ResultCode = ResultCodes.Error_WrongLoginOrPassword; return null; }
 				Progress(10);
-				org = o; user = u;
-				IsProVersion = o.A.IsPro;
-				UserPermissions = u.Permissions;
-				IdLoggedUser = u.IdPerson;
-				lock (MyCarWebService.Instance.Features)
-				{
-					MyCarWebService.Instance.Features.Clear();
-					MyCarWebService.Instance.Features.UnionWith(o.A.Features);
-				}
-				FillVehicles(); Progress(40);
-				FillPersons(); Progress(60);
-				FillAreas(); Progress(80);
-				FillTriggers();
+				Open(o, u, Progress);
 				return new LoginReply { ApiClientActualVersio = Data.ApiClientActualVersio };
 			}, anonymous: true);
+		}
+
+		// Opens the user's session: the cache takes the account's data.
+		static void Open(Org o, UserRec u, Action<double> progress)
+		{
+			org = o; user = u;
+			IsProVersion = o.A.IsPro;
+			UserPermissions = u.Permissions;
+			IdLoggedUser = u.IdPerson;
+			lock (MyCarWebService.Instance.Features)
+			{
+				MyCarWebService.Instance.Features.Clear();
+				MyCarWebService.Instance.Features.UnionWith(o.A.Features);
+			}
+			FillVehicles(); progress(40);
+			FillPersons(); progress(60);
+			FillAreas(); progress(80);
+			FillTriggers();
 		}
 
 		static void FillVehicles() => vehicles = new CObjVehicles { Vehicles = org.A.Vehicles.Select(As<Vehicle>).ToList() };
@@ -1100,6 +1106,8 @@ namespace AppsLibrary.Cache
 			var o = new Org { A = a };
 			BuildRoutes(o, a.Vehicles[0]);
 			Orgs.Add(o);
+			// The new account comes logged in, as after a login (its caller takes no progress calls).
+			Open(o, a.Users[0], p => { });
 			return new CreateAccountReply { ClientID = a.ClientId };
 		}, anonymous: true);
 	}
