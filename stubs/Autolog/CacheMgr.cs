@@ -822,10 +822,24 @@ namespace AppsLibrary.Cache
 			if (v == null) { r.ResultCode = ResultCodes.Unit_Not_Found; return null; }
 			var s = Vat(org, v);
 			if (s.StartEv.Time <= 0) { r.ResultCode = ResultCodes.RepVat_IncompleteEvidence; return new RepVatReply(); }
-			int from = Math.Max(req.From, s.StartEv.Time), to = s.EndEv.Time > 0 ? Math.Min(req.To, s.EndEv.Time) : req.To;
-			var reply = VatRecords(v, s, from, to);
-			double km = VatReportConfig.Summary(reply.Records);
-			// The account's report settings: short routes hidden, addresses with or without the street.
+			var reply = VatReport(v, s, req.From, req.To, out int from, out int to, out double km);
+			// Part of the period outside the evidence, or counters that disagree with the distances by more than a kilometre;
+			// once the user has edited the period's records, those are the user's correction and the report stands as it is.
+			bool corrected = s.Edits.Any(t => t >= from && t <= to);
+			if (reply.Records.Count == 0) r.ResultCode = ResultCodes.RepVat_Empty;
+			else if (corrected) return reply;
+			else if (from > req.From || to < req.To) r.ResultCode = ResultCodes.RepVat_IncompleteEvidence;
+			else if (Math.Abs(Odometer(org, v, Math.Min(to, Now)) - Odometer(org, v, from) - km) > 1) r.ResultCode = ResultCodes.RepVat_MileageMismatch;
+			return reply;
+		});
+
+		// The report's rows (for the table and its mail alike): the records of the period within the evidence, with the
+		// account's report settings applied: short routes hidden, addresses with or without the street.
+		static RepVatReply VatReport(VehicleRec v, VatState s, int reqFrom, int reqTo, out int from, out int to, out double km)
+		{
+			from = Math.Max(reqFrom, s.StartEv.Time); to = s.EndEv.Time > 0 ? Math.Min(reqTo, s.EndEv.Time) : reqTo;
+			var reply = s.StartEv.Time > 0 ? VatRecords(v, s, from, to) : new RepVatReply();
+			km = VatReportConfig.Summary(reply.Records);
 			var cfg = new RepVatCfg();
 			cfg.FromXml(org.A.VatConfig);
 			reply.Records.RemoveAll(x => x.IdEventDesc == 0 && x.Distance * 1000 < cfg.HideRoutesShorter);
@@ -835,12 +849,8 @@ namespace AppsLibrary.Cache
 					x.RouteFrom = x.RouteFrom.Substring(x.RouteFrom.LastIndexOf(',') + 1).Trim();
 					x.RouteTo = x.RouteTo.Substring(x.RouteTo.LastIndexOf(',') + 1).Trim();
 				}
-			// Part of the period outside the evidence, or counters that disagree with the distances by more than a kilometre.
-			if (reply.Records.Count == 0) r.ResultCode = ResultCodes.RepVat_Empty;
-			else if (from > req.From || to < req.To) r.ResultCode = ResultCodes.RepVat_IncompleteEvidence;
-			else if (Math.Abs(Odometer(org, v, Math.Min(to, Now)) - Odometer(org, v, from) - km) > 1) r.ResultCode = ResultCodes.RepVat_MileageMismatch;
 			return reply;
-		});
+		}
 
 		static RepVatReply VatRecords(VehicleRec v, VatState s, int from, int to)
 		{
@@ -889,12 +899,16 @@ namespace AppsLibrary.Cache
 			if (req.ModType.HasFlag(FModRecordType.OperatorChanged)) n.IdWorker = d.IdWorker;
 			s.Descs.RemoveAll(x => x.IdDescription == d.IdDescription || x.StartTime >= n.StartTime && x.StopTime <= n.StopTime);
 			s.Descs.Add(n);
+			s.Edits.Add(n.StartTime);
 			return n.IdDescription;
 		});
 
 		public static void RepVatDelRecAsync(RepVatDelRecRequest req, Request.DResultFn cb) => Call(cb, req, r =>
 		{
-			if (org.Vat.Values.Sum(s => s.Descs.RemoveAll(d => d.IdDescription == req.IdDesc)) == 0) { r.ResultCode = ResultCodes.Error_NotFound; return null; }
+			var s = org.Vat.Values.FirstOrDefault(x => x.Descs.Any(d => d.IdDescription == req.IdDesc));
+			if (s == null) { r.ResultCode = ResultCodes.Error_NotFound; return null; }
+			s.Edits.AddRange(s.Descs.Where(d => d.IdDescription == req.IdDesc).Select(d => d.StartTime));
+			s.Descs.RemoveAll(d => d.IdDescription == req.IdDesc);
 			return new RepVatDelRecReply();
 		});
 
@@ -905,7 +919,7 @@ namespace AppsLibrary.Cache
 			var cols = new List<VatReportConfig.Columns> { VatReportConfig.Columns.LocationNumber, VatReportConfig.Columns.RouteTime,
 				VatReportConfig.Columns.RouteFrom, VatReportConfig.Columns.RouteTo, VatReportConfig.Columns.RouteTarget, VatReportConfig.Columns.Distance,
 				VatReportConfig.Columns.CounterEndRoute, VatReportConfig.Columns.DriverName };
-			var recs = VatRecords(v, Vat(org, v), req.From, req.To).Records;
+			var recs = VatReport(v, Vat(org, v), req.From, req.To, out _, out _, out _).Records;
 			var rows = recs.Select((x, i) => VatReportConfig.GetColumnsVaues(cols, x, Per(x.IdWorker), i + 1)).ToList();
 			rows.Add(VatReportConfig.GetSummaryVaues(cols, new RepVatRecord { Distance = (float)VatReportConfig.Summary(recs) }));
 			Mail(req.Email, "Ewidencja przebiegu pojazdu " + v.RegistrationNr, Period(req.From, req.To), ("ewidencja_vat.csv", Csv(cols.Select(c => c.ToString()), rows)));

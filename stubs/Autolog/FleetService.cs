@@ -136,6 +136,8 @@ namespace AppsLibrary.Cache
 		// Odometer corrections: from each time on, the readings move by the amount.
 		public List<(int Time, double Shift)> Sync = new List<(int, double)>();
 		public List<VatRecDesc> Descs = new List<VatRecDesc>();
+		// Start times of the records the user has edited or whose edit was dropped: the user's corrections.
+		public List<int> Edits = new List<int>();
 	}
 
 	// An account's live state: its data plus what is computed from it at load.

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace MyCar.Droid.Tests
@@ -143,6 +144,23 @@ namespace MyCar.Droid.Tests
 			var mail = Outbox(phone);
 			Assert.Contains("Subject: Ewidencja przebiegu pojazdu WX 12345", mail);
 			Assert.Contains("137.8", Attachment(mail, "ewidencja_vat.csv"));
+		}
+
+		// An edit is the user's correction: a distance edited in a period partly outside the evidence (Octavia, last month)
+		// keeps the table, and the mail holds the table's rows, its total included.
+		[Fact]
+		public void VatTableKeepsItsRowsAfterAnEditAndItsMailHoldsThem()
+		{
+			var phone = TestPhone.LoggedIn();
+			Run(phone, "tap fragment_vat_report", "wait 2", "item combo_vehicles 1", "wait 2", "tap radiopanel_vatreport_prev1", "wait 2", "tap button2", "wait 1", "tap OK");
+			var screen = Run(phone, "tap ic_action_edit", "type Distance 30", "tap OK", "wait 2");
+			Assert.Contains("TextView \"30.0\"", screen);
+			var figures = Regex.Matches(screen, "TextView \"([0-9.]+)\"").Select(m => m.Groups[1].Value).ToList();
+
+			Mail(phone, "tap header_right_btn", "ksiegowosc@transbud.example");
+			var rows = Attachment(Outbox(phone), "ewidencja_vat.csv").Trim().Split("\r\n");
+			Assert.Equal(figures.Last(), rows.Last().Trim(';'));
+			Assert.Equal(figures[figures.Count - 4], rows[rows.Length - 2].Split(';')[0]);
 		}
 
 		// Part of the period outside the evidence; a period end that the routes do not reach; two routes a night apart.
