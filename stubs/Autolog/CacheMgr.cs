@@ -163,6 +163,7 @@ namespace AppsLibrary.Cache
 							r.ResultCode = ResultCodes.Error_NotLoggedIn;
 						else
 							r.RequestReply = work(r);
+						Keep();
 					}
 				}
 				catch (Exception)

@@ -62,6 +62,7 @@ namespace DataObjects
 		public int Order;
 		public double Latitude, Longitude;
 		public AreaPointObj(int order, double lon, double lat) { Order = order; Longitude = lon; Latitude = lat; }
+		[System.Text.Json.Serialization.JsonConstructor] AreaPointObj() { }
 	}
 
 	public class AreaEnter

@@ -143,12 +143,28 @@ namespace AppsLibrary.Cache
 	// An account's live state: its data plus what is computed from it at load.
 	internal class Org
 	{
-		public Account A;
+		[JsonIgnore] public Account A;
 		public List<Area> Areas = new List<Area>();
-		public List<Trigger> Triggers = new List<Trigger>();
-		public Dictionary<int, List<RouteRec>> Routes = new Dictionary<int, List<RouteRec>>();
+		[JsonIgnore] public List<Trigger> Triggers = new List<Trigger>();
+		[JsonIgnore] public Dictionary<int, List<RouteRec>> Routes = new Dictionary<int, List<RouteRec>>();
 		public Dictionary<int, byte[]> Photos = new Dictionary<int, byte[]>();
 		public Dictionary<int, VatState> Vat = new Dictionary<int, VatState>();
+
+		// The triggers as kept: each with the fields of its own type.
+		public List<JsonElement> KeptTriggers
+		{
+			get => Triggers.Select(t => JsonSerializer.SerializeToElement(t, t.GetType(), FleetService.Json)).ToList();
+			set => Triggers = value.Select(e => (Trigger)e.Deserialize(TriggerFactory.CreateTrigger(Enum.Parse<TriggerType>(e.GetProperty("Type").GetString())).GetType(), FleetService.Json)).ToList();
+		}
+	}
+
+	// What the service keeps in the phone's data folder: the data, the accounts' live state and the moment of the first
+	// load, which the times relative to the load keep (routes follow their timetable from today, as at every load).
+	internal class Kept
+	{
+		public int Loaded, NextId;
+		public FleetData Data;
+		public List<Org> Orgs;
 	}
 
 	public static class FleetService
@@ -163,24 +179,42 @@ namespace AppsLibrary.Cache
 		internal static List<Org> Orgs = new List<Org>();
 		internal static int Loaded, NextId = 5000;
 		internal static string RootDir;
+		// The state as last loaded or kept, without the id counter (a mail alone changes nothing).
+		static string kept;
+		static string KeptFile => RootDir == null ? null : Path.Combine(RootDir, "fleet.json");
 
-		static readonly JsonSerializerOptions Json = new JsonSerializerOptions
+		internal static readonly JsonSerializerOptions Json = new JsonSerializerOptions
 		{
 			IncludeFields = true, PropertyNameCaseInsensitive = true, ReadCommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true,
 			Converters = { new JsonStringEnumConverter() }
 		};
 
-		/// <summary>Loads the data file anew: every change made since is dropped and the times start from now.</summary>
+		/// <summary>Loads the service's data: what it keeps in the phone's data folder once something has changed, else
+		/// the data file, whose times then start from now.</summary>
 		public static void Reset()
 		{
 			lock (Lock)
 			{
-				Data = JsonSerializer.Deserialize<FleetData>(File.ReadAllText(DataFile), Json);
-				Loaded = Now;
-				Orgs = Data.Accounts.Select(Build).ToList();
+				var k = KeptFile != null && File.Exists(KeptFile) ? JsonSerializer.Deserialize<Kept>(File.ReadAllText(KeptFile), Json) : null;
+				Data = k?.Data ?? JsonSerializer.Deserialize<FleetData>(File.ReadAllText(DataFile), Json);
+				Loaded = k?.Loaded ?? Now;
+				Orgs = Data.Accounts.Select((a, i) => Build(a, k?.Orgs[i])).ToList();
+				NextId = Math.Max(NextId, k?.NextId ?? 0);
+				kept = State(0);
 				CacheMgr.Logout();
 			}
 		}
+
+		/// <summary>Keeps the service's data in the phone's data folder once it has changed (called after each request).</summary>
+		internal static void Keep()
+		{
+			var s = State(0);
+			if (KeptFile == null || s == kept) return;
+			kept = s;
+			File.WriteAllText(KeptFile, State(NextId));
+		}
+
+		static string State(int nextId) => JsonSerializer.Serialize(new Kept { Loaded = Loaded, NextId = nextId, Data = Data, Orgs = Orgs }, Json);
 
 		internal static int Now => DateTime.UtcNow.ToMyCarTime();
 		internal static int Id() => ++NextId;
@@ -196,7 +230,7 @@ namespace AppsLibrary.Cache
 			return t;
 		}
 
-		static Org Build(Account a)
+		static Org Build(Account a, Org k)
 		{
 			var o = new Org { A = a };
 			foreach (var r in a.Areas)
@@ -206,7 +240,9 @@ namespace AppsLibrary.Cache
 					Points = { new AreaPointObj(1, r.Lon, r.Lat), new AreaPointObj(2, r.Lon + r.Radius / (111320 * Math.Cos(r.Lat * Math.PI / 180)), r.Lat) }
 				});
 			foreach (var r in a.Triggers) o.Triggers.Add(ToTrigger(r));
-			foreach (var v in a.Vehicles) BuildRoutes(o, v);
+			// What was kept stands for what the data describes; the evidence starts at the load, so that it is kept too.
+			if (k != null) { k.A = a; o = k; }
+			foreach (var v in a.Vehicles) { BuildRoutes(o, v); Vat(o, v); }
 			return o;
 		}
 

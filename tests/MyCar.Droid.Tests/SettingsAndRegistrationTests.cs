@@ -94,6 +94,19 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("settings_edit_mail EditText \"jan@firma.pl\"", screen);
 		}
 
+		// The service keeps what it is told: the next start logs in with the changed password, and the alarms keep their times.
+		[Fact]
+		public void AChangedPasswordOutlivesARestart()
+		{
+			var phone = TestPhone.LoggedIn();
+			var screen = Run(phone, "tap fragment_settings", "tap password_change", "type edit_old_pass Trans#2024", "type edit_new_pass Nowe#2025", "tap password_dialog_button_ok");
+			Assert.Contains("Hasło pomyślnie zmienione", screen);
+
+			screen = new TestPhone(phone.DataDir).Do("wait 5.5");
+			Assert.Contains("== MainActivity ==", screen);
+			Assert.Contains("tvTopFunctionAlarmsNotifier TextView \"  2  \"", screen);
+		}
+
 		[Fact]
 		public void SettingsMailTheLogsTestTheConnectionAndOpenDiagnostics()
 		{
