@@ -197,15 +197,18 @@ namespace Android.App
 				for (int k = e.ops.Count - 1; k >= 0; k--)
 				{
 					Remove(e.ops[k].f, true);
-					foreach (var r in e.ops[k].removed) Add(r, e.ops[k].cid);
+					foreach (var r in e.ops[k].removed) Add(r, e.ops[k].cid, false);
 				}
 			}
+			// As on Android, what a pop brings back takes its state after the transactions posted with the pop, so a
+			// fragment that a following replace removes again is not started in between.
+			Droid.Post(() => { foreach (var f in added.ToList()) Move(f, Target); });
 		}
-		void Add(Fragment f, int cid)
+		void Add(Fragment f, int cid, bool move = true)
 		{
 			f.fm = this; f.containerId = cid; f.Activity = Host;
 			added.Add(f);
-			Move(f, Target);
+			if (move) Move(f, Target);
 		}
 		void Remove(Fragment f, bool destroy)
 		{

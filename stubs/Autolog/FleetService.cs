@@ -240,7 +240,8 @@ namespace AppsLibrary.Cache
 					Points = { new AreaPointObj(1, r.Lon, r.Lat), new AreaPointObj(2, r.Lon + r.Radius / (111320 * Math.Cos(r.Lat * Math.PI / 180)), r.Lat) }
 				});
 			foreach (var r in a.Triggers) o.Triggers.Add(ToTrigger(r));
-			// What was kept stands for what the data describes; the evidence starts at the load, so that it is kept too.
+			// What was kept stands for what the data describes. The VAT evidence is set up at load (its start counts back from
+			// today), so that it is kept with the rest once something changes.
 			if (k != null) { k.A = a; o = k; }
 			foreach (var v in a.Vehicles) { BuildRoutes(o, v); Vat(o, v); }
 			return o;

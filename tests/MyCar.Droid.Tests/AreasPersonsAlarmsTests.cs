@@ -62,13 +62,13 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("\"Magazyn Łódź\"", screen);
 		}
 
-		// The tile clears the back stack, which shows the areas list for a moment: its cached list is answered at once.
+		// The tile clears the back stack: the list under the details must leave no busy indicator behind.
 		[Fact]
-		public void ATileTappedOnAnAreaOpensItsScreenWithoutTheBusyIndicator()
+		public void ATileTappedOnAnAreaOrAPersonOpensItsScreenWithoutTheBusyIndicator()
 		{
 			var phone = TestPhone.LoggedIn();
-			var screen = Run(phone, "tap fragment_areas_list", "tap Magazyn Łódź", "tap fragment_help");
-			Assert.DoesNotContain("progressText", screen);
+			Assert.DoesNotContain("progressText", Run(phone, "tap fragment_areas_list", "tap Magazyn Łódź", "tap fragment_help"));
+			Assert.DoesNotContain("progressText", Run(phone, "tap fragment_person_list", "tap Marek Wiśniewski", "tap fragment_help"));
 			Assert.Contains("settings_edit_name", Run(phone, "tap fragment_settings"));
 		}
 
