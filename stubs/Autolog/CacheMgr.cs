@@ -163,6 +163,7 @@ namespace AppsLibrary.Cache
 							r.ResultCode = ResultCodes.Error_NotLoggedIn;
 						else
 							r.RequestReply = work(r);
+						Keep();
 					}
 				}
 				catch (Exception)
@@ -191,21 +192,27 @@ namespace AppsLibrary.Cache
 				var u = o?.A.Users.FirstOrDefault(x => x.Login == login?.Trim() && x.Password == password);
 				if (u == null) { r.ResultCode = ResultCodes.Error_WrongLoginOrPassword; return null; }
 				Progress(10);
-				org = o; user = u;
-				IsProVersion = o.A.IsPro;
-				UserPermissions = u.Permissions;
-				IdLoggedUser = u.IdPerson;
-				lock (MyCarWebService.Instance.Features)
-				{
-					MyCarWebService.Instance.Features.Clear();
-					MyCarWebService.Instance.Features.UnionWith(o.A.Features);
-				}
-				FillVehicles(); Progress(40);
-				FillPersons(); Progress(60);
-				FillAreas(); Progress(80);
-				FillTriggers();
+				Open(o, u, Progress);
 				return new LoginReply { ApiClientActualVersio = Data.ApiClientActualVersio };
 			}, anonymous: true);
+		}
+
+		// Opens the user's session: the cache takes the account's data.
+		static void Open(Org o, UserRec u, Action<double> progress)
+		{
+			org = o; user = u;
+			IsProVersion = o.A.IsPro;
+			UserPermissions = u.Permissions;
+			IdLoggedUser = u.IdPerson;
+			lock (MyCarWebService.Instance.Features)
+			{
+				MyCarWebService.Instance.Features.Clear();
+				MyCarWebService.Instance.Features.UnionWith(o.A.Features);
+			}
+			FillVehicles(); progress(40);
+			FillPersons(); progress(60);
+			FillAreas(); progress(80);
+			FillTriggers();
 		}
 
 		static void FillVehicles() => vehicles = new CObjVehicles { Vehicles = org.A.Vehicles.Select(As<Vehicle>).ToList() };
@@ -280,7 +287,7 @@ namespace AppsLibrary.Cache
 			var near = Nearest(pos.lat, pos.lon);
 			var s = new ShortStatus
 			{
-				IdVehicle = v.IdMeasureObject, Time = now, Latitude = (int)(pos.lat * 1e6), Longitude = (int)(pos.lon * 1e6), Satellites = 9, GSMLevel = 4,
+				IdVehicle = v.IdMeasureObject, Time = now, Latitude = (int)(pos.lat * 1e6), Longitude = (int)(pos.lon * 1e6), Satellites = v.Satellites, GSMLevel = v.GsmLevel,
 				Fuel = Math.Round(Fuel(org, v, now), 1), Address = near.Address
 			};
 			if (v.IdDevice == 0)
@@ -292,11 +299,11 @@ namespace AppsLibrary.Cache
 			if (cur != null)
 			{
 				s.State = VehicleState.Run; s.Speed = (int)cur.SpeedAt(now); s.SpeedLimit = (int)cur.Limit((now - cur.S.StartTime) / (double)(cur.S.StopTime - cur.S.StartTime));
-				s.Rotation = 900 + s.Speed * 25; s.Voltage = 14.1; s.IgnChTime = cur.S.StartTime; s.IdDriver = cur.S.IdDriver; s.RFID = cur.S.RFID;
+				s.Rotation = 900 + s.Speed * 25; s.Voltage = v.VoltageDrive; s.IgnChTime = cur.S.StartTime; s.IdDriver = cur.S.IdDriver; s.RFID = cur.S.RFID;
 			}
 			else
 			{
-				s.State = VehicleState.Stop; s.Voltage = 12.5; s.IgnChTime = last?.S.StopTime ?? Loaded;
+				s.State = VehicleState.Stop; s.Voltage = v.VoltageStop; s.IgnChTime = last?.S.StopTime ?? Loaded;
 				if (last != null) { s.IdDriver = last.S.IdDriver; s.RFID = last.S.RFID; s.Address = last.B.Address; }
 			}
 			return s;
@@ -351,7 +358,7 @@ namespace AppsLibrary.Cache
 					{
 						var c = Current(org, v.IdMeasureObject, t);
 						double speed = c?.SpeedAt(t) ?? 0;
-						iv.Values.Add(type == 2 ? (int)speed : type == 5 ? (c == null ? 0 : 900 + (int)speed * 25) : type == 7 ? (c == null ? 1250 : 1410) : type == 1 ? (int)(Fuel(org, v, t) * 10) : 0);
+						iv.Values.Add(type == 2 ? (int)speed : type == 5 ? (c == null ? 0 : 900 + (int)speed * 25) : type == 7 ? (int)Math.Round((c == null ? v.VoltageStop : v.VoltageDrive) * 100) : type == 1 ? (int)(Fuel(org, v, t) * 10) : 0);
 					}
 					vals = iv;
 				}
@@ -462,7 +469,20 @@ namespace AppsLibrary.Cache
 
 		// ---- persons and users ----
 
-		public static void GetPersonsAsync(Request.DResultFn cb) => Call(cb, null, r => { FillPersons(); return persons; });
+		public static void GetPersonsAsync(Request.DResultFn cb)
+		{
+			if (!Cached(cb, () => new CObjPersons { Persons = persons.Persons.ToList() })) Call(cb, null, r => { FillPersons(); return persons; });
+		}
+
+		// A list the session's cache holds (it is filled at login and after each change) is answered at once, on the
+		// caller's thread, as the part's code expects of a cache; a copy, since callers sort and extend what they get.
+		static bool Cached(Request.DResultFn cb, Func<object> list)
+		{
+			object reply;
+			lock (Lock) { if (org == null) return false; reply = list(); }
+			cb?.Invoke(new CacheRequest { RequestReply = reply });
+			return true;
+		}
 
 		public static void AddPersonsAsync(Person person, Request.DResultFn cb) => Call(cb, person, r =>
 		{
@@ -559,7 +579,10 @@ namespace AppsLibrary.Cache
 
 		// ---- areas and places ----
 
-		public static void GetAreasAsync(Request.DResultFn cb) => Call(cb, null, r => { FillAreas(); return areas; });
+		public static void GetAreasAsync(Request.DResultFn cb)
+		{
+			if (!Cached(cb, () => new CObjAreas { Areas = areas.Areas.ToList() })) Call(cb, null, r => { FillAreas(); return areas; });
+		}
 
 		public static void AddAreasAsync(Area area, Request.DResultFn cb) => Call(cb, area, r =>
 		{
@@ -631,7 +654,10 @@ namespace AppsLibrary.Cache
 			var t = Copy(trigger);
 			t.IdTrigger = Id();
 			org.Triggers.Add(t);
-			FillTriggers();
+			// A monitoring trigger marks its area as monitored (DelTriggerAsync clears the mark).
+			if (t is TriggerEntryArea e && e.Params.IsAreaMonitoring)
+				foreach (var a in org.Areas.Where(a => a.IdArea == e.Params.AreaID)) a.IdTrigger = t.IdTrigger;
+			FillTriggers(); FillAreas();
 			return t.IdTrigger;
 		});
 
@@ -797,10 +823,24 @@ namespace AppsLibrary.Cache
 			if (v == null) { r.ResultCode = ResultCodes.Unit_Not_Found; return null; }
 			var s = Vat(org, v);
 			if (s.StartEv.Time <= 0) { r.ResultCode = ResultCodes.RepVat_IncompleteEvidence; return new RepVatReply(); }
-			int from = Math.Max(req.From, s.StartEv.Time), to = s.EndEv.Time > 0 ? Math.Min(req.To, s.EndEv.Time) : req.To;
-			var reply = VatRecords(v, s, from, to);
-			double km = VatReportConfig.Summary(reply.Records);
-			// The account's report settings: short routes hidden, addresses with or without the street.
+			var reply = VatReport(v, s, req.From, req.To, out int from, out int to, out double km);
+			// Part of the period outside the evidence, or counters that disagree with the distances by more than a kilometre;
+			// once the user has edited the period's records, those are the user's correction and the report stands as it is.
+			bool corrected = s.Edits.Any(t => t >= from && t <= to);
+			if (reply.Records.Count == 0) r.ResultCode = ResultCodes.RepVat_Empty;
+			else if (corrected) return reply;
+			else if (from > req.From || to < req.To) r.ResultCode = ResultCodes.RepVat_IncompleteEvidence;
+			else if (Math.Abs(Odometer(org, v, Math.Min(to, Now)) - Odometer(org, v, from) - km) > 1) r.ResultCode = ResultCodes.RepVat_MileageMismatch;
+			return reply;
+		});
+
+		// The report's rows (for the table and its mail alike): the records of the period within the evidence, with the
+		// account's report settings applied: short routes hidden, addresses with or without the street.
+		static RepVatReply VatReport(VehicleRec v, VatState s, int reqFrom, int reqTo, out int from, out int to, out double km)
+		{
+			from = Math.Max(reqFrom, s.StartEv.Time); to = s.EndEv.Time > 0 ? Math.Min(reqTo, s.EndEv.Time) : reqTo;
+			var reply = s.StartEv.Time > 0 ? VatRecords(v, s, from, to) : new RepVatReply();
+			km = VatReportConfig.Summary(reply.Records);
 			var cfg = new RepVatCfg();
 			cfg.FromXml(org.A.VatConfig);
 			reply.Records.RemoveAll(x => x.IdEventDesc == 0 && x.Distance * 1000 < cfg.HideRoutesShorter);
@@ -810,12 +850,8 @@ namespace AppsLibrary.Cache
 					x.RouteFrom = x.RouteFrom.Substring(x.RouteFrom.LastIndexOf(',') + 1).Trim();
 					x.RouteTo = x.RouteTo.Substring(x.RouteTo.LastIndexOf(',') + 1).Trim();
 				}
-			// Part of the period outside the evidence, or counters that disagree with the distances by more than a kilometre.
-			if (reply.Records.Count == 0) r.ResultCode = ResultCodes.RepVat_Empty;
-			else if (from > req.From || to < req.To) r.ResultCode = ResultCodes.RepVat_IncompleteEvidence;
-			else if (Math.Abs(Odometer(org, v, Math.Min(to, Now)) - Odometer(org, v, from) - km) > 1) r.ResultCode = ResultCodes.RepVat_MileageMismatch;
 			return reply;
-		});
+		}
 
 		static RepVatReply VatRecords(VehicleRec v, VatState s, int from, int to)
 		{
@@ -864,12 +900,16 @@ namespace AppsLibrary.Cache
 			if (req.ModType.HasFlag(FModRecordType.OperatorChanged)) n.IdWorker = d.IdWorker;
 			s.Descs.RemoveAll(x => x.IdDescription == d.IdDescription || x.StartTime >= n.StartTime && x.StopTime <= n.StopTime);
 			s.Descs.Add(n);
+			s.Edits.Add(n.StartTime);
 			return n.IdDescription;
 		});
 
 		public static void RepVatDelRecAsync(RepVatDelRecRequest req, Request.DResultFn cb) => Call(cb, req, r =>
 		{
-			if (org.Vat.Values.Sum(s => s.Descs.RemoveAll(d => d.IdDescription == req.IdDesc)) == 0) { r.ResultCode = ResultCodes.Error_NotFound; return null; }
+			var s = org.Vat.Values.FirstOrDefault(x => x.Descs.Any(d => d.IdDescription == req.IdDesc));
+			if (s == null) { r.ResultCode = ResultCodes.Error_NotFound; return null; }
+			s.Edits.AddRange(s.Descs.Where(d => d.IdDescription == req.IdDesc).Select(d => d.StartTime));
+			s.Descs.RemoveAll(d => d.IdDescription == req.IdDesc);
 			return new RepVatDelRecReply();
 		});
 
@@ -880,7 +920,7 @@ namespace AppsLibrary.Cache
 			var cols = new List<VatReportConfig.Columns> { VatReportConfig.Columns.LocationNumber, VatReportConfig.Columns.RouteTime,
 				VatReportConfig.Columns.RouteFrom, VatReportConfig.Columns.RouteTo, VatReportConfig.Columns.RouteTarget, VatReportConfig.Columns.Distance,
 				VatReportConfig.Columns.CounterEndRoute, VatReportConfig.Columns.DriverName };
-			var recs = VatRecords(v, Vat(org, v), req.From, req.To).Records;
+			var recs = VatReport(v, Vat(org, v), req.From, req.To, out _, out _, out _).Records;
 			var rows = recs.Select((x, i) => VatReportConfig.GetColumnsVaues(cols, x, Per(x.IdWorker), i + 1)).ToList();
 			rows.Add(VatReportConfig.GetSummaryVaues(cols, new RepVatRecord { Distance = (float)VatReportConfig.Summary(recs) }));
 			Mail(req.Email, "Ewidencja przebiegu pojazdu " + v.RegistrationNr, Period(req.From, req.To), ("ewidencja_vat.csv", Csv(cols.Select(c => c.ToString()), rows)));
@@ -1081,6 +1121,8 @@ namespace AppsLibrary.Cache
 			var o = new Org { A = a };
 			BuildRoutes(o, a.Vehicles[0]);
 			Orgs.Add(o);
+			// The new account comes logged in, as after a login (its caller takes no progress calls).
+			Open(o, a.Users[0], p => { });
 			return new CreateAccountReply { ClientID = a.ClientId };
 		}, anonymous: true);
 	}

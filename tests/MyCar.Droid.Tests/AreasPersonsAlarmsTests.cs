@@ -53,6 +53,26 @@ namespace MyCar.Droid.Tests
 		}
 
 		[Fact]
+		public void AnAreaMadeMonitoredIsInTheMonitoredFilter()
+		{
+			var phone = TestPhone.LoggedIn();
+			Assert.Contains("monitored CheckBox [x]", Run(phone, "tap fragment_areas_list", "tap Magazyn Łódź", "tap monitored"));
+			var screen = Run(phone, "back", "tap rb_monitored");
+			Assert.Contains("ListOfAreas ListView 2 items", screen);
+			Assert.Contains("\"Magazyn Łódź\"", screen);
+		}
+
+		// The tile clears the back stack: the list under the details must leave no busy indicator behind.
+		[Fact]
+		public void ATileTappedOnAnAreaOrAPersonOpensItsScreenWithoutTheBusyIndicator()
+		{
+			var phone = TestPhone.LoggedIn();
+			Assert.DoesNotContain("progressText", Run(phone, "tap fragment_areas_list", "tap Magazyn Łódź", "tap fragment_help"));
+			Assert.DoesNotContain("progressText", Run(phone, "tap fragment_person_list", "tap Marek Wiśniewski", "tap fragment_help"));
+			Assert.Contains("settings_edit_name", Run(phone, "tap fragment_settings"));
+		}
+
+		[Fact]
 		public void AreaAddedByAddressIsEditedAndDeleted()
 		{
 			var phone = TestPhone.LoggedIn();
