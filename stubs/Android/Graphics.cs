@@ -269,12 +269,14 @@ namespace Android.Text
 	public class SpannableString : Java.Lang.Object, ISpanned
 	{
 		readonly string s;
+		internal readonly List<(Java.Lang.Object what, int start, int end)> spans = new List<(Java.Lang.Object, int, int)>();
 		public SpannableString(string source) { s = source ?? ""; }
 		// as on Android, a span must lie within the text
 		public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
 		{
 			if (start < 0 || end > s.Length || end < start)
 				throw new IndexOutOfBoundsException();
+			spans.Add((what, start, end));
 		}
 		public override string ToString() => s;
 		public IEnumerator<char> GetEnumerator() => s.GetEnumerator();

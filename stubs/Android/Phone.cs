@@ -1,4 +1,4 @@
-// Stands in for the phone itself: reads commands (tap, hold, type (also a date or a time), done, item, back, wait, scan, push, drag, picture, net, quit) and prints the screen as text.
+// Stands in for the phone itself: reads commands (tap (also a link in a text), hold, type (also a date or a time), done, item, back, wait, scan, push, drag, picture, net, quit) and prints the screen as text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,6 +108,9 @@ namespace Android.Phone
 				// a notification by its title opens what it was given to open, and goes away
 				var n = Droid.Notifications.FirstOrDefault(p => p.Value.StartsWith(x + ": "));
 				if (n.Value != null && Droid.NotificationIntents.GetValueOrDefault(n.Key) is Android.Content.Intent open) { Droid.Notifications.Remove(n.Key); Droid.StartActivity(Droid.Application, open, -1, null); return; }
+				// a link: the clickable span over that text, in a text view with a link movement method
+				foreach (var t in Touchable().SelectMany(All).OfType<TextView>().Where(t => t.MovementMethod is Android.Text.Method.LinkMovementMethod))
+					if (t.TextFormatted is Android.Text.SpannableString ss && ss.spans.FirstOrDefault(p => p.what is Android.Text.Style.ClickableSpan && t.Text.Substring(p.start, p.end - p.start) == x).what is Android.Text.Style.ClickableSpan link) { link.OnClick(t); return; }
 				Droid.Note("Not on screen: " + x);
 				return;
 			}

@@ -345,16 +345,24 @@ namespace Android.Widget
 		}
 		public void Init(int year, int monthOfYear, int dayOfMonth, IOnDateChangedListener onDateChangedListener)
 		{
-			date = new DateTime(year, monthOfYear + 1, dayOfMonth);
+			date = Clamp(new DateTime(year, monthOfYear + 1, dayOfMonth));
 			listener = onDateChangedListener;
 		}
 		public DateTime DateTime
 		{
 			get => date;
-			set { date = value.Date; listener?.OnDateChanged(this, date.Year, date.Month - 1, date.Day); }
+			set { date = Clamp(value.Date); listener?.OnDateChanged(this, date.Year, date.Month - 1, date.Day); }
 		}
-		public long MaxDate { get; set; }
-		public long MinDate { get; set; }
+		// as on Android: milliseconds since 1970, 1900-01-01 and 2100-12-31 by default; the date is kept between the days
+		// of those two moments, also when they are set
+		long maxDate = 4133894400000, minDate = -2208988800000;
+		public long MaxDate { get => maxDate; set { maxDate = value; date = Clamp(date); } }
+		public long MinDate { get => minDate; set { minDate = value; date = Clamp(date); } }
+		DateTime Clamp(DateTime d)
+		{
+			DateTime Day(long ms) => DateTimeOffset.FromUnixTimeMilliseconds(ms).LocalDateTime.Date;
+			return d < Day(minDate) ? Day(minDate) : d > Day(maxDate) ? Day(maxDate) : d;
+		}
 	}
 	public class NumberPicker : LinearLayout
 	{

@@ -692,8 +692,7 @@ namespace AppsLibrary.Cache
 			int now = Now;
 			return org.A.Alarms.Where(a => a.Kind == kind && AlarmTime(a) <= now).OrderByDescending(AlarmTime).Select(a =>
 			{
-				var v = Veh(a.IdVehicle);
-				var pos = v != null ? PositionAt(org, v, AlarmTime(a)) : (Nearest(0, 0).Lat, Nearest(0, 0).Lon);
+				var pos = AlarmPlace(a);
 				return new AlarmObj
 				{
 					ID = a.ID, IdVehicle = a.IdVehicle, IdPerson = a.IdPerson, IdTrigger = a.IdTrigger, RFID = Per(a.IdPerson)?.RFID ?? 0, Type = a.Type, Readed = a.Readed,
@@ -701,6 +700,27 @@ namespace AppsLibrary.Cache
 				};
 			}).ToList();
 		});
+
+		// Where the alarm's event happened: a visit in its area, a town entry or exit in its town, a speeding on the
+		// vehicle's finished route nearest in time, at full speed where the road's limit is nearest the alarm's, by the
+		// known place (other than the vehicle's base) that it passes closest; anything else where the vehicle was.
+		static (double, double) AlarmPlace(AlarmRec a)
+		{
+			var v = Veh(a.IdVehicle);
+			var t = org.A.Triggers.FirstOrDefault(x => x.IdTrigger == a.IdTrigger);
+			var area = org.A.Areas.FirstOrDefault(x => x.IdArea == t?.AreaID);
+			var town = Data.Places.FirstOrDefault(p => p.City == t?.Name);
+			int time = AlarmTime(a);
+			if (a.Type == TriggerType.Area && area != null) return (area.Lat, area.Lon);
+			if (a.Type == TriggerType.Region && town != null) return (town.Lat, town.Lon);
+			if (v == null) return (Nearest(0, 0).Lat, Nearest(0, 0).Lon);
+			bool speeding = a.Type == TriggerType.SpeedLimitExceed || a.Type == TriggerType.SpeedLimitExceedSpeedLimit;
+			var r = speeding ? Routes(org, v.IdMeasureObject, 0, int.MaxValue).OrderBy(x => Math.Abs(x.S.StartTime - time)).FirstOrDefault() : null;
+			if (r == null) return PositionAt(org, v, time);
+			var places = Data.Places.Where(p => p != PlaceAt(v.Home)).ToList();
+			return Enumerable.Range(3, RouteRec.Steps - 5).Select(i => (u: i / (double)RouteRec.Steps, p: r.Position(r.S.StartTime + (r.S.StopTime - r.S.StartTime) * i / RouteRec.Steps)))
+				.OrderBy(x => Math.Abs(r.Limit(x.u) - (a.Limit ?? 0))).ThenBy(x => places.Min(q => Geo.Distance(x.p.lat, x.p.lon, q.Lat, q.Lon))).First().p;
+		}
 
 		public static void SetAlarmReadedAsync(AlarmReadedRequest req, Request.DResultFn cb) => Call(cb, req, r =>
 		{
@@ -843,9 +863,9 @@ namespace AppsLibrary.Cache
 			km = VatReportConfig.Summary(reply.Records);
 			var cfg = new RepVatCfg();
 			cfg.FromXml(org.A.VatConfig);
-			reply.Records.RemoveAll(x => x.IdEventDesc == 0 && x.Distance * 1000 < cfg.HideRoutesShorter);
+			reply.Records.RemoveAll(x => x.Distance * 1000 < cfg.HideRoutesShorter);
 			if (!cfg.StreetName)
-				foreach (var x in reply.Records.Where(x => x.IdEventDesc == 0))
+				foreach (var x in reply.Records)
 				{
 					x.RouteFrom = x.RouteFrom.Substring(x.RouteFrom.LastIndexOf(',') + 1).Trim();
 					x.RouteTo = x.RouteTo.Substring(x.RouteTo.LastIndexOf(',') + 1).Trim();
@@ -886,7 +906,7 @@ namespace AppsLibrary.Cache
 			if (v == null) { r.ResultCode = ResultCodes.Unit_Not_Found; return null; }
 			var s = Vat(org, v);
 			var d = req.RecDesc;
-			// Fields not flagged as changed keep what the report shows for that route.
+			// Fields not flagged as changed keep the route's record; the report applies its settings to it as to the others.
 			var rec = VatRecords(v, s, 0, int.MaxValue).Records.FirstOrDefault(x => x.RouteStart == d.StartTime);
 			var n = new VatRecDesc
 			{

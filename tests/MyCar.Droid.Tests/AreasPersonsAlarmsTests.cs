@@ -167,9 +167,12 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("listView1 ListView 3 items", screen);
 			Assert.Contains("Odwiedziny", Run(phone, "tap tvFunctionNewPlacesNotifier"));
 
-			screen = Run(phone, "tap tvTopFunctionAlarmsNotifier", "item listView1 1");
-			Assert.Contains("alarmDesc TextView \"Daily Spadek napięcia zasilania poniżej 11.5 V, zarejestrowano 11.1 V.\"", screen);
-			Assert.Contains("MapSurface \"map\" camera 51.402,21.147", screen);
+			// a speeding stands on the road, not where Sprinter 1 is kept
+			screen = Run(phone, "tap tvTopFunctionAlarmsNotifier", "item listView1 0");
+			Assert.Contains("alarmDesc TextView \"Sprinter 1 Przekroczono prędkość 100 km/h, zarejestrowano 128 km/h.\"", screen);
+			Assert.Matches("MapSurface \"map\" camera [0-9]", screen);
+			Assert.DoesNotContain("camera 52.233,20.994", screen);
+			Assert.DoesNotContain("ul. Żelazna 41", screen);
 
 			screen = Run(phone, "tap saveArea", "tap BtnSave", "type editName Serwis", "tap Zapisz");
 			Assert.Contains("areaName TextView \"\"Serwis\"\"", screen);
@@ -177,6 +180,20 @@ namespace MyCar.Droid.Tests
 			screen = Run(phone, "back");
 			Assert.Contains("ivAvatarFrame ImageView image: alertframeunreaded", screen);
 			Assert.Single(screen.Split('\n'), l => l.Contains("alertframeunreaded"));
+		}
+
+		// An alarm stands where its event happened: a visit in its area, a town entry in its town.
+		[Fact]
+		public void AlarmsStandWhereTheirEventsHappened()
+		{
+			var phone = TestPhone.LoggedIn();
+			var screen = Run(phone, "tap tvFunctionNewPlacesNotifier", "item listView1 1");
+			Assert.Contains("areaName TextView \"\"Klient Puławska\"\"", screen);
+			Assert.Contains("txtAddress TextView \"ul. Puławska 145, 02-715 Warszawa\"", screen);
+
+			screen = Run(phone, "back", "tap ibMessage", "item listView1 0");
+			Assert.Contains("alarmDesc TextView \"Sprinter 1 Wjazd do miejscowości: Łódź.\"", screen);
+			Assert.Contains("txtAddress TextView \"ul. Piotrkowska 100, 90-004 Łódź\"", screen);
 		}
 
 		// An area's name is required, and an address the service cannot place is refused with its message.

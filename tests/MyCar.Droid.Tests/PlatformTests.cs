@@ -41,14 +41,18 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("options: Wszystkie pojazdy | Daily", screen);
 		}
 
+		// The pickers keep a date within their limits, as Android's do: the start from the day of a moment a millisecond
+		// before midnight three months back, the end up to today.
 		[Fact]
 		public void RouteReportCoversAPickedPeriod()
 		{
 			var month = DateTime.Today.AddDays(1 - DateTime.Today.Day).AddMonths(-1);
 			var phone = TestPhone.LoggedIn();
-			var screen = Run(phone, "tap fragment_route_report",
-				"tap btnFrom", "type date_picker " + month.ToString("yyyy-MM-dd"), "type time_picker 00:00", "tap OK",
-				"tap btnTo", "type date_picker " + month.AddDays(9).ToString("yyyy-MM-dd"), "type time_picker 23:59", "tap OK");
+			var screen = Run(phone, "tap fragment_route_report", "tap btnFrom", "type date_picker 2000-01-01");
+			Assert.Contains("date_picker DatePicker \"" + DateTime.Today.AddMonths(-3).AddDays(-1).ToString("yyyy-MM-dd") + "\"", screen);
+			screen = Run(phone, "type date_picker " + month.ToString("yyyy-MM-dd"), "type time_picker 00:00", "tap OK", "tap btnTo", "type date_picker 2100-01-01");
+			Assert.Contains("date_picker DatePicker \"" + DateTime.Today.ToString("yyyy-MM-dd") + "\"", screen);
+			screen = Run(phone, "type date_picker " + month.AddDays(9).ToString("yyyy-MM-dd"), "type time_picker 23:59", "tap OK");
 
 			var days = Regex.Matches(screen.Substring(screen.IndexOf("listViewRoutes")), "TextView \"(\\d{4}-\\d\\d-\\d\\d) ").Select(m => DateTime.ParseExact(m.Groups[1].Value, "yyyy-MM-dd", CultureInfo.InvariantCulture)).ToList();
 			Assert.NotEmpty(days);

@@ -147,18 +147,22 @@ namespace MyCar.Droid.Tests
 		}
 
 		// An edit is the user's correction: a distance edited in a period partly outside the evidence (Octavia, last month)
-		// keeps the table, and the mail holds the table's rows, its total included.
+		// keeps the table, and the mail holds the table's rows, its total included; with street names off, the edited row
+		// has none either.
 		[Fact]
 		public void VatTableKeepsItsRowsAfterAnEditAndItsMailHoldsThem()
 		{
 			var phone = TestPhone.LoggedIn();
-			Run(phone, "tap fragment_vat_report", "wait 2", "item combo_vehicles 1", "wait 2", "tap radiopanel_vatreport_prev1", "wait 2", "tap button2", "wait 1", "tap OK");
+			Run(phone, "tap fragment_vat_report", "wait 2", "item combo_vehicles 1", "wait 2", "tap header_right_btn", "tap checkboxFillStreetName", "tap save_button", "wait 1", "tap Ok",
+				"tap radiopanel_vatreport_prev1", "wait 2", "tap button2", "wait 1", "tap OK");
 			var screen = Run(phone, "tap ic_action_edit", "type Distance 30", "tap OK", "wait 2");
 			Assert.Contains("TextView \"30.0\"", screen);
+			Assert.DoesNotContain("ul. ", screen);
 			var figures = Regex.Matches(screen, "TextView \"([0-9.]+)\"").Select(m => m.Groups[1].Value).ToList();
 
 			Mail(phone, "tap header_right_btn", "ksiegowosc@transbud.example");
 			var rows = Attachment(Outbox(phone), "ewidencja_vat.csv").Trim().Split("\r\n");
+			Assert.DoesNotContain(rows, r => r.Contains("ul. "));
 			Assert.Equal(figures.Last(), rows.Last().Trim(';'));
 			Assert.Equal(figures[figures.Count - 4], rows[rows.Length - 2].Split(';')[0]);
 		}

@@ -142,6 +142,7 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("editLogin EditText \"ezielinska\"", screen);
 			screen = Run(phone, "type editPhone 600700800", "type editPassword Ewa#2025", "type editEmail ewa@zielbud.pl", "done editEmail", "tap buttonNext");
 			Assert.Contains("nie możesz znaleźć modelu, dotknij tutaj.\"", screen);
+			Assert.Contains("Toast: Trwa wyszukiwanie...", phone.Do("tap tutaj"));
 			screen = Run(phone, "item spinnerBrand 1", "item spinnerModel 1", "item spinnerYear 3", "type editTextRegistarationNumber WX 5555E", "tap buttonNext");
 			Assert.Contains("Rejestracja zakończona", screen);
 			Assert.Contains("Pojazd: Ford Transit VIII 2016 WX 5555E", screen);

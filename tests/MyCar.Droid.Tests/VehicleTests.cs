@@ -100,11 +100,11 @@ namespace MyCar.Droid.Tests
 			var phone = Business();
 			var screen = Run(phone, "wait 1;tap fragment_vehicles_list;wait 0.5");
 			Assert.Contains("listView ListView 5 items", screen);
-			foreach (var tab in new[] { "Wszystkie (5)", "Tacho (2)", "e-TOLL (2)", "SENT (2)" }) Assert.Contains("\"" + tab + "\"", screen);
+			foreach (var tab in new[] { "Wszystkie (5)", "Tacho (2)", "e-TOLL (3)", "SENT (3)" }) Assert.Contains("\"" + tab + "\"", screen);
 
 			Assert.Contains("listView ListView 1 items", phone.Do("type search_bar_text wi"));
-			screen = Run(phone, "type search_bar_text ;tap e-TOLL (2);tap Wysyła");
-			Assert.Contains("listView ListView 1 items", screen);
+			screen = Run(phone, "type search_bar_text ;tap e-TOLL (3);tap Wysyła");
+			Assert.Contains("listView ListView 2 items", screen);
 			Assert.Contains("text_view_car_name TextView \"Daily\"", screen);
 
 			Assert.Contains("vehicle_name TextView \"Daily\"", Run(phone, "tap Wszystkie (5);tap lyt_other"));
@@ -141,7 +141,12 @@ namespace MyCar.Droid.Tests
 		public void EtollIsTurnedOffAndOnAndItsPinShared()
 		{
 			var phone = Business();
-			var screen = Run(phone, "wait 1;tap fragment_vehicles_list;tap e-TOLL (2);item listView 1");
+			var screen = Run(phone, "wait 1;tap fragment_vehicles_list;tap e-TOLL (3);item listView 1");
+			// the Passat is to send but has no device: the warning, with its help page
+			Assert.Contains("LblWarning TextView \"Pojazd nie wysyła danych do e-TOLL,", screen);
+			Assert.Contains("** Browser: https://support.fleetvendor.example/portal/pl/kb/articles/etollmobilna", phone.Do("tap BtnWarning"));
+
+			screen = Run(phone, "back;item listView 2");
 			Assert.Contains("LblState TextView \"Wysyła dane do e-TOLL\"", screen);
 			Assert.Contains("LblPin TextView \"4821\"", screen);
 			Assert.DoesNotContain("LblWarning", screen);
@@ -151,7 +156,7 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("ImgSwitchState ImageView image: slider_pink_left", phone.Do("tap Wyłącz"));
 			Assert.Contains("count TextView \"(2)\"", phone.Do("back").Split("Wyłączone")[1]);
 
-			screen = Run(phone, "item listView 1;tap btnStateChange");
+			screen = Run(phone, "item listView 2;tap btnStateChange");
 			Assert.DoesNotContain("-- dialog", screen);
 			Assert.Contains("ImgSwitchState ImageView image: slider_pink_right", screen);
 		}
@@ -160,7 +165,7 @@ namespace MyCar.Droid.Tests
 		public void SentGeoIsTurnedOn()
 		{
 			var phone = Business();
-			var screen = Run(phone, "wait 1;tap fragment_vehicles_list;tap SENT (2);item listView 0");
+			var screen = Run(phone, "wait 1;tap fragment_vehicles_list;tap SENT (3);item listView 0");
 			Assert.Contains("LblState TextView \"Nie wysyła danych do SENT GEO\"", screen);
 
 			Assert.Contains("ImgSwitchState ImageView image: slider_pink_right", phone.Do("tap btnStateChange"));
@@ -188,8 +193,8 @@ namespace MyCar.Droid.Tests
 		{
 			var phone = Private();
 			var screen = Run(phone, "wait 1;tap fragment_vehicles_list;wait 0.5;tap search_bar_add_btn;wait 0.5;type txt_fragment_vehicle_edit_reg WSC 777X;"
-				+ "item spin_vehicle_edit_mark 5;item spin_vehicle_edit_model 2;item spin_vehicle_edit_year 2;tap Kod aktywacyjny;tap img_vehicle_edit_scan;scan REG-301-555");
-			Assert.Contains("txt_fragment_vehicle_edit_regcode EditText \"REG-301-555\"", screen);
+				+ "item spin_vehicle_edit_mark 5;item spin_vehicle_edit_model 2;item spin_vehicle_edit_year 2;tap Kod aktywacyjny;tap img_vehicle_edit_scan;scan ACT-222-888");
+			Assert.Contains("txt_fragment_vehicle_edit_regcode EditText \"ACT-222-888\"", screen);
 			Assert.Contains("tvVehicleName TextView \"Toyota Yaris XP210\"", Run(phone, "tap Zapisz;wait 0.5"));
 
 			screen = Run(phone, "tap lyt_other;wait 0.5;tap vehicle_edit_button;wait 0.5");
