@@ -718,7 +718,7 @@ namespace AppsLibrary.Cache
 			var r = speeding ? Routes(org, v.IdMeasureObject, 0, int.MaxValue).OrderBy(x => Math.Abs(x.S.StartTime - time)).FirstOrDefault() : null;
 			if (r == null) return PositionAt(org, v, time);
 			var places = Data.Places.Where(p => p != PlaceAt(v.Home)).ToList();
-			return Enumerable.Range(3, RouteRec.Steps - 5).Select(i => (u: i / (double)RouteRec.Steps, p: r.Position(r.S.StartTime + (r.S.StopTime - r.S.StartTime) * i / RouteRec.Steps)))
+			return Enumerable.Range(3, RouteRec.Steps - 5).Select(i => (u: i / (double)RouteRec.Steps, p: r.Point(r.Cum[i])))
 				.OrderBy(x => Math.Abs(r.Limit(x.u) - (a.Limit ?? 0))).ThenBy(x => places.Min(q => Geo.Distance(x.p.lat, x.p.lon, q.Lat, q.Lon))).First().p;
 		}
 
