@@ -59,7 +59,7 @@ namespace MyCar.Droid
 
 			if (matrix != null)
 			{
-				softwareBitmap = Bitmap.CreateBitmap(softwareBitmap, 0, 0, width, 200, matrix, true);
+				softwareBitmap = Bitmap.CreateBitmap(softwareBitmap, 0, 0, width, height, matrix, true);
 			}
 
 			return softwareBitmap;
@@ -74,6 +74,11 @@ namespace MyCar.Droid
 			var roundedRectPath = new Path();
 
 			roundedRectPath.AddRoundRect(0.0f, 0.0f, (float)scaleBitmapImage.Width, (float)scaleBitmapImage.Height, 10.0f, 10.0f, Path.Direction.Ccw);
+			var outsidePath = new Path(roundedRectPath);
+			outsidePath.SetFillType(Path.FillType.InverseWinding);
+			var clearPaint = new Paint(PaintFlags.AntiAlias);
+			clearPaint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.Clear));
+			baseCanvas.DrawPath(outsidePath, clearPaint);
 			baseCanvas.ClipPath(roundedRectPath);
 
 			if (drawBorder)

@@ -155,6 +155,10 @@ namespace Android.Graphics
 	public class Path : Java.Lang.Object
 	{
 		public sealed class Direction : Java.Lang.Object { public static readonly Direction Ccw = new Direction(), Cw = new Direction(); }
+		public sealed class FillType : Java.Lang.Object { public static readonly FillType InverseWinding = new FillType(); }
+		public Path() { }
+		public Path(Path src) { }
+		public void SetFillType(FillType ft) { }
 		public void AddCircle(float x, float y, float radius, Direction dir) { }
 		public void AddRoundRect(float left, float top, float right, float bottom, float rx, float ry, Direction dir) { }
 		public void Close() { }
