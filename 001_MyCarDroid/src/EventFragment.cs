@@ -242,6 +242,13 @@ namespace MyCar.Droid
             TextView btnSave = (TextView)fragmentLayout.FindViewById(Resource.Id.btnSave);
             TextView btnCancel = (TextView)fragmentLayout.FindViewById(Resource.Id.btnCancel);
 
+            if (Event == null)
+            {
+                btnSave.Enabled = false;
+                btnCancel.Click += (sender, e) => Activity.OnBackPressed();
+                return;
+            }
+
             // Only a new event gets the Add and Cancel labels. Saved events keep the labels from
             // the layout.
             if (Event.IdEvent == 0)
