@@ -101,8 +101,8 @@ namespace MyCar.Droid
         }
 
         /// <summary>
-        /// The dialog is built once and then reused. Later opens only show it again, keeping the
-        /// adapter and handlers wired at first creation.
+        /// The dialog is built once and then reused until the persons reload, which discard it so
+        /// the next open binds the new adapter.
         /// </summary>
         void BtnPersonClick()
         {
@@ -173,7 +173,8 @@ namespace MyCar.Droid
         }
 
         /// <summary>
-        /// Same build-once pattern as the person dialog, bound to the area adapter.
+        /// Same build-once pattern as the person dialog, bound to the area adapter and discarded
+        /// when the areas reload.
         /// </summary>
         void BtnAreaClick()
         {
@@ -351,8 +352,13 @@ namespace MyCar.Droid
                     PersonsList = objEvents.Persons;
 
                     // A new adapter is created over the new list. A person dialog that already
-                    // exists keeps the adapter it was built with.
+                    // exists is discarded so the next open binds the new adapter.
                     PersonListViewAdapter = new ListAdapterPersons(Activity, PersonsList, true, true);
+                    if (DialogPersonList != null)
+                    {
+                        DialogPersonList.Dismiss();
+                        DialogPersonList = null;
+                    }
 
                     // Areas load only after persons succeed. A person failure never reaches the
                     // area request.
@@ -400,6 +406,11 @@ namespace MyCar.Droid
 
                     // The extra true argument differs from the adapter built in SetContent.
                     AreasListViewAdapter = new ListAdapterAreas(Activity, AreasList, true);
+                    if (DialogAreaList != null)
+                    {
+                        DialogAreaList.Dismiss();
+                        DialogAreaList = null;
+                    }
 
                     // An area is preselected only when none is chosen (IdArea 0) and the list is
                     // non-empty. For example, three loaded areas and IdArea 0 select AreasList[0].
