@@ -39,7 +39,7 @@ namespace MyCar.Droid
             TextView btn_cancel = fragmentLayout.FindViewById<TextView>(Resource.Id.button_cancel);
 
             // An IdEvent of 0 relabels the buttons with the plain save and cancel strings.
-            if (Event.IdEvent == 0)
+            if (Event != null && Event.IdEvent == 0)
             {
                 btn_save.SetText(Resource.String.btn_save);
                 btn_cancel.SetText(Resource.String.btn_cancel);
@@ -49,12 +49,14 @@ namespace MyCar.Droid
             // this screen has only two buttons.
             btn_save.Click += delegate
             {
-                BtnSaveClick(Event);
+                if (Event != null)
+                    BtnSaveClick(Event);
             };
 
             btn_cancel.Click += delegate
             {
-                BtnCancelClick(Event);
+                if (Event != null)
+                    BtnCancelClick(Event);
             };
         }
     }
