@@ -81,8 +81,8 @@ namespace MyCar.Droid
         }
 
         /// <summary>
-        /// The dialog is built once and reused, keeping the adapter that was current when it was
-        /// first created.
+        /// The dialog is built once and reused. Its list is given the current adapter whenever the
+        /// persons reload.
         /// </summary>
         void BtnPersonClick()
         {
@@ -220,9 +220,19 @@ namespace MyCar.Droid
 
                     PersonsList = objEvents.Persons;
 
-                    // A fresh adapter replaces the field. An already built dialog keeps its
-                    // original adapter.
+                    // A fresh adapter replaces the field. An already built dialog is switched to
+                    // it.
                     PersonListViewAdapter = new ListAdapterPersons(Activity, PersonsList, true, true);
+
+                    if (DialogList != null)
+                    {
+                        var listView = DialogList.FindViewById<ListView>(Resource.Id.list);
+                        if (listView != null)
+                            listView.Adapter = PersonListViewAdapter;
+                        var search = DialogList.FindViewById<EditText>(Resource.Id.edittext);
+                        if (search != null && search.Text.Length > 0)
+                            PersonListViewAdapter.PerformSearch(search.Text.ToLower());
+                    }
                 }
                 else
                 {
