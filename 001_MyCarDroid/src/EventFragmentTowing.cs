@@ -40,6 +40,10 @@ namespace MyCar.Droid
             TextView saveLabel = fragmentLayout.FindViewById(Resource.Id.unexpected_towing_notification_edit_saveLabel) as TextView;
             TextView cancelLabel = fragmentLayout.FindViewById(Resource.Id.unexpected_towing_notification_edit_cancelLabel) as TextView;
 
+            if (Event == null) {
+                return;
+            }
+
             // New Event 
             if (Event.IdEvent == 0) {
                 saveLabel.SetText(Resource.String.common_create_button);
