@@ -430,11 +430,13 @@ namespace MyCar.Droid
             // degrees this widens very little.
             if (pointsList.Count == 1)
             {
-                first.Latitude = first.Latitude * 1.0001;
-                first.Longitude = first.Longitude * 1.0001;
-                last.Latitude = last.Latitude * 0.9999;
-                last.Longitude = last.Longitude * 0.9999;
+                first.Latitude = first.Latitude + Math.Abs(first.Latitude) * 0.0001;
+                first.Longitude = first.Longitude + Math.Abs(first.Longitude) * 0.0001;
+                last.Latitude = last.Latitude - Math.Abs(last.Latitude) * 0.0001;
+                last.Longitude = last.Longitude - Math.Abs(last.Longitude) * 0.0001;
             }
+            if (pointsList.Count == 0)
+                return new LatLngBounds(first, last);
 
             return new LatLngBounds(last, first);
         }
