@@ -37,6 +37,10 @@ namespace Android.Gms.Tasks
 		internal Java.Lang.Object value;
 		public override Java.Lang.Object Result => value;
 	}
+	public static class TasksClass
+	{
+		public static Java.Lang.Object Await(Task task) => task.Result;
+	}
 }
 
 namespace Android.Gms.Maps.Model

@@ -30,9 +30,9 @@ namespace MyCar.Droid.Firebase
         {
             try
             {
-                // Blocks the calling thread until the token task finishes, so avoid calling this
-                // on the UI thread.
-                var token = FirebaseMessaging.Instance.GetToken().Result.ToString();
+                // Blocks the calling thread until the token task finishes. Tasks.Await refuses the
+                // UI thread, which the login calls this from, so it waits on a worker thread.
+                var token = System.Threading.Tasks.Task.Run(() => global::Android.Gms.Tasks.TasksClass.Await(FirebaseMessaging.Instance.GetToken())).Result.ToString();
 
                 return token;
             }
