@@ -266,9 +266,11 @@ namespace MyCar.Droid
                     }
                     else
                         return $"{vUniqName} Przekroczenie dozwolonej prędkości";
-                // This branch and the low-power branch read param[0] without a count check and
-                // rely on the reply carrying at least one parameter.
+                // This branch and the low-power branch fall back to a text without values when
+                // the reply carries no parameter.
                 case TriggerType.SpeedLimitExceed:
+                    if (param == null || param.Count == 0)
+                        return $"{vUniqName} Przekroczenie dozwolonej prędkości";
                     if (tr != null)
                     {
                         TriggerSpeedLimitExceed trspdle = tr as TriggerSpeedLimitExceed;
@@ -278,6 +280,8 @@ namespace MyCar.Droid
                         return $"{vUniqName} Przekroczono dozwoloną ({param[0].AlarmValue:F0} km/h) prędkość o {param[0].MeasureValue - param[0].AlarmValue:F0} km/h, ({param[0].MeasureValue:F0} km/h).";
 
                 case TriggerType.LowPower:
+                    if (param == null || param.Count == 0)
+                        return $"{vUniqName} Spadek napięcia zasilania.";
                     return $"{vUniqName} Spadek napięcia zasilania poniżej {param[0].AlarmValue:F1} V, zarejestrowano {param[0].MeasureValue:F1} V.";
                 case TriggerType.Area:
                     if (tr != null)
