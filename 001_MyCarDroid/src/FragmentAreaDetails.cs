@@ -299,6 +299,16 @@ namespace MyCar.Droid
 			{
 				(Activity as MainActivity).HideIndicator();
 
+				if (request.RequestResult == AppsLibrary.ReqResult.Timeout || request.ResultCode != ResultCodes.OK)
+				{
+					// Restore the cached value so that a retry sends the intended value again.
+					var trigger = CacheMgr.GetTriggerByID(mArea.IdTrigger);
+					if (trigger != null)
+					{
+						trigger.Notify = !trigger.Notify;
+					}
+				}
+
 				if (request.RequestResult == AppsLibrary.ReqResult.Timeout)
 				{
 					MainActivity.Log("Timeout", LogLevel.Error);
