@@ -59,14 +59,15 @@ namespace MyCar.Droid
         /// Any failure falls back to a 100 scale. Only an Ok reply is cached. Network and other
         /// errors are not cached, so the next selection of that vehicle asks again.
         /// </summary>
-        private void GetFuelCapacityComplete(AppsLibrary.Request request)
+        private void GetFuelCapacityComplete(AppsLibrary.Request request, int idMeasureObject)
         {
             Activity.RunSafeOnUiThread(() =>
             {
                 CacheRequest CachedRequest = (CacheRequest)request;
+                bool isSelected = ComboBox.SelectedVehicle != null && ComboBox.SelectedVehicle.IdMeasureObject == idMeasureObject;
                 if (request.RequestResult == ReqResult.NetErr)
                 {
-                    dashboard.MaxFuel = 100;
+                    if (isSelected) dashboard.MaxFuel = 100;
                     return;
                 }
                 if (request.ResultCode == ResultCodes.Ok)
@@ -74,21 +75,20 @@ namespace MyCar.Droid
                     GetFuelCapacityReply CurrentRequest = (GetFuelCapacityReply)CachedRequest.RequestReply;
                     if (CurrentRequest.Value > 0)
                     {
-                        dashboard.MaxFuel = (float)CurrentRequest.Value;
-                        // This keys on the vehicle selected when the reply arrives. If the user
-                        // switched vehicles while waiting, the value is filed under the newer
-                        // vehicle.
-                        MaxFuels[ComboBox.SelectedVehicle.IdMeasureObject] = (float)CurrentRequest.Value;
+                        if (isSelected) dashboard.MaxFuel = (float)CurrentRequest.Value;
+                        // This keys on the vehicle the request was made for, and the gauge is
+                        // updated only while that vehicle is still selected.
+                        MaxFuels[idMeasureObject] = (float)CurrentRequest.Value;
                     }
                     else
                     {
-                        dashboard.MaxFuel = 100;
-                        MaxFuels[ComboBox.SelectedVehicle.IdMeasureObject] = 100;
+                        if (isSelected) dashboard.MaxFuel = 100;
+                        MaxFuels[idMeasureObject] = 100;
                     }
                 }
                 else
                 {
-                    dashboard.MaxFuel = 100;
+                    if (isSelected) dashboard.MaxFuel = 100;
                 }
             }
             );
@@ -349,8 +349,9 @@ namespace MyCar.Droid
                             // A fuel capacity is requested only when the vehicle has a parameter
                             // with IdParamType 1. Otherwise 100 is used and cached straight away.
                             bool IsPaliwo = CacheMgr.GetParams(ComboBox.SelectedVehicle.IdMeasureObject).Params.Any(p => p.IdParamType == 1);
+                            int requestedId = ComboBox.SelectedVehicle.IdMeasureObject;
                             if (IsPaliwo)
-                                CacheMgr.GetFuelCapacityAsync(ComboBox.SelectedVehicle.IdMeasureObject, GetFuelCapacityComplete);
+                                CacheMgr.GetFuelCapacityAsync(requestedId, r => GetFuelCapacityComplete(r, requestedId));
                             else
                             {
                                 MaxFuels[ComboBox.SelectedVehicle.IdMeasureObject] = 100;
