@@ -293,6 +293,7 @@ namespace MyCar.Droid
 			AvatarFrame = (ImageView)fragment.FindViewById(Resource.Id.ivEcoDrivingPersonAvatarFrame);
 			AvatarLayout = fragment.FindViewById(Resource.Id.NameLayoutEcoDriving);
             View btnBack = fragment.FindViewById(Resource.Id.btnEcoDrivingMenuBack);
+            btnBack.Click += (s, e) => Activity?.OnBackPressed();
             DatePicker = fragment.FindViewById<MyCarDatePicker2>(Resource.Id.DatePickerEcoDriving);
 			DatePicker.SetDate(From, To, IdChecked);
 			DatePicker.DateChanged += (s, args) =>

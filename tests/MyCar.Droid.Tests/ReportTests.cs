@@ -250,6 +250,7 @@ namespace MyCar.Droid.Tests
 
 			Assert.Contains("Ilość energii zużyta", phone.Do("tap Zbędne przyśpieszenia i hamowania"));
 			Assert.Matches("RingView drawn: arc [0-9]+", Run(phone, "back", "item EcoDrivingviewPager 2"));
+			Assert.Contains("textView11 TextView \"Passat\"", Run(phone, "tap btnEcoDrivingMenuBack", "wait 1"));
 		}
 	}
 }
