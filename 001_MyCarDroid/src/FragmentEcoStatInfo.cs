@@ -172,9 +172,9 @@ namespace MyCar.Droid
 				};
 				Android.Webkit.WebView wvDetails=fragment.FindViewById<Android.Webkit.WebView>(Resource.Id.wvEcoStatDetails);
 				var txt=GetDesc(Type);
-				// A null encoding means the data is not treated as base64. The charset in the MIME
-				// type is needed for the Polish characters.
-				wvDetails.LoadData(txt, "text/html; charset=UTF-8", null);
+				// Loaded with a base URL so the data is not parsed as a URL. The UTF-8 encoding is
+				// needed for the Polish characters.
+				wvDetails.LoadDataWithBaseURL(null, txt, "text/html", "UTF-8", null);
 			}
 			return fragment;
 		}

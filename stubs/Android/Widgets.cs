@@ -550,7 +550,7 @@ namespace Android.Webkit
 	{
 		public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		internal string data;
-		public void LoadData(string data, string mimeType, string encoding) => this.data = data;
+		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => this.data = data;
 	}
 	public abstract class WebSettings : Java.Lang.Object
 	{
