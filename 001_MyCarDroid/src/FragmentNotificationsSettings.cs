@@ -173,6 +173,8 @@ namespace MyCar.Droid
             {
                 // Positions index the adapter's current, possibly filtered, list; a null fragment
                 // means the row can't be edited.
+                if (TriggerListAdapter == null)
+                    return;
                 Android.App.Fragment fr = TriggerListAdapter[e.Position].GetEditFragment();
                 if (fr != null)
                 {
