@@ -282,14 +282,14 @@ namespace MyCar.Droid
 		}
 		void SendEmail()
 		{
-			// The mail request is built once, so subject and body keep the vehicle and range from
-			// the first send; later sends replace only the images.
+			// The mail request is built once and reused; subject and body are refreshed on every
+			// send so they match the current vehicle and range.
 			if (MailRequest == null)
 			{
 				MailRequest = new SendChartParamsMailRequest();
-				MailRequest.Subject = "Wykres Parametrów".Translate(Activity);
-				MailRequest.MailBody = string.Format("Wykres parametrow pojazdu {0} - od {1} do {2}", ComboBox.SelectedVehicle.UniqName, DataObjects.Tools.FromMyCarTime((int)g.VPort.Start).ToLocalTime().ToString("ddd dd MMM yyy HH:mm"), DataObjects.Tools.FromMyCarTime((int)g.VPort.End).ToLocalTime().ToString("ddd dd MMM yyy HH:mm"));
 			}
+			MailRequest.Subject = "Wykres Parametrów".Translate(Activity);
+			MailRequest.MailBody = string.Format("Wykres parametrow pojazdu {0} - od {1} do {2}", ComboBox.SelectedVehicle.UniqName, DataObjects.Tools.FromMyCarTime((int)g.VPort.Start).ToLocalTime().ToString("ddd dd MMM yyy HH:mm"), DataObjects.Tools.FromMyCarTime((int)g.VPort.End).ToLocalTime().ToString("ddd dd MMM yyy HH:mm"));
 
 			Bitmap bitmapChart;
 
@@ -411,6 +411,8 @@ namespace MyCar.Droid
 				 {
 					 // A date change invalidates every loaded series, so all visible ones are
 					 // refetched and hidden ones cleared so they reload when picked later.
+					 if (Series == null)
+						 return;
 					 paramsToDownload.Clear();
 					 foreach (GraphSeries s in Series)
 					 {
