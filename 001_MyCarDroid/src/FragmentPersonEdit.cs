@@ -437,7 +437,7 @@ namespace MyCar.Droid
 						CbPrivilages.Visibility = ViewStates.Gone;
 						// The backing field is set directly so the setter does not show the
 						// permissions layout for these accounts.
-						Privilages = true;
+						Privilages = false;
 					}
 					else
 					{
