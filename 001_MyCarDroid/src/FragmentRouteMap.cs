@@ -136,7 +136,7 @@ namespace MyCar.Droid
             }
 
             label_save.Visibility = ViewStates.Visible;
-            label_address.Visibility = ViewStates.Gone;
+            label_address.Visibility = ViewStates.Visible;
         }
 
         /// <summary>
@@ -161,7 +161,17 @@ namespace MyCar.Droid
 
                 (Activity as MainActivity).ShowIndicator();
 
-                CacheMgr.GetParamsValuesAsync(request, GetRoutePointsComplete);
+                int index = SelectedIndex;
+
+                // A reply that arrives after the user has moved to another trip is not stored or
+                // drawn, so it cannot fill the newly selected trip with another trip's points.
+                CacheMgr.GetParamsValuesAsync(request, r => Activity.RunSafeOnUiThread(() =>
+                {
+                    if (index == SelectedIndex)
+                        GetRoutePointsComplete(r);
+                    else
+                        (Activity as MainActivity).HideIndicator();
+                }));
             }
         }
 

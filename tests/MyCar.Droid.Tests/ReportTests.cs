@@ -85,6 +85,7 @@ namespace MyCar.Droid.Tests
 			// One end of the Daily's ways lies in no area: there an area can be made.
 			screen = Run(phone, "back", "tap ic_point_b");
 			if (!screen.Contains("label_save_area")) screen = phone.Do("tap ic_point_a");
+			Assert.Matches("label_address TextView \"ul\\. [^\"]+\"", screen);
 			Assert.Matches("circle .* r=[0-9.]+m", phone.Do("tap Zapisz"));
 		}
 
