@@ -552,6 +552,8 @@ namespace MyCar.Droid
             }
             else
             {
+                if (vehiclesComboBox.SelectedVehicle == null)
+                    return;
                 var email = new Autolog.Requests.RoutesMailRequest();
                 email.RoutesRequest = new Autolog.Requests.RoutesRequest
                 {
@@ -720,6 +722,7 @@ namespace MyCar.Droid
                         Columns[i].Visible = false;
                     }
                 }
+                routeListAdapter.NotifyDataSetChanged();
                 MobileMeasurement.RouteReportColumnListAccept(Columns.Where(c => c.Visible).Select(c => c.HeaderTitle));
                 popupColumnList.Dismiss();
             };
@@ -775,7 +778,7 @@ namespace MyCar.Droid
                 MobileMeasurement.RouteReportCollapseColumnClick(Columns[headerIndex].HeaderTitle);
                 // Refuses to collapse when two or fewer columns are visible, so the table always
                 // keeps at least two columns.
-                if (columnListAdapter.GetCheckedCount() <= 2)
+                if (Columns.Count(c => c.Visible) <= 2)
                     return;
 
                 CollapseColumn(headerIndex, true);
