@@ -157,6 +157,11 @@ namespace MyCar.Droid
                     // image is built from the adapter rows, not the visible ones, so rows scrolled
                     // off screen are included.
                     Bitmap bmp = GetWholeListViewItemsToBitmap();
+                    if (bmp == null)
+                    {
+                        e.Result = null;
+                        return;
+                    }
                     byte[] bitmapdata;
                     using (var stream = new MemoryStream())
                     {
