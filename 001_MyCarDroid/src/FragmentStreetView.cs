@@ -16,9 +16,16 @@ namespace MyCar.Droid
         }
 
         /// <summary>
-        /// Only this constructor sets the position that OnStreetViewPanoramaReady needs.
+        /// Only this constructor sets the position that OnStreetViewPanoramaReady needs; it is kept
+        /// in the arguments too, which Android hands back when it recreates the fragment.
         /// </summary>
-        public FragmentStreetView(Android.Gms.Maps.Model.LatLng position) => latlng = position;
+        public FragmentStreetView(Android.Gms.Maps.Model.LatLng position)
+        {
+            latlng = position;
+            Bundle args = new Bundle();
+            args.PutParcelable("latlng", position);
+            Arguments = args;
+        }
 
         private void OnLandscape()
         {
@@ -51,8 +58,9 @@ namespace MyCar.Droid
             streetPanorama.StreetNamesEnabled = true;
             streetPanorama.PanningGesturesEnabled = true;
             streetPanorama.ZoomGesturesEnabled = true;
-            // The cast throws if the parameterless constructor was used, since latlng is then
-            // null. 100 is the search radius in metres for the nearest panorama.
+            // After the system recreates the fragment, latlng is read back from the arguments.
+            // 100 is the search radius in metres for the nearest panorama.
+            latlng ??= Arguments?.GetParcelable("latlng") as Android.Gms.Maps.Model.LatLng;
             streetPanorama.SetPosition((Android.Gms.Maps.Model.LatLng)latlng, 100);
         }
     }

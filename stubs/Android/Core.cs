@@ -40,7 +40,11 @@ namespace Android.OS
 		internal readonly Dictionary<string, object> map = new Dictionary<string, object>();
 		public void PutBoolean(string key, bool value) => map[key] = value;
 	}
-	public sealed class Bundle : BaseBundle { }
+	public sealed class Bundle : BaseBundle
+	{
+		public void PutParcelable(string key, IParcelable value) => map[key] = value;
+		public Java.Lang.Object GetParcelable(string key) => map.GetValueOrDefault(key) as Java.Lang.Object;
+	}
 	public interface IBinder { }
 	public static class Environment
 	{

@@ -45,7 +45,7 @@ namespace Android.Gms.Tasks
 
 namespace Android.Gms.Maps.Model
 {
-	public sealed class LatLng : Java.Lang.Object
+	public sealed class LatLng : Java.Lang.Object, Android.OS.IParcelable
 	{
 		public LatLng(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
 		public double Latitude { get; set; }
