@@ -36,6 +36,7 @@ namespace MyCar.Droid
 		/// </summary>
 		private int MinRouteLen = 1;
 		private System.Timers.Timer RouteLenTimer;
+		private bool RouteLenTicked;
 		private TextView TextRouteLen;
 		//=========================================================================================//
 		public override string Name { get; set; } = "Ustawienia raportu VAT";
@@ -69,6 +70,10 @@ namespace MyCar.Droid
 		private void BtnClick(object sender, EventArgs e)
 		{
 			View view = sender as View;
+			if (this.RouteLenTicked)
+			{
+				return;
+			}
 			switch (view.Id)
 			{
 				case (Resource.Id.btnMinus):
@@ -83,12 +88,15 @@ namespace MyCar.Droid
 		private void BtnRouteLenLeft_Touch(object sender, View.TouchEventArgs e)
 		{
 			View view = sender as View;
-			// Holding a button starts a 50 ms repeat timer whose direction is taken from the
-			// button pressed.
+			// Holding a button starts a repeat timer, first after the long-press timeout and then
+			// every 50 ms, whose direction is taken from the button pressed.
 			this.AddKm = view.Id == Resource.Id.btnPlus;
+			e.Handled = false;
 			switch (e.Event.Action)
 			{
 				case MotionEventActions.Down:
+					this.RouteLenTicked = false;
+					RouteLenTimer.Interval = ViewConfiguration.LongPressTimeout;
 					RouteLenTimer.Start();
 					break;
 
@@ -116,8 +124,10 @@ namespace MyCar.Droid
 		private void RouteLenTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Timer ticks run on a worker thread and must reach the UI thread to change the text.
+            RouteLenTimer.Interval = 50;
             Activity.RunSafeOnUiThread(() =>
             {
+                this.RouteLenTicked = true;
                 if(this.AddKm)
                 {
                     AddRouteLen();
@@ -156,7 +166,7 @@ namespace MyCar.Droid
 			newConfig.ShowCounterEndRoute    = CheckboxShowKMCount.Checked;
 			newConfig.EmptyColSignature      = CheckboxShowDriverSign.Checked;
 			newConfig.HideRoutesShorter      = this.MinRouteLen;
-			newConfig.Mail              = "reports@mail.example";
+			newConfig.Mail              = Config.Mail;
 			var request = new GlobalCfgSaveRequest();
 			GlobalConfig globalConfig        = GlobalConfig.Clone();
 			globalConfig.ConfigXml           = newConfig.ToXml();

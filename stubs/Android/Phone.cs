@@ -116,10 +116,17 @@ namespace Android.Phone
 			}
 			for (var u = v; u != null; u = u.parent)
 			{
-				if (u.Clickable) { if (u.Enabled) u.PerformClick(); return; }
+				if (u.Clickable) { if (u.Enabled && !Touch(u)) u.PerformClick(); return; }
 				if (u.parent is AdapterView av && !(av is Spinner)) { av.ItemClicked(av.IndexOfChild(u)); return; }
 			}
 			Droid.Note("Nothing happens on tapping " + x);
+		}
+		// a tap is a press and a release that the view's touch listener sees first; one that takes either keeps the click from happening
+		static bool Touch(View v)
+		{
+			if (v.touchListener == null) return false;
+			bool down = v.touchListener.OnTouch(v, new MotionEvent { Action = MotionEventActions.Down });
+			return v.touchListener.OnTouch(v, new MotionEvent { Action = MotionEventActions.Up }) | down;
 		}
 		static void Hold(string x)
 		{

@@ -39,6 +39,10 @@ namespace Android.Views
 		public float GetX() => x;
 		public float GetY() => y;
 	}
+	public class ViewConfiguration : Java.Lang.Object
+	{
+		public static int LongPressTimeout => 400;
+	}
 
 	public class View : Java.Lang.Object
 	{
