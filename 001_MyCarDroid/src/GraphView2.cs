@@ -100,7 +100,7 @@ namespace MyCar.Droid
         protected override void OnSizeChanged(int w, int h, int oldw, int oldh)
         {
             FrameHeight = h - LabelsMargin - TopMargin * 2;
-            FrameWidth = w;
+            FrameWidth = w - LabelsMargin;
             if (Series != null)
             {
                 foreach (var serie in Series) serie.MeasurePoints();
@@ -453,7 +453,7 @@ namespace MyCar.Droid
                     if (point.X < VPort.Start) continue;
 
                     // This is the first point at or after Start. Earlier points are added first
-                    // (ten when j > 10, otherwise only j - 1), and this point itself is skipped.
+                    // (ten when j > 10, otherwise only j - 1), followed by this point itself.
                     // The order of Points is taken as ascending X.
                     if (j > 0 && series.VisiblePoints.Count == 0)
                     {
@@ -462,6 +462,7 @@ namespace MyCar.Droid
                             for (var k = 10; k > 1; k--)
                                 series.VisiblePoints.Add(series.Points[j - k]);
                         series.VisiblePoints.Add(series.Points[j - 1]);
+                        series.VisiblePoints.Add(point);
                     }
                     else if (point.X <= VPort.End && j < series.Points.Count - 1)
                     {
@@ -500,12 +501,11 @@ namespace MyCar.Droid
                     }
                     else
                     {
-                        // Reached when past End or at the final point. The pending run end and the
-                        // next point are added, then the scan stops.
+                        // Reached when past End or at the final point. The pending run end and
+                        // this point are added, then the scan stops.
                         if (last != null)
                             series.VisiblePoints.Add(last);
-                        if (j < series.Points.Count - 1)
-                            series.VisiblePoints.Add(series.Points[j + 1]);
+                        series.VisiblePoints.Add(point);
                         break;
                     }
 
