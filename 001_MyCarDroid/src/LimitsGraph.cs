@@ -345,10 +345,9 @@ namespace MyCar.Droid
                         limitsSeries.VisiblePoints.Add(point);
                         lastPoint = null;
                     }
-
-                    lastValue = point.MeasuredY;
                 }
 
+                lastValue = point.MeasuredY;
             }
         }
 
