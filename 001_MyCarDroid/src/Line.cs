@@ -30,8 +30,8 @@ namespace MyCar.Droid
 			gl.GlColor4f(0.0f, 1.0f, 0.0f, 1.0f);
 			gl.GlLineWidth(4.0f);
 
-			gl.GlVertexPointer(2, GL10.GlFloat, 0, vertexFloatBuffer);
-			gl.GlDrawArrays(GL10.GlLineStrip, 0, vertices.Length);
+			gl.GlVertexPointer(3, GL10.GlFloat, 0, vertexFloatBuffer);
+			gl.GlDrawArrays(GL10.GlLineStrip, 0, vertices.Length / 3);
 
 			// Disable vertex
 			gl.GlDisableClientState(GL10.GlVertexArray);
