@@ -311,6 +311,7 @@ namespace MyCar.Droid
 						builder.SetPositiveButton("Aktualizuj", (sender, e) =>
 						{
 							HideIndicator();
+							BtnLogin.Enabled = true;
 							ShowAppInStore();
 						});
 						builder.SetNegativeButton("Później", (sender, e) =>
@@ -321,7 +322,12 @@ namespace MyCar.Droid
 							AfterRelogin = false;
 							Finish();
 						});
-						builder.Show();
+						var updateDialog = builder.Show();
+						updateDialog.CancelEvent += (sender, e) =>
+						{
+							HideIndicator();
+							BtnLogin.Enabled = true;
+						};
 						return;
 					}
 					else

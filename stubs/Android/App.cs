@@ -269,6 +269,7 @@ namespace Android.App
 		public Context Context { get; }
 		public bool IsShowing => Droid.Dialogs.Contains(this);
 		public event EventHandler ShowEvent;
+		public event EventHandler CancelEvent;
 		protected virtual void OnCreate(Bundle savedInstanceState) { }
 		public void SetContentView(int layoutResID) { content.RemoveAllViews(); LayoutInflater.From(Context).Inflate(layoutResID, content); }
 		public void SetContentView(View view) { content.RemoveAllViews(); content.AddView(view); }
@@ -292,6 +293,11 @@ namespace Android.App
 		public void Dismiss()
 		{
 			Droid.Dialogs.Remove(this);
+		}
+		public void Cancel()
+		{
+			CancelEvent?.Invoke(this, EventArgs.Empty);
+			Dismiss();
 		}
 		internal View Root => content;
 	}

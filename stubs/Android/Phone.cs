@@ -173,7 +173,7 @@ namespace Android.Phone
 		{
 			var d = Droid.Dialogs.LastOrDefault();
 			if (Droid.Popups.Count > 0) Droid.Popups.Last().Dismiss();
-			else if (d != null) { if (d.cancelable) d.Dismiss(); }
+			else if (d != null) { if (d.cancelable) d.Cancel(); }
 			else Droid.Top?.Back();
 		}
 		// drags the n-th marker shown on the map to lat,lon
