@@ -249,9 +249,9 @@ namespace MyCar.Droid
         }
 
         /// <summary>
-        /// Lowercase name: this does not override OnLayout, so it runs only when called directly.
+        /// Runs on every layout pass, so a restored page is scrolled to once the width is known.
         /// </summary>
-        protected void onLayout(bool changed, int l, int t, int r, int b)
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
         {
             base.OnLayout(changed, l, t, r, b);
             if (this.activePageRestored)
