@@ -111,6 +111,7 @@ namespace MyCar.Droid
             {
                 Activity.RunSafeOnUiThread(() =>
                 {
+                    ((Activity as RegistarationActivity)).HideIndicator();
                     MessageCenter.ShowTryAgainMessage(Activity, request.RequestResult.ToString().Translate(Activity),
                         () => { OnNextStepClick(); },
                         null);
@@ -118,8 +119,8 @@ namespace MyCar.Droid
                 return;
             }
 
-            // Hides the progress indicator only here, so on the early timeout path it stays
-            // visible until the retry finishes.
+            // Hides the progress indicator before handling the result; the early timeout path
+            // hides it before offering the retry.
             Activity.RunSafeOnUiThread(() =>
             {
                 ((Activity as RegistarationActivity)).HideIndicator();
