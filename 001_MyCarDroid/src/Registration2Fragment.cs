@@ -121,7 +121,7 @@ namespace MyCar.Droid
 
         bool MacCheck()
         {
-            return !EditMac.Text.Equals("");
+            return !EditMac.Text.Equals("") && long.TryParse(EditMac.Text, out _);
         }
 
         bool PasswordCheck()
