@@ -332,7 +332,7 @@ namespace MyCar.Droid
                     break;
                 }
             }
-            if (num < 0)
+            if (num < 0 || columnIndex >= this.Columns.Count)
             {
                 return columnIndex;
             }
@@ -501,7 +501,7 @@ namespace MyCar.Droid
             {
                 // The column is refused when two or fewer columns remain visible, the same floor
                 // the column list enforces.
-                if (mAdapter.GetCheckedCount() <= 2)
+                if (mAdapter.GetCheckedCount() <= 2 || headerIndex >= Columns.Count)
                     return;
                 CollapseColumn(headerIndex, true);
                 Columns[ColumnOrder[headerIndex]].Visible = false;
