@@ -7,6 +7,7 @@ using Acr.UserDialogs;
 using MyCar.Languages;
 using MyCar.Services;
 using Microsoft.AppCenter.Crashes;
+using System.Globalization;
 
 namespace MyCar
 {
@@ -45,8 +46,8 @@ namespace MyCar
                 RepeatService _RepeatService = new RepeatService();
 
                 RootModel rootModel;
-                string FromDate = DateTime.Now.AddMonths(-1).ToString("MM/dd/yyyy"); ;
-                string ToDate = DateTime.Now.ToString("MM/dd/yyyy");
+                string FromDate = DateTime.Now.AddMonths(-1).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture); ;
+                string ToDate = DateTime.Now.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                 string CarID = Instance.SelectedCar.ID;
                 Instance.GasTypes = await _Service.GetGasTypeAsync(CarID);
                 rootModel = await _CarService.GetAllAsync(CarID, "0", FromDate, ToDate);
@@ -60,6 +61,11 @@ namespace MyCar
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+                Instance.GasTypes = new List<TypeModel>();
+                Instance.GasList = new ObservableCollection<GasModel>();
+                Instance.MaintenanceList = new ObservableCollection<MaintenanceModel>();
+                Instance.OilList = new ObservableCollection<OilModel>();
+                Instance.RepeatList = new ObservableCollection<RepeatModel>();
                 Instance.isLoaded = true;
             }
             UserDialogs.Instance.HideLoading();

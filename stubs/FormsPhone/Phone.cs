@@ -30,11 +30,11 @@ namespace FormsPhone
 		// The phone's own screens over the app (a sign-in sheet, a context menu).
 		public readonly List<Page> Overlays = new List<Page>();
 
-		// Starts the API stand-in and the app, with the phone's data (settings, database, the API's data) in dataDir.
-		public static Phone Start(string dataDir)
+		// Starts the API stand-in and the app, with the phone's data (settings, database, the API's data) in dataDir, the phone set to the culture.
+		public static Phone Start(string dataDir, string culture = "en-US")
 		{
 			Directory.CreateDirectory(dataDir);
-			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo(culture);
 			HttpWatch.Start();
 			MyCarApi.ApiServer.StopAsync().GetAwaiter().GetResult();
 			var address = MyCarApi.ApiServer.StartAsync(0, Path.Combine(dataDir, "api.json")).GetAwaiter().GetResult();

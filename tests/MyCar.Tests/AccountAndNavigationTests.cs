@@ -30,10 +30,10 @@ namespace MyCar.Tests
         }
 
         // A second start of the phone on the same data, as after the app was closed.
-        string Restart()
+        string Restart(string culture = "en-US")
         {
             phone.Dispose();
-            phone = Phone.Start(dir);
+            phone = Phone.Start(dir, culture);
             return phone.Screen();
         }
 
@@ -166,12 +166,15 @@ namespace MyCar.Tests
         static void AddFuel(string carID, DateTime date) =>
             new GasService().AddGasAsync(new GasModel { CarID = carID, GasType = "1", Amount = "40", PricePerLiter = "2", Odometer = "1000", Date = date }).Wait();
 
-        [Fact]
-        public void ChoosingTheActiveCarLoadsItsData()
+        // pl-PL writes dates with dots, which the API does not read
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("pl-PL")]
+        public void ChoosingTheActiveCarLoadsItsData(string culture)
         {
             Register();
             AddCarWithFuel(DateTime.Today);
-            Restart();
+            Restart(culture);
             Assert.Contains("listView SfListView [0 items]", Do("tap Gas"));
 
             var screen = Do("tap ic_car_w.png", "item carList 1", "wait 2");
