@@ -59,20 +59,26 @@ namespace MyCar.ViewModels
         #endregion
         #region Constructor
         /// <summary>
-        /// The car list is loaded before the commands are created, so the list is ready when the
-        /// page binds to it.
+        /// The car list loads in the background; CarList raises a change notification when it
+        /// arrives, so the page updates once the list is ready.
         /// </summary>
         public CarViewModel(INavigationService navigationService) : base(navigationService)
         {
             Title = AppResources.Cars;
 
             UserDialogs.Instance.ShowLoading(AppResources.Loading);
-            // Wait blocks the calling thread until the load ends; running it inside Task.Run keeps
-            // the awaited call off the calling context while waiting.
-            Task.Run(async () => {
-                await LoadDataAsync();
-            }).Wait();
-            UserDialogs.Instance.HideLoading();
+            // The load is awaited on the main thread without blocking it, so the loading dialog
+            // can render and is hidden once the load ends.
+            Device.BeginInvokeOnMainThread(async () => {
+                try
+                {
+                    await LoadDataAsync();
+                }
+                finally
+                {
+                    UserDialogs.Instance.HideLoading();
+                }
+            });
 
             RefreshCommand = new DelegateCommand<object>(OnRefreshLayout);
             AddCommand = new DelegateCommand<object>(OnAdd);
