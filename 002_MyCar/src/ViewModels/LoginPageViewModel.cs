@@ -89,6 +89,8 @@ namespace MyCar.ViewModels
         {
             if(parameters.ContainsKey("Email") && parameters.ContainsKey("Password"))
             {
+                Username = parameters["Email"]?.ToString();
+                Password = parameters["Password"]?.ToString();
                 Login();
             }
         }
