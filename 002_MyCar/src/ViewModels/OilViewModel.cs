@@ -294,7 +294,7 @@ namespace MyCar.ViewModels
                 string ToDate = (string)parameters["ToDate"];
 
 
-                Task.Run(async () => await LoadDataAsync(FromDate, ToDate)).Wait();
+                Device.BeginInvokeOnMainThread(async () => await LoadDataAsync(FromDate, ToDate));
             }
             else
             {
