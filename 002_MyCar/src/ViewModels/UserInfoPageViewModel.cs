@@ -23,12 +23,9 @@ namespace MyCar.ViewModels
              : base(navigationService)
         {
             Title = AppResources.UserInfo;
-            // Blocks construction until the profile has loaded, so the page never binds a null
-            // object on a successful load.
-            Task.Run(async () =>
-            {
-                await LoadDataAsync();
-            }).Wait();
+            // Loads the profile without blocking construction; the bound object updates when the
+            // load completes.
+            _ = LoadDataAsync();
 
             RefreshCommand = new DelegateCommand<object>(OnRefreshLayout);
 
@@ -98,6 +95,9 @@ namespace MyCar.ViewModels
                     await UserDialogs.Instance.AlertAsync(AppResources.AlertMsg, AppResources.Alert, AppResources.Ok);
                     return;
                 }
+                // Commits the form before the server update, so the update carries the edited
+                // values; a rejected save leaves the form in edit mode.
+                dataForm.Commit();
                 // The label text serves as the mode flag, so the server update runs only while in
                 // edit mode.
                 if(contactLabel.Text == AppResources.EditUserInfo)
@@ -111,9 +111,6 @@ namespace MyCar.ViewModels
                 
                 editButton.Image = "edit.png";
                 contactLabel.Text = AppResources.UserInfo;
-                // Commits the form only after the server has accepted the update, so a rejected
-                // save leaves the form in edit mode.
-                dataForm.Commit();
 
 
                 dataForm.IsReadOnly = true;
