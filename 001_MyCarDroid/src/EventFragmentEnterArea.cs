@@ -63,7 +63,7 @@ namespace MyCar.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View fragmentLayout = inflater.Inflate(Resource.Layout.fragment_event_enter_area, container, false);
-            SetContent(fragmentLayout);
+            if (Event != null) SetContent(fragmentLayout);
             return fragmentLayout;
         }
 
@@ -97,7 +97,7 @@ namespace MyCar.Droid
         public override void OnResume()
         {
             base.OnResume();
-            GetPersons();
+            if (Event != null) GetPersons();
         }
 
         /// <summary>

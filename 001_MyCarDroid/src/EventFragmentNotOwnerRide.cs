@@ -44,7 +44,7 @@ namespace MyCar.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View fragmentLayout = inflater.Inflate(Resource.Layout.notownerride_notification_edit, container, false);
-            SetContent(fragmentLayout);
+            if (Event != null) SetContent(fragmentLayout);
 
             return fragmentLayout;
         }
@@ -56,7 +56,7 @@ namespace MyCar.Droid
         public override void OnResume()
         {
             base.OnResume();
-            GetVehicles();
+            if (Event != null) GetVehicles();
         }
 
         /// <summary>

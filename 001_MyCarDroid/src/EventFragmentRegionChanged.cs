@@ -32,7 +32,7 @@ namespace MyCar.Droid
 
         public override View OnCreateView( LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState ) {
             View fragmentLayout = inflater.Inflate( Resource.Layout.leave_area_notification_edit, container, false );
-            SetContent( fragmentLayout );
+            if (Event != null) SetContent( fragmentLayout );
 
             return fragmentLayout;
         }
@@ -40,7 +40,7 @@ namespace MyCar.Droid
         public override void OnResume()
         {
             base.OnResume();
-            GetVehicles();
+            if (Event != null) GetVehicles();
         }
 
         public void OnClick( View v ) {

@@ -30,14 +30,14 @@ namespace MyCar.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View fragmentLayout = inflater.Inflate(Resource.Layout.speed_exceeding_notification_edit, container, false);
-            SetContent(fragmentLayout);
+            if (Event != null) SetContent(fragmentLayout);
             return fragmentLayout;
         }
 
         public override void OnResume()
         {
             base.OnResume();
-            GetVehicles();
+            if (Event != null) GetVehicles();
         }
 
         public void OnClick( View v ) {

@@ -47,7 +47,7 @@ namespace MyCar.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View fragmentLayout = inflater.Inflate(Resource.Layout.fragment_event_speeds_exceeding20, container, false);
-            SetContent(fragmentLayout);
+            if (Event != null) SetContent(fragmentLayout);
             return fragmentLayout;
         }
 
@@ -77,7 +77,7 @@ namespace MyCar.Droid
         public override void OnResume()
         {
             base.OnResume();
-            GetPersons();
+            if (Event != null) GetPersons();
         }
 
         /// <summary>

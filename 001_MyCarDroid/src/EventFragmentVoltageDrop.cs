@@ -38,7 +38,7 @@ namespace MyCar.Droid
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			View fragmentLayout = inflater.Inflate(Resource.Layout.EventFragmentNapiecieSpadek, container, false);
-			SetContent(fragmentLayout);
+			if (Event != null) SetContent(fragmentLayout);
 			return fragmentLayout;
 		}
 
@@ -48,7 +48,7 @@ namespace MyCar.Droid
 		public override void OnResume()
 		{
 			base.OnResume();
-			GetVehicles();
+			if (Event != null) GetVehicles();
 		}
 
 		private void SetContent(View fragmentLayout)
