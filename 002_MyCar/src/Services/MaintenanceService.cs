@@ -97,8 +97,8 @@ namespace MyCar.Services
             {
                 if(String.IsNullOrEmpty(FromDate) && String.IsNullOrEmpty(ToDate))
                 {
-                    FromDate = DateTime.Now.ToString("MM/dd/yyyy");
-                    ToDate = DateTime.Now.ToString("MM/dd/yyyy");
+                    FromDate = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                    ToDate = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 HttpClient client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Settings.AccessToken);

@@ -106,8 +106,8 @@ namespace MyCar.Services
                 {
                     // Dates go out as month/day/year, for example 03/07/2024, and are placed into
                     // the query string unescaped.
-                    FromDate = DateTime.Now.ToString("MM/dd/yyyy");
-                    ToDate = DateTime.Now.ToString("MM/dd/yyyy");
+                    FromDate = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                    ToDate = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 HttpClient httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Settings.AccessToken);

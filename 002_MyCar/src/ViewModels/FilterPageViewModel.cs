@@ -43,10 +43,10 @@ namespace MyCar.ViewModels
             }
 
             NavigationParameters navParams = new NavigationParameters();
-            navParams.Add("FromDate", FromDate.ToString("MM/dd/yyyy"));
+            navParams.Add("FromDate", FromDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture));
             ApplicationData.Instance.FromDate = FromDate;
 
-            navParams.Add("ToDate", ToDate.ToString("MM/dd/yyyy"));
+            navParams.Add("ToDate", ToDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture));
             NavigationService.ClearPopupStackAsync(navParams);
         }
 

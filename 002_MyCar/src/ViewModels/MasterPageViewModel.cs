@@ -153,9 +153,9 @@ namespace MyCar.ViewModels
                 RepeatService repeatService = new RepeatService();
                 // The range is the last month up to today, in MM/dd/yyyy. Example: on 15 March it
                 // runs from 15 February to 15 March.
-                string FromDate = DateTime.Now.AddMonths(-1).ToString("MM/dd/yyyy");
+                string FromDate = DateTime.Now.AddMonths(-1).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 ApplicationData.Instance.FromDate = DateTime.Now.AddMonths(-1);
-                string ToDate = DateTime.Now.ToString("MM/dd/yyyy");
+                string ToDate = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
                 ApplicationData.Instance.GasTypes = await gasServices.GetGasTypeAsync(CarID);
                 var allInfo = await carServices.GetAllAsync(CarID, "0", FromDate, ToDate);

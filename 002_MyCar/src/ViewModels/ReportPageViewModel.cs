@@ -246,8 +246,8 @@ namespace MyCar.ViewModels
             Expanded = false;
         }
         /// <summary>
-        /// Dates arrive as "MM/dd/yyyy" strings and are parsed back with Convert.ToDateTime, which
-        /// uses the current culture; a culture that reads day first gives different dates.
+        /// Dates arrive as "MM/dd/yyyy" strings, written and parsed back in the invariant culture
+        /// whatever the phone's culture is.
         /// </summary>
         public async Task GetData(string FromDate, string ToDate)
         {
@@ -266,8 +266,8 @@ namespace MyCar.ViewModels
                 var GasList = await _apiServ1.GetGasAsync(CarID, "0", FromDate, ToDate);
                 var OilList = await _apiServ2.GetOilAsync(CarID, "0", FromDate, ToDate);
                 var MaintenanceList = await _apiServ3.GetMaintenanceAsync(CarID, "0", FromDate, ToDate);
-                DateTime sDate = Convert.ToDateTime(FromDate);
-                DateTime eDate = Convert.ToDateTime(ToDate);
+                DateTime sDate = Convert.ToDateTime(FromDate, System.Globalization.CultureInfo.InvariantCulture);
+                DateTime eDate = Convert.ToDateTime(ToDate, System.Globalization.CultureInfo.InvariantCulture);
 
                 // Counts calendar months between the dates, for example Jan 2020 to Mar 2020 gives
                 // 14 - 12 = 2; zero means a single month, which is charted per day.
@@ -322,7 +322,7 @@ namespace MyCar.ViewModels
             // properties from the thread-pool thread.
             Task.Run(async () =>
             {
-                await GetData(FromDate.ToString("MM/dd/yyyy"), ToDate.ToString("MM/dd/yyyy"));
+                await GetData(FromDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), ToDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture));
             }).Wait();
             UserDialogs.Instance.HideLoading();
         }
