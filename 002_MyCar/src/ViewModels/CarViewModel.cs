@@ -170,6 +170,7 @@ namespace MyCar.ViewModels
                     await UserDialogs.Instance.AlertAsync(AppResources.Msg2, AppResources.Alert, AppResources.Ok);
                     return;
                 }
+                dataForm.Commit();
 
                 // Add or edit mode is read from the label text, so both branches rely on the label
                 // matching the resource strings.
@@ -216,7 +217,6 @@ namespace MyCar.ViewModels
                 // Reached only after a successful add or edit, since each failure returns early.
                 ApplicationData.Instance.CarList = CarList;
                 editButton.Text = AppResources.Edit;
-                dataForm.Commit();        
                 dataForm.IsReadOnly = true;
                 await dataForm.Navigation.PopAsync();
                 IsEditOrAdd = false;

@@ -151,6 +151,7 @@ namespace MyCar.ViewModels
             {
                 if (!dataForm.Validate())
                     return;
+                dataForm.Commit();
 
                 if (contactLabel.Text == AppResources.AddGas)
                 {
@@ -197,7 +198,6 @@ namespace MyCar.ViewModels
 
                 ApplicationData.Instance.GasList = GasList;
                 editButton.Text = AppResources.Edit;
-                dataForm.Commit();
                 dataForm.IsReadOnly = true;
                 await dataForm.Navigation.PopAsync();
                 IsEditOrAdd = false;

@@ -182,6 +182,7 @@ namespace MyCar.ViewModels
                 var valid = dataForm.Validate();
                 if (!valid)
                     return;
+                dataForm.Commit();
                 // Add and edit are told apart by comparing the localized label text, so both
                 // strings must match the page's label exactly in every language.
                 if (contactLabel.Text == AppResources.AddMaintenance)
@@ -244,7 +245,6 @@ namespace MyCar.ViewModels
                 // shows.
                 ApplicationData.Instance.MaintenanceList = MaintenanceList;
                 editButtonLabel.Text = AppResources.Edit;
-                dataForm.Commit();
                 dataForm.IsReadOnly = true;
                 await dataForm.Navigation.PopAsync();
                 IsEditOrAdd = false;

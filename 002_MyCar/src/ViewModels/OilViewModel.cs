@@ -143,6 +143,7 @@ namespace MyCar.ViewModels
 
                     if (!dataForm.Validate())
                         return;
+                    dataForm.Commit();
 
                     // Add and edit are told apart by the label text, so the label must hold
                     // exactly AppResources.AddOil or AppResources.EditOil. Any other text skips
@@ -197,7 +198,6 @@ namespace MyCar.ViewModels
                     }
                     ApplicationData.Instance.OilList = OilList;
                     editButton.Text = AppResources.Edit;
-                    dataForm.Commit();
                     dataForm.IsReadOnly = true;
                     INavigation navigation = dataForm.Navigation;
                     dataForm = null;

@@ -137,6 +137,7 @@ namespace MyCar.ViewModels
                 await UserDialogs.Instance.AlertAsync(AppResources.AlertMsg,AppResources.Alert, AppResources.Ok);
                 return;
                 }
+                dataForm.Commit();
 
                     // Add and edit are told apart by the label text, which must equal
                     // AppResources.AddRepeat or AppResources.EditRepeat. Any other text skips
@@ -186,7 +187,6 @@ namespace MyCar.ViewModels
                 }
                 ApplicationData.Instance.RepeatList = RepeatList;
                 editButton.Text = AppResources.Edit;
-                dataForm.Commit();
                 dataForm.IsReadOnly = true;
                 await dataForm.Navigation.PopAsync();
                 IsEditOrAdd = false;
