@@ -352,7 +352,7 @@ namespace MyCar.ViewModels
             {
                 string FromDate = (string)parameters["FromDate"];
                 string ToDate = (string)parameters["ToDate"];
-                Task.Run(async () => { await LoadDataAsync(FromDate, ToDate); }).Wait();
+                Device.BeginInvokeOnMainThread(async () => { await LoadDataAsync(FromDate, ToDate); });
             }
         }
     }

@@ -318,13 +318,19 @@ namespace MyCar.ViewModels
                 return;
             }
             Title = AppResources.Reports + ": " + FromDate.ToString("MM/dd/yyyy") + " - " + ToDate.ToString("MM/dd/yyyy");
-            // Wait() blocks the calling thread until the data is loaded, and GetData sets bound
-            // properties from the thread-pool thread.
-            Task.Run(async () =>
+            // The load is awaited on the main thread without blocking it, and the loading dialog is
+            // hidden once it ends.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
-                await GetData(FromDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), ToDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture));
-            }).Wait();
-            UserDialogs.Instance.HideLoading();
+                try
+                {
+                    await GetData(FromDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), ToDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture));
+                }
+                finally
+                {
+                    UserDialogs.Instance.HideLoading();
+                }
+            });
         }
         #endregion
         public override void OnNavigatingTo(NavigationParameters parameters)
