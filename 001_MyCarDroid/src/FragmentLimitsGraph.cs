@@ -351,15 +351,15 @@ namespace MyCar.Droid
 		void SendEmail()
 		{
 			byte[] attachment = null;
-			// The request is built once, so subject, body and the range in the body stay from the
-			// first send; only the picture is refreshed.
+			// The request is built once and reused; the body is refreshed on every send so it
+			// names the current vehicle and range.
 			if (MailRequest == null)
 			{
 				MailRequest = new SendMailRequest();
 				MailRequest.Subject = "Wykres ograniczeń".Translate(Activity);
 				MailRequest.AttachmentName = "WykresOgraniczeń.png".Translate(Activity);
-				MailRequest.MailBody = $"Wykres ograniczeń pojazdu {ComboBox.SelectedVehicle.UniqName} - od {Tools.FromMyCarTime((int)g.VPort.Start).ToLocalTime().ToString("ddd dd MMM yyy HH:mm")} do {Tools.FromMyCarTime((int)g.VPort.End).ToLocalTime().ToString("ddd dd MMM yyy HH:mm")}";
 			}
+			MailRequest.MailBody = $"Wykres ograniczeń pojazdu {ComboBox.SelectedVehicle.UniqName} - od {Tools.FromMyCarTime((int)g.VPort.Start).ToLocalTime().ToString("ddd dd MMM yyy HH:mm")} do {Tools.FromMyCarTime((int)g.VPort.End).ToLocalTime().ToString("ddd dd MMM yyy HH:mm")}";
 			Graphlayout.BuildDrawingCache(true);
 			// The cache is copied to a separate bitmap before DestroyDrawingCache frees it.
 			var bitmap = Bitmap.CreateBitmap(Graphlayout.GetDrawingCache(true));
