@@ -84,7 +84,7 @@ namespace MyCar.Droid
 				var cacheRequest = request as CacheRequest;
 				if (request.RequestResult == ReqResult.Timeout) {
 					MainActivity.Log("Timeout");
-					(Activity as MainActivity).HideIndicator();
+					(Activity as RegistarationActivity).HideIndicator();
 					MessageCenter.ShowTryAgainMessage(Activity, request.RequestResult.ToString(), GetMarks);
 				} else if (cacheRequest.ResultCode == ResultCodes.NoError) {
 					Brands = cacheRequest.RequestReply as List<VehicleMark>;
@@ -99,7 +99,7 @@ namespace MyCar.Droid
 						SetBrandSelection();
 					}
 				} else {
-					(Activity as MainActivity).HideIndicator();
+					(Activity as RegistarationActivity).HideIndicator();
 					MessageCenter.ShowTryAgainMessage(Activity, cacheRequest.ResultCode.ToString(), GetMarks);
 				}
                 (Activity as RegistarationActivity).HideIndicator();
