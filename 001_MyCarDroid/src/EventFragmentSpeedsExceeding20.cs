@@ -47,7 +47,7 @@ namespace MyCar.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View fragmentLayout = inflater.Inflate(Resource.Layout.fragment_event_speeds_exceeding20, container, false);
-            SetContent(fragmentLayout);
+            if (Event != null) SetContent(fragmentLayout);
             return fragmentLayout;
         }
 
@@ -77,12 +77,12 @@ namespace MyCar.Droid
         public override void OnResume()
         {
             base.OnResume();
-            GetPersons();
+            if (Event != null) GetPersons();
         }
 
         /// <summary>
-        /// The dialog is built once and reused, keeping the adapter that was current when it was
-        /// first created.
+        /// The dialog is built once and reused. Its list is given the current adapter whenever the
+        /// persons reload.
         /// </summary>
         void BtnPersonClick()
         {
@@ -221,9 +221,24 @@ namespace MyCar.Droid
 
                     PersonsList = objEvents.Persons;
 
-                    // A fresh adapter replaces the field. An already built dialog keeps its
-                    // original adapter.
+                    // A fresh adapter replaces the field. An already built dialog is rebound to
+                    // it, with any current search applied.
                     PersonListViewAdapter = new ListAdapterPersons(Activity, PersonsList, true, true);
+
+                    if (DialogList != null)
+                    {
+                        var listView = DialogList.FindViewById<ListView>(Resource.Id.list);
+                        if (listView != null)
+                        {
+                            listView.Adapter = PersonListViewAdapter;
+                        }
+
+                        var search = DialogList.FindViewById<EditText>(Resource.Id.edittext);
+                        if (search != null && search.Text.Length > 0)
+                        {
+                            PersonListViewAdapter.PerformSearch(search.Text.ToLower());
+                        }
+                    }
                 }
                 else
                 {

@@ -37,11 +37,15 @@ namespace Android.Gms.Tasks
 		internal Java.Lang.Object value;
 		public override Java.Lang.Object Result => value;
 	}
+	public static class TasksClass
+	{
+		public static Java.Lang.Object Await(Task task) => task.Result;
+	}
 }
 
 namespace Android.Gms.Maps.Model
 {
-	public sealed class LatLng : Java.Lang.Object
+	public sealed class LatLng : Java.Lang.Object, Android.OS.IParcelable
 	{
 		public LatLng(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
 		public double Latitude { get; set; }

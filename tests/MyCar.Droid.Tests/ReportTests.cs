@@ -85,6 +85,7 @@ namespace MyCar.Droid.Tests
 			// One end of the Daily's ways lies in no area: there an area can be made.
 			screen = Run(phone, "back", "tap ic_point_b");
 			if (!screen.Contains("label_save_area")) screen = phone.Do("tap ic_point_a");
+			Assert.Matches("label_address TextView \"ul\\. [^\"]+\"", screen);
 			Assert.Matches("circle .* r=[0-9.]+m", phone.Do("tap Zapisz"));
 		}
 
@@ -250,6 +251,7 @@ namespace MyCar.Droid.Tests
 
 			Assert.Contains("Ilość energii zużyta", phone.Do("tap Zbędne przyśpieszenia i hamowania"));
 			Assert.Matches("RingView drawn: arc [0-9]+", Run(phone, "back", "item EcoDrivingviewPager 2"));
+			Assert.Contains("textView11 TextView \"Passat\"", Run(phone, "tap btnEcoDrivingMenuBack", "wait 1"));
 		}
 	}
 }
