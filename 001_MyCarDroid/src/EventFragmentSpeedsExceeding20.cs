@@ -221,23 +221,16 @@ namespace MyCar.Droid
 
                     PersonsList = objEvents.Persons;
 
-                    // A fresh adapter replaces the field. An already built dialog is rebound to
-                    // it, with any current search applied.
+                    // A fresh adapter replaces the field. An already built dialog is given it, with
+                    // any current search applied.
                     PersonListViewAdapter = new ListAdapterPersons(Activity, PersonsList, true, true);
 
                     if (DialogList != null)
                     {
-                        var listView = DialogList.FindViewById<ListView>(Resource.Id.list);
-                        if (listView != null)
-                        {
-                            listView.Adapter = PersonListViewAdapter;
-                        }
-
+                        DialogList.FindViewById<ListView>(Resource.Id.list).Adapter = PersonListViewAdapter;
                         var search = DialogList.FindViewById<EditText>(Resource.Id.edittext);
-                        if (search != null && search.Text.Length > 0)
-                        {
+                        if (search.Text.Length > 0)
                             PersonListViewAdapter.PerformSearch(search.Text.ToLower());
-                        }
                     }
                 }
                 else
