@@ -29,7 +29,7 @@ namespace MyCar.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View fragmentLayout = inflater.Inflate(Resource.Layout.fragment_event_gps_lost, container, false);
-            SetContent(fragmentLayout);
+            if (Event != null) SetContent(fragmentLayout);
             return fragmentLayout;
         }
 
@@ -39,7 +39,7 @@ namespace MyCar.Droid
             TextView btn_cancel = fragmentLayout.FindViewById<TextView>(Resource.Id.button_cancel);
 
             // An IdEvent of 0 relabels the buttons with the plain save and cancel strings.
-            if (Event != null && Event.IdEvent == 0)
+            if (Event.IdEvent == 0)
             {
                 btn_save.SetText(Resource.String.btn_save);
                 btn_cancel.SetText(Resource.String.btn_cancel);
@@ -49,14 +49,12 @@ namespace MyCar.Droid
             // this screen has only two buttons.
             btn_save.Click += delegate
             {
-                if (Event != null)
-                    BtnSaveClick(Event);
+                BtnSaveClick(Event);
             };
 
             btn_cancel.Click += delegate
             {
-                if (Event != null)
-                    BtnCancelClick(Event);
+                BtnCancelClick(Event);
             };
         }
     }

@@ -31,7 +31,7 @@ namespace MyCar.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View fragmentLayout = inflater.Inflate(Resource.Layout.unexpected_towing_notification_edit, container, false);
-            SetContent(fragmentLayout);
+            if (Event != null) SetContent(fragmentLayout);
 
             return fragmentLayout;
         }
@@ -39,10 +39,6 @@ namespace MyCar.Droid
         private void SetContent(View fragmentLayout) {
             TextView saveLabel = fragmentLayout.FindViewById(Resource.Id.unexpected_towing_notification_edit_saveLabel) as TextView;
             TextView cancelLabel = fragmentLayout.FindViewById(Resource.Id.unexpected_towing_notification_edit_cancelLabel) as TextView;
-
-            if (Event == null) {
-                return;
-            }
 
             // New Event 
             if (Event.IdEvent == 0) {
