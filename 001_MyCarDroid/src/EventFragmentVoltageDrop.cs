@@ -125,9 +125,9 @@ namespace MyCar.Droid
 			dialog.GetButton((int)DialogButtonType.Positive).Click += (s, args) =>
 			{
 				string text = input.Text;
-				// Parsing uses the current culture. On failure TryParse sets Event.Voltage to 0
-				// and the dialog stays open.
-				if (Double.TryParse(input.Text, out Event.Voltage))
+				// Parsing uses the current culture. On failure the event keeps its voltage and the
+				// dialog stays open.
+				if (Double.TryParse(input.Text, out _))
 				{
 					Event.Voltage = Convert.ToDouble(text);
 					this.UpdateContent(this.View);//Zaaktualizuj widok

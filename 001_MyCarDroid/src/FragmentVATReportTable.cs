@@ -730,6 +730,8 @@ namespace MyCar.Droid
         {
             if (adapter == null)
                 GetPersons();
+            // The picker may have left the shared adapter filtered; the spinner lists everyone.
+            adapter.PerformSearch("");
 
             var record = Report.Records[row];
 
@@ -876,8 +878,8 @@ namespace MyCar.Droid
                     modType |= FModRecordType.DistChanged;
                 }
 
-                // The spinner index is used on PersonsList. This relies on the adapter listing
-                // persons in the same order as PersonsList.
+                // The spinner index is used on PersonsList. The adapter, its filter cleared above,
+                // lists persons in the same order as PersonsList.
                 if (!record.IdWorker.Equals(PersonsList[spinnerPerson.SelectedItemPosition].IdPerson))
                 {
                     EdditedRequest.RecDesc.IdWorker = PersonsList[spinnerPerson.SelectedItemPosition].IdPerson;

@@ -330,8 +330,10 @@ namespace MyCar.Droid
             this.EditVehicleName = rootView.FindViewById<TextView>(Resource.Id.vehicle_name);
             this.EditRegNum = rootView.FindViewById<TextView>(Resource.Id.registration_number);
             this.EditCounter = rootView.FindViewById<TextView>(Resource.Id.vehicle_counter);
-			this.EditVehicleName.Text = this.VehicleData.UniqName;
-			this.EditRegNum.Text = this.VehicleData.RegistrationNr;
+			// A screen that Android recreates comes without its vehicle; then the labels stay empty
+			// and OnResume loads nothing.
+			this.EditVehicleName.Text = this.VehicleData?.UniqName;
+			this.EditRegNum.Text = this.VehicleData?.RegistrationNr;
 
             this.StopsListView = rootView.FindViewById<ListView>(Resource.Id.list_elements);
             // The empty view is hidden at first so it does not flash before the first reply
@@ -382,6 +384,8 @@ namespace MyCar.Droid
 		public override void OnResume()
 		{
 			base.OnResume();
+			if (this.VehicleData == null)
+				return;
 			// Both loads run on every resume, so returning from a child screen refreshes stops and
 			// odometer.
 			GetRoutes();

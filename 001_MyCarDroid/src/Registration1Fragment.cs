@@ -194,6 +194,9 @@ namespace MyCar.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // A step that Android recreates comes without the registration; it takes the wizard's.
+            if (RegisterInformation == null)
+                RegisterInformation = ((RegistarationActivity)Activity).RegisterInformation;
             ((RegistarationActivity)Activity).SetPrevBtnVisibility(ViewStates.Invisible);
 
             // The view is kept between visits, so returning to this step reuses it and leaves Next

@@ -201,6 +201,9 @@ namespace MyCar.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // A step that Android recreates comes without the registration; it takes the wizard's.
+            if (RegisterInformation == null)
+                RegisterInformation = ((RegistarationActivity)Activity).RegisterInformation;
             ((RegistarationActivity)Activity).SetPrevBtnVisibility(ViewStates.Visible);
             // Reuses the view kept from an earlier visit and enables Next right away.
             if (fragment != null)

@@ -314,6 +314,9 @@ namespace MyCar.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // A step that Android recreates comes without the registration; it takes the wizard's.
+            if (RegisterInformation == null)
+                RegisterInformation = ((RegistarationActivity)Activity).RegisterInformation;
             // Returns the view already built, so listeners and adapters are not attached twice
             // when the fragment is shown again.
             if (fragment != null)

@@ -129,9 +129,11 @@ namespace MyCar.Droid.Tests
 		public void VatTableRecordsAreEditedLinkedDeletedAndSent()
 		{
 			var phone = VatTable();
-			var screen = Run(phone, "tap ic_action_edit", "type Target Dostawa", "tap OK", "wait 2");
+			// the driver picker left filtered does not change the driver of a row whose target is edited
+			var screen = Run(phone, "tap Marek Wiśniewski", "type SearchTxt nowak", "back", "tap ic_action_edit", "type Target Dostawa", "tap OK", "wait 2");
 			Assert.Contains("Wartość zmieniona", screen);
 			Assert.Contains("TextView \"Dostawa\"", screen);
+			Assert.Contains("TextView \"173113.0\"\n          TextView \"Marek Wiśniewski\"", screen);
 
 			screen = Run(phone, "tap OK", "tap ic_action_edit", "tap BtnLinkCellBottom", "tap Tak", "wait 2");
 			Assert.Matches(" 07:30 - 15:[0-9]{2}\"\n          TextView \"Dostawa\"", screen);
@@ -190,7 +192,9 @@ namespace MyCar.Droid.Tests
 		public void ParametersGraphKeepsTheChosenSeriesAndGoesByMail()
 		{
 			var phone = TestPhone.LoggedIn();
-			var screen = Run(phone, "tap fragment_parameter_graph", "wait 2", "tap Parametry", "tap Paliwo", "tap Napięcie akumulatora", "tap Pokaż wykres", "wait 2");
+			// the last week, which has the Daily's rides whatever the hour or the day: today has none on a weekend or before
+			// its first ride
+			var screen = Run(phone, "tap fragment_parameter_graph", "wait 2", "tap btnWeek", "wait 2", "tap Parametry", "tap Paliwo", "tap Napięcie akumulatora", "tap Pokaż wykres", "wait 2");
 			Assert.Matches("PlotView drawn: .*line ×[0-9]+", screen);
 
 			phone = new TestPhone(phone.DataDir);

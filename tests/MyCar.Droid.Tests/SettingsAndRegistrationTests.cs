@@ -25,6 +25,10 @@ namespace MyCar.Droid.Tests
 			Assert.Contains("\"110 km/h\"", list);
 			Assert.Contains("\"110 km/h\"\n        vehicle TextView \"Sprinter 1\"\n        type ImageView image: notificationButton", list);
 
+			// a voltage that is not a number, typed and then cancelled, leaves the rule's own
+			list = Run(phone, "tap 11.5 V", "tap panelVoltage", "type tel_text_box abc", "tap OK", "tap Ok", "tap Anuluj", "tap lblSave");
+			Assert.Contains("\"11.5 V\"", list);
+
 			Assert.Contains("btnCancel TextView \"Usuń\"", phone.Do("tap 11.5 V"));
 			list = phone.Do("tap btnCancel");
 			Assert.DoesNotContain("11.5 V", list);

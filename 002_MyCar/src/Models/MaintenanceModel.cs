@@ -204,7 +204,7 @@ namespace MyCar.Models
         {
             get
 
-            {_strItem = AppResources.Item + ": " + Item.ToString();
+            {_strItem = AppResources.Item + ": " + Item?.ToString();
                 return _strItem; }
             set
 
